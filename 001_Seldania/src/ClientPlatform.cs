@@ -1,0 +1,9 @@
+namespace Seldania
+{
+	public enum ClientPlatform
+	{
+		iOS,
+		Android,
+		Other
+	}
+}

@@ -1,0 +1,19 @@
+namespace Seldania
+{
+	public enum ErrorCode
+	{
+		Success,
+		InvalidEmail,
+		InvalidPassword,
+		UnverifiedAccount,
+		DisabledAccount,
+		GenericError,
+		SenderIsBlocked,
+		RecipientIsBlocked,
+		UnreadMessageLimitReached,
+		ChatIsEnded,
+		InvalidChat,
+		InvalidMessage,
+		InvalidUser
+	}
+}

@@ -1,0 +1,9 @@
+namespace Seldania
+{
+	public enum FilterGender
+	{
+		Male,
+		Female,
+		Both
+	}
+}

@@ -1,0 +1,8 @@
+namespace Seldania
+{
+	public enum Gender
+	{
+		Male,
+		Female
+	}
+}

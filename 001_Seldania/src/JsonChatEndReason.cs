@@ -1,0 +1,11 @@
+namespace Seldania
+{
+	public enum JsonChatEndReason
+	{
+		Undefined,
+		Expired,
+		EndedByMe,
+		EndedByUser,
+		DeletedUser
+	}
+}

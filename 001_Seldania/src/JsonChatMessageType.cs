@@ -1,0 +1,9 @@
+namespace Seldania
+{
+	public enum JsonChatMessageType
+	{
+		Text,
+		Like,
+		Liked
+	}
+}

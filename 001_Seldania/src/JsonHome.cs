@@ -1,0 +1,8 @@
+namespace Seldania
+{
+	public class JsonHome
+	{
+		public JsonDailyQuote Quote { get; set; }
+		public JsonArticle Article { get; set; }
+	}
+}

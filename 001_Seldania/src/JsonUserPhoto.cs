@@ -1,0 +1,8 @@
+namespace Seldania
+{
+	public class JsonUserPhoto
+	{
+		public string UserId { get; set; }
+		public string Photo { get; set; }
+	}
+}

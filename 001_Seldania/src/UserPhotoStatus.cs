@@ -1,0 +1,10 @@
+namespace Seldania
+{
+	public enum UserPhotoStatus
+	{
+		Missing,
+		PendingApproval,
+		Approved,
+		NotApproved
+	}
+}

@@ -1,0 +1,11 @@
+namespace Seldania
+{
+	public enum UserStatus
+	{
+		Idle,
+		MatchRequested,
+		Matching,
+		Disabled,
+		Deleted
+	}
+}

@@ -1,0 +1,9 @@
+using Xamarin.Forms;
+
+namespace Seldania
+{
+	public class AdmobAd : View
+	{
+		public Size PageSize { get; set; }
+	}
+}

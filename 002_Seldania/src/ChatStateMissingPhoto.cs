@@ -1,0 +1,7 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace Seldania {
+	public partial class ChatStateMissingPhoto  : BaseContentView {
+	}
+}

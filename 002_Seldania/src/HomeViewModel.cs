@@ -1,0 +1,111 @@
+using System;
+using System.ComponentModel;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+
+namespace Seldania
+{
+    public class HomeViewModel : ChatViewModel
+    {
+
+        public HomeViewModel()
+        {
+            IsBackVisible = false;
+        }
+
+        public override async Task OnAppearing()
+        {
+            await base.OnAppearing();
+
+            State.PropertyChanged -= HandleStatePropertyChanged;
+            State.PropertyChanged += HandleStatePropertyChanged;
+
+            Refresh();
+        }
+
+        public override async Task OnDisappearing()
+        {
+            await base.OnDisappearing();
+
+            State.PropertyChanged -= HandleStatePropertyChanged;
+        }
+
+        void HandleStatePropertyChanged(object sender, PropertyChangedEventArgs args)
+        {
+            if (args.PropertyName == "IsFirstRun" || args.PropertyName == "CurrentChat" || args.PropertyName == "User")
+            {
+                Refresh();
+            }
+        }
+
+        HomeState _homeState;
+        public HomeState HomeState
+        {
+            get { return _homeState; }
+            set { SetProperty(ref _homeState, value); }
+        }
+
+        private void Refresh()
+        {
+            if (Chat?.IsEnded ?? false)
+            {
+                Chat = null;
+            }
+
+            if (!object.Equals(State.CurrentChat, Chat))
+            {
+                if (State.CurrentChat != null && !State.CurrentChat.IsEnded)
+                {
+                    Chat = State.CurrentChat;
+                }
+                else
+                {
+                    Chat = null;
+                }
+            }
+
+            if (State.IsFirstRun && State.User != null && State.User.PhotoStatus != UserPhotoStatus.Missing)
+            {
+                State.IsFirstRun = false;
+            }
+
+            if (State.IsFirstRun)
+            {
+                HomeState = HomeState.Tutorial;
+            }
+            else if (State.User == null)
+            {
+                HomeState = HomeState.Off;
+            }
+            else if (State.User.Status == UserStatus.Activated && Chat != null)
+            {
+                HomeState = HomeState.Chat;
+            }
+            else if (State.User.Status == UserStatus.Disabled)
+            {
+                HomeState = HomeState.Disableduser;
+            }
+            else if (Configuration.IsAppExpired)
+            {
+                HomeState = HomeState.ExpiredApp;
+            }
+            else if (Chat == null || State.User.Status == UserStatus.Closed || State.User.Status == UserStatus.VerifiedEmail)
+            {
+                if (State.User.PhotoStatus == UserPhotoStatus.Missing)
+                {
+                    HomeState = HomeState.MissingPhoto;
+                }
+                else if (State.User.PhotoStatus == UserPhotoStatus.NotApproved)
+                {
+                    HomeState = HomeState.NotApprovedPhoto;
+                }
+                else
+                {
+                    HomeState = HomeState.Wait;
+                }
+            }
+
+            IsMenuVisible = HomeState != HomeState.MissingPhoto && HomeState != HomeState.Tutorial;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Seldania
+{
+    public interface IFacebookAnalytics
+    {
+        void TrackRegistration();
+    }
+}

@@ -1,0 +1,10 @@
+using SQLite;
+
+namespace Seldania
+{
+    public interface ISQLite
+    {
+        SQLiteConnection GetConnection();
+        SQLiteAsyncConnection GetAsyncConnection();
+    }
+}

@@ -1,0 +1,116 @@
+/*
+ * Base view models. ActivityModel exposes a busy flag and its inverse. BaseViewModel adds a title,
+ * an icon, an optional navigation handle and a visibility flag that OnAppearing and OnDisappearing
+ * switch.
+ */
+using System;
+using Xamarin.Forms;
+using Seldania.Constants;
+
+namespace Seldania
+{
+    public class BaseViewModel : ActivityModel
+    {
+        protected INavigation _navigation;
+        protected bool IsVisible { get; private set; }
+
+        string _title;
+        public string Title
+        {
+            get
+            {
+                return _title;
+            }
+            set
+            {
+                if (!object.Equals(_title, value))
+                {
+                    _title = value;
+                    NotifyPropertyChanged("Title");
+                }
+            }
+        }
+
+        string _icon;
+        public string Icon
+        {
+            get
+            {
+                return _icon;
+            }
+            set
+            {
+                if (!object.Equals(_icon, value))
+                {
+                    _icon = value;
+                    NotifyPropertyChanged("Icon");
+                }
+            }
+        }
+
+        #region Constructors
+
+        public BaseViewModel() : base()
+        {
+            // Starts as an empty string, not null; the navigation constructor chains here, so it
+            // starts the same way.
+            Title = string.Empty;
+        }
+
+        public BaseViewModel(INavigation navigation) : this()
+        {
+            _navigation = navigation;
+        }
+
+        #endregion
+
+        #region Life Cycle
+        /// <summary>
+        /// Overrides must call the base method, or IsVisible stops tracking the page.
+        /// </summary>
+        public virtual void OnAppearing()
+        {
+            IsVisible = true;
+        }
+
+        public virtual void OnDisappearing()
+        {
+            IsVisible = false;
+        }
+
+        #endregion
+    }
+
+    public class ActivityModel : ObservableObject
+    {
+        bool _isBusy;
+
+        public bool IsBusy
+        {
+            get
+            {
+                return _isBusy;
+            }
+
+            set
+            {
+                // Notifies only on a real change, and also raises IsNotBusy, because that property
+                // just inverts this one.
+                if (!object.Equals(_isBusy, value))
+                {
+                    _isBusy = value;
+                    NotifyPropertyChanged("IsBusy");
+                    NotifyPropertyChanged("IsNotBusy");
+                }
+            }
+        }
+
+        public bool IsNotBusy
+        {
+            get
+            {
+                return !IsBusy;
+            }
+        }
+    }
+}
