@@ -33,6 +33,10 @@ namespace Seldania
 		/// it.
 		/// </summary>
 		public static Color HeartColor = PrimaryColor;
+		/// <summary>
+		/// The status bar colour on Android: the primary colour, a fifth darker.
+		/// </summary>
+		public static Color DarkerPrimaryColor = PrimaryColor.WithLuminosity(PrimaryColor.Luminosity * 0.8);
 
 		public static double FieldLegendFontSize = Device.OnPlatform<double> (
 			13, // iOS
@@ -316,14 +320,14 @@ namespace Seldania
 		}
 
 		/// <summary>
-		/// A chat is requested only for a Ready user who has a photo and whose app version has not
+		/// A chat is requested only for an Idle user who has a photo and whose app version has not
 		/// expired.
 		/// </summary>
 		private bool CanRequestChat() {
 			return ServiceLocator.State.User != null &&
-				ServiceLocator.State.User.Status == UserStatus.Ready &&
+				ServiceLocator.State.User.Status == UserStatus.Idle &&
 				!ServiceLocator.Configuration.IsAppExpired &&
-				ServiceLocator.State.User.PhotoStatus != PhotoStatus.None;
+				ServiceLocator.State.User.PhotoStatus != UserPhotoStatus.Missing;
 		}
 
 

@@ -4,7 +4,6 @@
  * by.
  */
 using System;
-using Seldania.Constants;
 using Xamarin.Forms;
 
 namespace Seldania

@@ -4,6 +4,25 @@ namespace Seldania
 {
 	public partial class ChatPage : KeyboardResizingAwareContentPage
 	{
+		ContentView spacer, adContainer, emojiPicker, emojiToggler;
+		Grid navigationBar;
+		Label btnLike;
+		StackLayout _countdown;
+		XScrollView emojiList;
+		Entry txtEntryIOS;
+		ChatEntry txtEntryAndroid;
+		XamSvg.XamForms.SvgImage sendIcon;
+		ChatStateWait panelWait;
+		ChatStateMissingPhoto panelMissingPhoto;
+		ChatStateExpired panelExpired;
+		ChatView panelChat;
+
+		private void InitializeComponent()
+		{
+			__InitComponentRuntime();
+			emojiList.ItemTemplate = CreateEmojiTemplate();
+		}
+
 		/// <summary>
 		/// Binds each named element from the XAML to its field; the page's fields stay null until
 		/// this has run, so nothing may touch them earlier.

@@ -339,7 +339,7 @@ namespace Seldania
 
 		private void HandleChatStateChanged(object sender, EventArgs e)
 		{
-			ChatPage.IsActive = (_viewModel.ChatState != ChatState.Disabled);
+			ChatPage.IsActive = (_viewModel.ChatState != ChatState.Off);
 			// The event can fire with no state change; panels are only rebuilt on an actual
 			// change, while IsActive is refreshed every time.
 			if (Object.Equals(_currentChatState, _viewModel.ChatState))
@@ -351,7 +351,7 @@ namespace Seldania
 		}
 
 		/// <summary>
-		/// Exactly one panel ends up visible per state, except Disabled and Disableduser, which
+		/// Exactly one panel ends up visible per state, except Off and Disableduser, which
 		/// hide all four; a state matched by no branch leaves the panels as they were.
 		/// </summary>
 		private void UpdatePanels()
@@ -364,7 +364,7 @@ namespace Seldania
 				HidePanel(panelMissingPhoto);
 				ShowPanel(panelChat);
 			}
-			if (_viewModel.ChatState == ChatState.Disabled || _viewModel.ChatState == ChatState.Disableduser)
+			if (_viewModel.ChatState == ChatState.Off || _viewModel.ChatState == ChatState.Disableduser)
 			{
 				HidePanel(panelWait);
 				HidePanel(panelExpired);

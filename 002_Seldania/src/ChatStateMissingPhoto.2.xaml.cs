@@ -7,6 +7,9 @@ namespace Seldania
 {
     public partial class ChatStateMissingPhoto : BaseContentView
     {
+        Grid tutorial1, tutorial2, tutorial3, tutorial4, tutorial5;
+        StackLayout body;
+        Label lblTitle;
 
         /// <summary>
         /// Every tutorial step and the photo body sit in the same cell of one Grid and all start

@@ -215,7 +215,7 @@ namespace Seldania
         {
             // The callback starts the upload without awaiting it. Each upload method handles its
             // own errors and busy state.
-            App.UIDispatcher.DisplayActionSheet(AppResources.SelectPhoto, cancel: AppResources.Cancel, destructive: null, buttons: new string[] { AppResources.Camera, AppResources.Gallery }, action: x =>
+            App.UIDispatcher.DisplayActionSheet(AppResources.SelectPhoto, new string[] { AppResources.Camera, AppResources.Gallery }, AppResources.Cancel, x =>
             {
                 if (x == AppResources.Camera)
                 {
@@ -282,11 +282,11 @@ namespace Seldania
                 // The server's status code picks the message: 406 means the photo was judged
                 // explicit and 412 that no face was found. Any other API failure gets the generic
                 // upload error.
-                if (e.HttpStatusCode == 406)
+                if ((int)e.HttpStatusCode == 406)
                 {
                     App.UIDispatcher.DisplayAlert(AppResources.Error, AppResources.MessageErrorPhotoExplicit, AppResources.Ok);
                 }
-                else if (e.HttpStatusCode == 412)
+                else if ((int)e.HttpStatusCode == 412)
                 {
                     App.UIDispatcher.DisplayAlert(AppResources.Error, AppResources.MessageErrorPhotoNoFace, AppResources.Ok);
                 }
@@ -349,11 +349,11 @@ namespace Seldania
             }
             catch (ApiException e)
             {
-                if (e.HttpStatusCode == 412)
+                if ((int)e.HttpStatusCode == 412)
                 {
                     App.UIDispatcher.DisplayAlert(AppResources.Error, AppResources.MessageErrorPhotoNoFace, AppResources.Ok);
                 }
-                else if (e.HttpStatusCode == 406)
+                else if ((int)e.HttpStatusCode == 406)
                 {
                     App.UIDispatcher.DisplayAlert(AppResources.Error, AppResources.MessageErrorPhotoExplicit, AppResources.Ok);
                 }

@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using Seldania.Network;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

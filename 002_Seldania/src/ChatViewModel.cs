@@ -349,7 +349,7 @@ namespace Seldania
 
 			if (State.User.Status == UserStatus.Matching)
 			{
-				ChatState = Chat == null ? ChatState.Matching : ChatState.Chat;
+				ChatState = Chat == null ? ChatState.Wait : ChatState.Chat;
 				return;
 			}
 
@@ -365,7 +365,7 @@ namespace Seldania
 				return;
 			}
 
-			if (State.User.Status == UserStatus.MatchRequested || State.User.Status == UserStatus.MatchExpired)
+			if (State.User.Status == UserStatus.MatchRequested || State.User.Status == UserStatus.Idle)
 			{
 				if (State.User.PhotoStatus == UserPhotoStatus.Missing)
 				{

@@ -17,7 +17,7 @@ using System.Linq;
 
 namespace Seldania
 {
-	public class ListEx<T> : DisposableObject, IListEx<T>
+	public class ListEx<T> : DisposableObject, IListEx<T>, IList, INotifyCollectionChanged, INotifyPropertyChanged
 	{
 		readonly ObservableCollection<T> _list;
 		readonly ObjectDumper _objectDumper;

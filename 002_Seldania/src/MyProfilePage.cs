@@ -3,18 +3,33 @@ using Xamarin.Forms;
 
 namespace Seldania
 {
-    public partial class MyProfilePage : BaseContentPage
+    public partial class MyProfile : ContentPage
     {
         private MyProfileViewModel _viewModel;
+        public static volatile bool IsActive = false;
 
-        public MyProfilePage()
+        public MyProfile()
         {
             InitializeComponent();
 
-            _viewModel = new MyProfileViewModel();
+            _viewModel = new MyProfileViewModel(Navigation);
             Extensions.AddActivityIndicator(this, _viewModel, App.PrimaryColor);
-            Extensions.AddNavigationBarOnAndroid(this, false);
+            Extensions.AddNavigationBarOnAndroid(this, _viewModel);
             BindingContext = _viewModel;
+        }
+
+        protected override void OnAppearing()
+        {
+            IsActive = true;
+            base.OnAppearing();
+            _viewModel.LoadAsync(true);
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            _viewModel.SaveAsync();
+            IsActive = false;
         }
 
         protected override bool OnBackButtonPressed()
@@ -30,7 +45,7 @@ namespace Seldania
             }
 
             var arr = new[] { AppResources.Man, AppResources.Woman };
-            Popup.DisplayActionSheet(this, AppResources.Iam, arr, AppResources.Cancel, x =>
+            App.UIDispatcher.DisplayActionSheet(AppResources.Iam, arr, AppResources.Cancel, x =>
             {
                 _viewModel.Gender = (Gender)Array.IndexOf(arr, x);
             });
@@ -53,7 +68,7 @@ namespace Seldania
                 return;
             }
 
-            ThreadHelper.BeginInvokeOnMainThread(() =>
+            Device.BeginInvokeOnMainThread(() =>
             {
                 if (date.Date == new DateTime(1900, 1, 1))
                 {
@@ -69,33 +84,33 @@ namespace Seldania
                 }
                 catch (Exception e)
                 {
-                    Logger.LogException(e);
+                    App.ServiceLocator.Logger.LogException(e);
                 }
-            }, true);
+            });
         }
 
         protected void HandleEmailRowClicked(object sender, EventArgs args)
         {
-            ThreadHelper.BeginInvokeOnMainThread(() =>
+            Device.BeginInvokeOnMainThread(() =>
             {
                 txtEmail.Focus();
-            }, true);
+            });
         }
 
         protected void HandleNameRowClicked(object sender, EventArgs args)
         {
-            ThreadHelper.BeginInvokeOnMainThread(() =>
+            Device.BeginInvokeOnMainThread(() =>
             {
                 txtName.Focus();
-            }, true);
+            });
         }
 
         protected void HandleDescriptionRowClicked(object sender, EventArgs args)
         {
-            ThreadHelper.BeginInvokeOnMainThread(() =>
+            Device.BeginInvokeOnMainThread(() =>
             {
                 txtDescription.Focus();
-            }, true);
+            });
         }
     }
 }

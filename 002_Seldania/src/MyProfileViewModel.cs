@@ -289,9 +289,9 @@ namespace Seldania
                         this.Photo = prevPhoto;
                         // 406 and 412 get their own messages for explicit content and no face
                         // found; other status codes get the generic upload error.
-                        if (ex.HttpStatusCode == 406)
+                        if ((int)ex.HttpStatusCode == 406)
                             App.UIDispatcher.DisplayAlert(AppResources.Error, AppResources.MessageErrorPhotoExplicit, AppResources.Ok);
-                        else if (ex.HttpStatusCode == 412)
+                        else if ((int)ex.HttpStatusCode == 412)
                             App.UIDispatcher.DisplayAlert(AppResources.Error, AppResources.MessageErrorPhotoNoFace, AppResources.Ok);
                         else
                             App.UIDispatcher.DisplayAlert(AppResources.Error, AppResources.ErrorUploadPhoto, AppResources.Ok);
@@ -352,9 +352,9 @@ namespace Seldania
                 catch (ApiException ex)
                 {
                     this.Photo = prevPhoto;
-                    if (ex.HttpStatusCode == 406)
+                    if ((int)ex.HttpStatusCode == 406)
                         App.UIDispatcher.DisplayAlert(AppResources.Error, AppResources.MessageErrorPhotoExplicit, AppResources.Ok);
-                    else if (ex.HttpStatusCode == 412)
+                    else if ((int)ex.HttpStatusCode == 412)
                         App.UIDispatcher.DisplayAlert(AppResources.Error, AppResources.MessageErrorPhotoNoFace, AppResources.Ok);
                     else
                         App.UIDispatcher.DisplayAlert(AppResources.Error, AppResources.ErrorUploadPhoto, AppResources.Ok);

@@ -5,7 +5,6 @@
  */
 using System;
 using Xamarin.Forms;
-using Seldania.Constants;
 
 namespace Seldania
 {

@@ -1,6 +1,5 @@
 using System;
 
-using Seldania.Services.Resources;
 using Xamarin.Forms;
 
 namespace Seldania
@@ -21,7 +20,7 @@ namespace Seldania
 			// are attached.
 			this._viewModel = new RegisterViewModel(Navigation);
             this._viewModel.Title = this.Title;
-			this.AddActivityIndicator(this._viewModel);
+			this.AddActivityIndicator(this._viewModel, App.PrimaryColor);
 
 			this.AddNavigationBarOnAndroid(this._viewModel);
 

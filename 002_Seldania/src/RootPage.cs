@@ -4,11 +4,8 @@
  * page is pushed once, on first appearance.
  */
 using Xamarin.Forms;
-using Seldania.Messages;
-using Seldania.Others;
 using Newtonsoft.Json;
 using Plugin.Geolocator;
-using Seldania.Managers;
 
 namespace Seldania
 

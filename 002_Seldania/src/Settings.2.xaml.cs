@@ -4,6 +4,8 @@ namespace Seldania
 {
     public partial class Settings : ContentPage
     {
+        Picker pickerAgeMin, pickerAgeMax;
+
         /// <summary>
         /// Converters go into the page's own dictionary first, because the bindings below look them
         /// up through StaticResource.

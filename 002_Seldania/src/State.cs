@@ -269,7 +269,7 @@ namespace Seldania
                 // accepting either stops further requests.
                 App.UIDispatcher.DisplayQuestion("", AppResources.TitleEnjoying, AppResources.Yess, AppResources.NotReally, () =>
                 {
-                    App.UIDispatcher.DisplayQuestion("", AppResources.TitleAskRating, AppResources.OkSure, AppResources.NoThanks, () =>
+                    App.UIDispatcher.DisplayQuestion("", AppResources.MessageAskRating, AppResources.OkSure, AppResources.NoThanks, () =>
                     {
                         StopRatingRequests();
                         try
@@ -599,8 +599,8 @@ namespace Seldania
                         Id = m.Id,
                         ChatId = m.ChatId,
                         Type = object.Equals(m.SenderUserId, User.Id) 
-                            ? ChatMessageType.Sent
-                            : ChatMessageType.Received,
+                            ? ChatMessageType.Outcoming
+                            : ChatMessageType.Incoming,
                         Text = m.Text
                     };
                     messages.Add(chatMessage);

@@ -8,6 +8,11 @@ namespace Seldania
 {
 	public partial class UserPage : ContentPage
 	{
+		private void InitializeComponent()
+		{
+			__InitComponentRuntime();
+		}
+
 		private void __InitComponentRuntime()
 		{
 			Xamarin.Forms.Xaml.Extensions.LoadFromXaml (this, typeof(UserPage));

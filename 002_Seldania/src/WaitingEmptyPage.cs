@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using SeldaniaWs.Models;
 
 namespace Seldania
 {

@@ -1,0 +1,71 @@
+/*
+ * Shared helpers of the pages and view models: age, device permissions, position and its name,
+ * and the photo upload.
+ */
+using System;
+using System.Threading.Tasks;
+using Plugin.Geolocator;
+using Plugin.Geolocator.Abstractions;
+using Plugin.Media.Abstractions;
+using Plugin.Permissions;
+using Plugin.Permissions.Abstractions;
+using Xamarin.Forms;
+
+namespace Seldania
+{
+	public static class Helper
+	{
+		/// <summary>
+		/// Whole years from birthDate to today: a birthday later this year does not count yet.
+		/// </summary>
+		public static int GetAge(DateTime today, DateTime birthDate)
+		{
+			var age = today.Year - birthDate.Year;
+			if (birthDate.Date > today.AddYears(-age))
+				age--;
+			return age;
+		}
+
+		/// <summary>
+		/// Asks the user for the permission when it is not granted yet, and returns the result.
+		/// </summary>
+		public static async Task<PermissionStatus> GetPermissionStatus(Permission permission)
+		{
+			var status = await CrossPermissions.Current.CheckPermissionStatusAsync(permission);
+			if (status == PermissionStatus.Granted)
+				return status;
+			var results = await CrossPermissions.Current.RequestPermissionsAsync(permission);
+			return results.TryGetValue(permission, out status) ? status : PermissionStatus.Unknown;
+		}
+
+		public static Task<Position> GetPosition()
+		{
+			return CrossGeolocator.Current.GetPositionAsync(TimeSpan.FromSeconds(15));
+		}
+
+		/// <summary>
+		/// The place name of the position from the device's geocoder, or null when it has none.
+		/// </summary>
+		public static async Task<string> GetPositionName(Position position)
+		{
+			var geo = DependencyService.Get<IGeoProvider>();
+			if (position == null || geo == null)
+				return null;
+			return await geo.ReverseGeocodeAsync(position);
+		}
+
+		public static Task<string> GetPositionName(double latitude, double longitude)
+		{
+			return GetPositionName(new Position { Latitude = latitude, Longitude = longitude });
+		}
+
+		/// <summary>
+		/// Sends the picture resized to MAX_SIZE_PHOTO_UPLOAD on its longer side, as base64.
+		/// </summary>
+		public static async Task UploadFile(MediaFile file)
+		{
+			var bytes = App.ServiceLocator.ImageProcessor.ResizeImage(file, Globals.MAX_SIZE_PHOTO_UPLOAD);
+			await App.ServiceLocator.Api.UpdateMyUserPhoto(Convert.ToBase64String(bytes));
+		}
+	}
+}
