@@ -20,6 +20,20 @@ namespace Seldania
 		bool _isPulseAnimationRunning;
 		Dictionary<VisualElement, bool> _isAnimationRunning = new Dictionary<VisualElement, bool>();
 
+		/// <summary>
+		/// The page the view is shown on, from its last OnAppearing.
+		/// </summary>
+		protected Page Page;
+
+		public virtual void OnAppearing(Page page, bool animated = false)
+		{
+			Page = page;
+		}
+
+		public virtual void OnDisappearing(bool animated = false)
+		{
+		}
+
 
 		/// <summary>
 		/// Visibility is checked at call time. After 500 ms the element is placed at pageWidth and

@@ -407,18 +407,18 @@ namespace Seldania
 			}
 		}
 
-		public override void OnAppearing()
+		public override async Task OnAppearing()
 		{
-			base.OnAppearing();
+			await base.OnAppearing();
 
 			State.IsOfflineChanged += HandleIsOfflineChanged;
 			State.CurrentChatChanged += HandleCurrentChatChanged;
 			State.UserStatusChanged += HandleUserStatusChanged;
 		}
 
-		public override void OnDisappearing()
+		public override async Task OnDisappearing()
 		{
-			base.OnDisappearing();
+			await base.OnDisappearing();
 
 			State.IsOfflineChanged -= HandleIsOfflineChanged;
 			State.CurrentChatChanged -= HandleCurrentChatChanged;

@@ -16,6 +16,14 @@ namespace Seldania
 	public static class Helper
 	{
 		/// <summary>
+		/// Writes the values, space separated, to the device's console.
+		/// </summary>
+		public static void TRACE(params object[] values)
+		{
+			App.ServiceLocator?.Platform?.WriteConsole(String.Join(" ", values));
+		}
+
+		/// <summary>
 		/// Whole years from birthDate to today: a birthday later this year does not count yet.
 		/// </summary>
 		public static int GetAge(DateTime today, DateTime birthDate)

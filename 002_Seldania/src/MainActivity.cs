@@ -16,7 +16,6 @@ using Android.Views;
 using CarouselView.FormsPlugin.Android;
 using HockeyApp.Android;
 using HockeyApp.Android.Metrics;
-using Seldania.Localization;
 using Newtonsoft.Json;
 using Plugin.CurrentActivity;
 using Plugin.Geolocator;
@@ -61,11 +60,13 @@ namespace Seldania
             App.InitLocalization();
             InitSVG();
             InitGoogleAdMob();
-            Settings.LicenseKey = "YOUR_MR_GESTURES_LICENSE_KEY";
+            MR.Gestures.Android.Settings.LicenseKey = "YOUR_MR_GESTURES_LICENSE_KEY";
             // Constructing App sets Application.Current, which SetWindowSoftInputModeAdjustResize
             // reads, so that call must stay after this line.
-            LoadApplication(new App());
-            DependencyService.Get<IOneSignal>().Init();
+            var app = new App();
+            app.Init(new Http());
+            LoadApplication(app);
+            DependencyService.Get<IOneSignal>().Start();
             SetWindowSoftInputModeAdjustResize();
         }
 

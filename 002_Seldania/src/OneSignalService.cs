@@ -5,16 +5,17 @@ using Com.OneSignal;
 using Com.OneSignal.Abstractions;
 using Org.Json;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Seldania.OneSignalService))]
 namespace Seldania
 {
-    public class OneSignalService : IOneSignal
+    public class OneSignalService : Initializable, IOneSignal
     {
         private HashSet<string> _processedNotificationIds = new HashSet<string>();
         private bool _isInitialized;
 
-        private IState State => DependencyService.Get<IState>(DependencyFetchTarget.GlobalInstance);
+        private IState State => _serviceLocator.State;
 
-        public void Init()
+        public void Start()
         {
             if (!_isInitialized)
             {
@@ -71,7 +72,7 @@ namespace Seldania
             string chatId = null;
             string status = null;
             DateTime msgDate = DateTime.UtcNow;
-            var msgType = JsonChatMessageType.Incoming;
+            var msgType = JsonChatMessageType.Text;
 
             var json = GetAdditionalData(notification, "m") as JSONObject;
             if (json != null)
@@ -99,9 +100,9 @@ namespace Seldania
             if (State.User != null && msgId > 0 && msgText != null && userId != null && chatId != null)
             {
                 var type = ChatMessageType.Incoming;
-                if (msgType == JsonChatMessageType.Incoming)
+                if (msgType == JsonChatMessageType.Text)
                 {
-                    type = object.Equals(userId, State.User.Id) ? ChatMessageType.Outgoing : ChatMessageType.Incoming;
+                    type = object.Equals(userId, State.User.Id) ? ChatMessageType.Outcoming : ChatMessageType.Incoming;
                 }
                 else if (msgType == JsonChatMessageType.Like)
                 {
@@ -133,10 +134,11 @@ namespace Seldania
             {
                 if (!HasNotificationAlreadyBeenProcessed(notification))
                 {
-                    App.QueueSync();
+                    App.Instance.QueueSync();
                     MarkNotificationAsProcessed(notification);
                 }
 
+#if PUSH_ACTION_REQUEST
                 if (isOpened)
                 {
                     try
@@ -193,6 +195,7 @@ namespace Seldania
                         LogException(ex, "OneSignalService.ParseArticleId");
                     }
                 }
+#endif
             }
             catch (Exception ex)
             {
@@ -273,7 +276,7 @@ namespace Seldania
             {
                 try
                 {
-                    OneSignal.Current.SendTag("u", userId); // use shortkeys
+                    OneSignal.Current.SendTag(Globals.OneSignalTagKeyUserId, userId); // use shortkeys
                 }
                 catch (Exception ex)
                 {
@@ -296,7 +299,7 @@ namespace Seldania
             {
                 try
                 {
-                    OneSignal.Current.DeleteTag("u"); // use shortkeys
+                    OneSignal.Current.DeleteTag(Globals.OneSignalTagKeyUserId); // use shortkeys
                 }
                 catch (Exception ex)
                 {
@@ -315,7 +318,7 @@ namespace Seldania
 
         private void LogException(Exception exception, string action = null)
         {
-            DependencyService.Get<ILogger>().LogException(exception, action);
+            _serviceLocator.Logger.LogException(exception, action);
         }
     }
 }

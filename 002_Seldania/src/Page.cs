@@ -4,6 +4,7 @@
  * switch.
  */
 using System;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 
 namespace Seldania
@@ -67,14 +68,16 @@ namespace Seldania
         /// <summary>
         /// Overrides must call the base method, or IsVisible stops tracking the page.
         /// </summary>
-        public virtual void OnAppearing()
+        public virtual Task OnAppearing()
         {
             IsVisible = true;
+            return Task.CompletedTask;
         }
 
-        public virtual void OnDisappearing()
+        public virtual Task OnDisappearing()
         {
             IsVisible = false;
+            return Task.CompletedTask;
         }
 
         #endregion

@@ -6,7 +6,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Android.Database;
 
-[assembly: ExportRenderer(typeof(GradientContentPage), typeof(Seldania.GradientContentPageRenderer))]
+[assembly: ExportRenderer(typeof(Seldania.GradientContentPage), typeof(Seldania.GradientContentPageRenderer))]
 namespace Seldania
 {
 	public class GradientContentPageRenderer : PageRenderer

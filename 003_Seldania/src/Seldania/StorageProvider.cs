@@ -88,14 +88,14 @@ namespace Seldania
 						}
 						catch (Exception ex)
 						{
-							App.ServiceLocator.Logger.LogException(ex, nameof(Storage) + "." + nameof(LoadChatMessages) + "." + "2");
+							App.ServiceLocator.Logger.LogException(ex, nameof(StorageProvider) + "." + nameof(LoadChatMessages) + "." + "2");
 						}
 					}
 				}
 			}
 			catch (Exception ex)
 			{
-				App.ServiceLocator.Logger.LogException(ex, nameof(Storage) + "." + nameof(LoadChatMessages));
+				App.ServiceLocator.Logger.LogException(ex, nameof(StorageProvider) + "." + nameof(LoadChatMessages));
 			}
 
 			return list;
@@ -136,7 +136,7 @@ namespace Seldania
 			}
 			catch (Exception ex)
 			{
-				App.ServiceLocator.Logger.LogException(ex, nameof(Storage) + "." + nameof(SaveChatMessages));
+				App.ServiceLocator.Logger.LogException(ex, nameof(StorageProvider) + "." + nameof(SaveChatMessages));
 			}
 		}
 	}
