@@ -5,6 +5,7 @@
 // elements of shown pages, and opens the alerts and action sheets pages send. Screen holds what is
 // shown (pages, open dialogs, opened URIs) and prints each change through one event.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -168,10 +169,7 @@ namespace Xamarin.Forms.Platform.Android
 
 		static void ClearField(Type type, object instance, string name)
 		{
-			var field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance);
-			var value = field?.GetValue(instance);
-			lock (value)
-				value.GetType().GetMethod("Clear").Invoke(value, null);
+			((IDictionary)type.GetField(name, BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance).GetValue(instance)).Clear();
 		}
 
 		internal void Dispose()

@@ -48,6 +48,7 @@ namespace Seldania.Tests
 				var peer = await loggedInAs(test);
 				Plugin.Settings.CrossSettings.Current.AddOrUpdateValue("SecureStore.Token", peer.Token);
 			}
+			Screen.Printed += test.Print;
 			test.App = Launcher.Start();
 			return test;
 		}
@@ -58,8 +59,26 @@ namespace Seldania.Tests
 			App = Launcher.Start();
 		}
 
+		readonly List<string> _printed = new List<string>();
+
+		void Print(string line)
+		{
+			lock (_printed)
+				_printed.Add(line);
+		}
+
+		/// <summary>
+		/// What the device printed (screens, dialogs, its log), last lines last.
+		/// </summary>
+		public string Printed(int last = 30)
+		{
+			lock (_printed)
+				return string.Join(Environment.NewLine, _printed.Skip(Math.Max(0, _printed.Count - last)));
+		}
+
 		public async ValueTask DisposeAsync()
 		{
+			Screen.Printed -= Print;
 			App?.Stop();
 			if (Server != null)
 				await Server.DisposeAsync();
@@ -75,13 +94,20 @@ namespace Seldania.Tests
 
 		// --- the main thread ---
 
+		[ThreadStatic]
+		static bool _onMain;
+
 		public T OnMain<T>(Func<T> action)
 		{
+			if (_onMain)
+				return action();
 			var done = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
 			new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() =>
 			{
+				_onMain = true;
 				try { done.SetResult(action()); }
 				catch (Exception e) { done.SetException(e); }
+				finally { _onMain = false; }
 			});
 			if (!done.Task.Wait(TimeSpan.FromSeconds(20)))
 				throw new TimeoutException("The main thread did not answer.");
@@ -107,7 +133,7 @@ namespace Seldania.Tests
 				if (value != null && !Equals(value, false))
 					return value;
 				if (DateTime.UtcNow > end)
-					throw new TimeoutException("Waited in vain for " + what + ". Screen: " + string.Join(" / ", Screen.Pages.Select(p => p.GetType().Name)) + "; dialogs: " + string.Join(" / ", Screen.Dialogs));
+					throw new TimeoutException("Waited in vain for " + what + ". Screen: " + string.Join(" / ", Screen.Pages.Select(p => p.GetType().Name)) + "; dialogs: " + string.Join(" / ", Screen.Dialogs) + Environment.NewLine + Printed());
 				System.Threading.Thread.Sleep(100);
 			}
 		}
