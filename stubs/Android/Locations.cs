@@ -1,0 +1,32 @@
+// Stand-in for Mono.Android's Android.Locations: the device's Geocoder. It names the place of a
+// position from the setting SELDANIA_PLACE when that is set, and else finds no address.
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Android.Content;
+
+namespace Android.Locations
+{
+	public class Address : Java.Lang.Object
+	{
+		public double Latitude { get; set; }
+		public double Longitude { get; set; }
+		public string Locality { get; set; }
+	}
+
+	public sealed class Geocoder : Java.Lang.Object
+	{
+		public Geocoder(Context context)
+		{
+		}
+
+		public Task<IList<Address>> GetFromLocationAsync(double latitude, double longitude, int maxResults)
+		{
+			IList<Address> addresses = new List<Address>();
+			var place = Environment.GetEnvironmentVariable("SELDANIA_PLACE");
+			if (!string.IsNullOrWhiteSpace(place) && maxResults > 0)
+				addresses.Add(new Address { Latitude = latitude, Longitude = longitude, Locality = place.Trim() });
+			return Task.FromResult(addresses);
+		}
+	}
+}
