@@ -51,6 +51,7 @@ namespace Seldania
             };
             tutorial1Next.Clicked += HandleTutorialNext;
             tutorial1.Children.Add(tutorial1Next, 0, 2);
+            AddCloseButton(tutorial1, 1);
             steps.Children.Add(tutorial1);
 
             tutorial2 = CreateTutorialStep("Tutorial2", 5, HandleTutorial2SizeChanged);
@@ -201,8 +202,25 @@ namespace Seldania
             };
             next.Clicked += HandleTutorialNext;
             step.Children.Add(next, 1, 2);
+            AddCloseButton(step, 2);
 
             return step;
+        }
+
+        /// <summary>
+        /// A Close button in a row of its own under the step's buttons: it skips the rest of the
+        /// tutorial.
+        /// </summary>
+        private void AddCloseButton(Grid step, int columns) {
+            step.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            var close = new Button {
+                Text = Translate("Close"),
+                BackgroundColor = Color.Transparent,
+                BorderColor = Color.Transparent,
+                TextColor = Resource<Color>("SecondaryActionColor")
+            };
+            close.Clicked += HandleTutorialClose;
+            step.Children.Add(close, 0, columns, 3, 4);
         }
 
         private static string Translate(string key) {
