@@ -68,11 +68,12 @@ namespace Seldania
 		}
 
 		/// <summary>
-		/// Sends the picture resized to MAX_SIZE_PHOTO_UPLOAD on its longer side, as base64.
+		/// Sends the picture resized to MAX_SIZE_PHOTO_UPLOAD on its longer side, as base64. A file
+		/// the processor cannot read is sent as it is, and the server refuses it (412).
 		/// </summary>
 		public static async Task UploadFile(MediaFile file)
 		{
-			var bytes = App.ServiceLocator.ImageProcessor.ResizeImage(file, Globals.MAX_SIZE_PHOTO_UPLOAD);
+			var bytes = App.ServiceLocator.ImageProcessor.ResizeImage(file, Globals.MAX_SIZE_PHOTO_UPLOAD) ?? System.IO.File.ReadAllBytes(file.Path);
 			await App.ServiceLocator.Api.UpdateMyUserPhoto(Convert.ToBase64String(bytes));
 		}
 	}
