@@ -2,6 +2,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Android.Widget;
 
+[assembly: ExportRenderer(typeof(Seldania.ChatEntry), typeof(Seldania.ChatEntryRenderer))]
 namespace Seldania
 {
 	/// <summary>
