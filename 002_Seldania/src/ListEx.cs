@@ -456,6 +456,7 @@ namespace Seldania
 		{
 			Localize = Xamarin.Forms.DependencyService.Get<ILocalize>();
 			Configuration = new Configuration();
+			((IInitializable)Configuration).Init(this);
 			Logger = new Logger();
 			((IInitializable)Logger).Init(this);
 			Platform = Xamarin.Forms.DependencyService.Get<IPlatform>();
