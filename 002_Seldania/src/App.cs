@@ -114,7 +114,7 @@ namespace Seldania
 			// On a login change, open modals are popped first; otherwise they would remain stacked
 			// above the replaced root page.
 			if (popToRoot) 
-				PopModalToRoot ().ContinueWith (t => Sync ()).ContinueWith (t => {
+				PopModalToRoot ().ContinueWith (t => Sync ()).Unwrap ().ContinueWith (t => {
 					MainPage = _mainPage;
 					MainPage.SetValue (NavigationPage.BarTextColorProperty, Color.White);
 				}, TaskScheduler.FromCurrentSynchronizationContext ());
