@@ -56,6 +56,10 @@ namespace Seldania
 
 		public static IUIDispatcher UIDispatcher { get; private set; }
 		public static IServiceLocator ServiceLocator { get; private set; }
+		/// <summary>
+		/// Set when the user opens a push notification; the timer takes it on the main thread.
+		/// </summary>
+		public static PushActionRequest PushActionRequest { get; set; }
 
 		private static Page _mainPage;
 
@@ -288,6 +292,14 @@ namespace Seldania
 				// because Sync keeps returning SMALL_DELAY while no open chat exists.
 				if (ServiceLocator.State.CurrentChat != null && ServiceLocator.State.CurrentChat.IsExpired) {
 					QueueSync ();
+				}
+				// An opened chat notification brings the chat page forward once the main screen
+				// shows; the other actions have no screen in this program and are dropped.
+				var pushActionRequest = PushActionRequest;
+				if (pushActionRequest != null && RootPage.Current != null && MainPage == RootPage.Current) {
+					PushActionRequest = null;
+					if (pushActionRequest.Action == PushAction.OpenChat)
+						RootPage.Current.ShowChat ();
 				}
 				if (!_executingUpdateConfiguration) {
 					if (ServiceLocator.Configuration.LastUpdateTime.Add (ServiceLocator.Configuration.FrequencyUpdateConfiguration) <= DateTime.Now) {

@@ -138,7 +138,6 @@ namespace Seldania
                     MarkNotificationAsProcessed(notification);
                 }
 
-#if PUSH_ACTION_REQUEST
                 if (isOpened)
                 {
                     try
@@ -195,7 +194,6 @@ namespace Seldania
                         LogException(ex, "OneSignalService.ParseArticleId");
                     }
                 }
-#endif
             }
             catch (Exception ex)
             {

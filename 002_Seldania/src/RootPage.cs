@@ -3,6 +3,7 @@
  * menu is handed CustomPushAsync as a callback, so its picks land on the detail stack. The chat
  * page is pushed once, on first appearance.
  */
+using System.Linq;
 using Xamarin.Forms;
 using Newtonsoft.Json;
 using Plugin.Geolocator;
@@ -77,6 +78,18 @@ namespace Seldania
 			}
 		}
         
+		/// <summary>
+		/// Brings the chat page forward: the menu closes and the pages pushed above it are popped.
+		/// </summary>
+		public async void ShowChat()
+		{
+			IsPresented = false;
+			while (_body.CurrentPage != _pageChat && _body.Navigation.NavigationStack.Contains(_pageChat))
+			{
+				await _body.PopAsync(false);
+			}
+		}
+
 		/// <summary>
         /// Custom the push async.
         /// </summary>
