@@ -1,22 +1,19 @@
 /*
  * Shows the shared ad element as a native AdMob banner. On first attachment it builds an AdView
- * with the configured banner unit id and hands it to the platform. It then loads one ad request,
- * adding the signed-in user's gender, birthday and location when they are known. The nested
- * listener passes load failures on to the ad manager.
+ * with the ad's unit id and hands it to the platform, then loads one ad request.
  */
-using Android.Content;
 using Android.Gms.Ads;
-using Android.Widget;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(Seldania.Ad), typeof(Seldania.AdmobAdRenderer))]
 namespace Seldania
 {
-    public class AdmobAdRenderer : ViewRenderer<AdmobAd, AdView>
+    public class AdmobAdRenderer : ViewRenderer<Ad, AdView>
     {
         private AdView _adView;
 
-        protected override void OnElementChanged(ElementChangedEventArgs<AdmobAd> e)
+        protected override void OnElementChanged(ElementChangedEventArgs<Ad> e)
         {
             base.OnElementChanged(e);
 
@@ -43,7 +40,7 @@ namespace Seldania
 
             this._adView = new AdView(Context);
             _adView.AdSize = AdSize.Banner;
-            _adView.AdUnitId = DependencyService.Get<IConfiguration>().AdMobBannerId;
+            _adView.AdUnitId = Element.AdUnitId;
 
             SetNativeControl(_adView);
         }
@@ -53,64 +50,7 @@ namespace Seldania
         {
             var adRequestBuilder = new AdRequest.Builder();
 
-            var user = DependencyService.Get<IState>().User;
-
-            if (user != null)
-            {
-                // AdMob codes male as 1 and female as 2, so any value other than Male, including
-                // an unset one, is sent as 2.
-                adRequestBuilder.SetGender(user.Gender == Gender.Male ? 1 : 2);
-
-                // java.util.Date counts years from 1900 and months from 0, so a birth date of
-                // 1990-05-17 becomes Date(90, 4, 17).
-                if (user.BirthDate != null)
-                    adRequestBuilder.SetBirthday(new Java.Util.Date(user.BirthDate.Year - 1900, user.BirthDate.Month - 1, user.BirthDate.Day));
-
-                // A coordinate of exactly 0.0 counts as missing, so a location is sent only when
-                // both values are present and nonzero.
-                if (user.LocationLatitude != null && user.LocationLatitude != 0.0 && user.LocationLongitude != null && user.LocationLongitude != 0.0)
-                {
-                    // The provider name stays null; only latitude and longitude are filled in.
-                    var location = new Android.Locations.Location(null);
-                    location.Latitude = user.LocationLatitude.Value;
-                    location.Longitude = user.LocationLongitude.Value;
-
-                    adRequestBuilder.SetLocation(location);
-                }
-            }
-
             _adView.LoadAd(adRequestBuilder.Build());
-        }
-
-
-        class MyAdListener : AdListener
-        {
-            /// <summary>
-            /// This is resolved once, in the constructor. OnAdFailedToLoad passes AdMob as the
-            /// source, no detail object, and the raw error code.
-            /// </summary>
-            private IAdManager _adManager;
-
-            public MyAdListener()
-            {
-                _adManager = DependencyService.Get<IAdManager>() as IAdManager;
-            }
-
-            public override void OnAdOpened()
-            {
-                base.OnAdOpened();
-            }
-
-            public override void OnAdClosed()
-            {
-                base.OnAdClosed();
-            }
-            public override void OnAdFailedToLoad(int errorCode)
-            {
-                base.OnAdFailedToLoad(errorCode);
-
-                _adManager.OnBannerError(AdSource.AdMob, null, errorCode);
-            }
         }
     }
 }
