@@ -127,9 +127,8 @@ namespace Seldania
             {
                 get
                 {
-                    // This is null when the shared state has no user, and then reports carry no
-                    // user id.
-                    return DependencyService.Get<IState>().User?.Id;
+                    // This is null when the state has no user, and then reports carry no user id.
+                    return App.ServiceLocator.State.User?.Id;
                 }
             }
         }

@@ -323,5 +323,12 @@ namespace Xamarin.Facebook.AppEvents
 				throw new InvalidOperationException("The SDK has not been initialized, make sure to call FacebookSdk.sdkInitialize() first.");
 			ActivatedApp = application;
 		}
+
+		public static AppEventsLogger NewLogger(Context context)
+		{
+			if (!FacebookSdk.IsInitialized)
+				throw new InvalidOperationException("The SDK has not been initialized, make sure to call FacebookSdk.sdkInitialize() first.");
+			return new AppEventsLogger();
+		}
 	}
 }

@@ -28,6 +28,7 @@ namespace Seldania
 			// Facebook SDK must be initialized before app activation is logged.
 			Xamarin.Facebook.FacebookSdk.SdkInitialize(ApplicationContext);
 			Xamarin.Facebook.AppEvents.AppEventsLogger.ActivateApp(this);
+			FacebookAnalytics.AppEventsLogger = Xamarin.Facebook.AppEvents.AppEventsLogger.NewLogger(this);
 		}
 
 		public override void OnTerminate()
