@@ -28,7 +28,7 @@ namespace Seldania.Tests
 		public RunningApp App { get; private set; }
 		public string Folder { get; } = Path.Combine(Path.GetTempPath(), "seldania-test-" + Guid.NewGuid().ToString("N"));
 
-		static readonly string[] Settings = { "SELDANIA_BASE_URL", "SELDANIA_SETTINGS_DIR", "HOME", "SELDANIA_POSITION", "SELDANIA_PICTURE", "SELDANIA_DENIED_PERMISSIONS" };
+		static readonly string[] Settings = { "SELDANIA_BASE_URL", "SELDANIA_SETTINGS_DIR", "HOME", "SELDANIA_POSITION", "SELDANIA_PICTURE", "SELDANIA_DENIED_PERMISSIONS", "SELDANIA_PLACE" };
 
 		/// <summary>
 		/// A server, and the app installed anew; with a peer, the app starts logged in as it.

@@ -54,23 +54,16 @@ namespace Seldania.Tests
 		public async Task TappingTheLocationNamesThePlaceAndSavesThePosition()
 		{
 			await using var test = await TestApp.StartAsync(loggedInAs: t => t.NewPeer("Marco", Gender.Male).RegisterAsync());
-			try
-			{
-				Environment.SetEnvironmentVariable("SELDANIA_PLACE", "Milano");
-				var page = OpenMyProfile(test);
+			Environment.SetEnvironmentVariable("SELDANIA_PLACE", "Milano");
+			var page = OpenMyProfile(test);
 
-				test.Tap(page, AppResources.YourLocation);
-				test.WithText(page, "Milano");
-				test.Tap(page, Back);
+			test.Tap(page, AppResources.YourLocation);
+			test.WithText(page, "Milano");
+			test.Tap(page, Back);
 
-				var user = test.Server.Store.Users.Single();
-				test.WaitFor(() => user.PositionName == "Milano", "the saved place");
-				Assert.Equal((45.46, 9.19), (user.PositionLatitude.Value, user.PositionLongitude.Value));
-			}
-			finally
-			{
-				Environment.SetEnvironmentVariable("SELDANIA_PLACE", null);
-			}
+			var user = test.Server.Store.Users.Single();
+			test.WaitFor(() => user.PositionName == "Milano", "the saved place");
+			Assert.Equal((45.46, 9.19), (user.PositionLatitude.Value, user.PositionLongitude.Value));
 		}
 
 		[Fact]
