@@ -29,7 +29,7 @@ namespace Seldania.Tests
 			test.Tap(page, AppResources.Distance);
 			test.Answer(AppResources.Distance, "100 km");
 			FillAccount(test, page, "giulia@mail.com", "secret123", "Giulia");
-			TapButton(test, page, AppResources.Register);
+			test.TapButton(page, AppResources.Register);
 
 			test.WaitForPage<ChatPage>();
 			var user = test.Server.Store.Users.Single();
@@ -48,11 +48,11 @@ namespace Seldania.Tests
 			test.OnMain(() => test.Named<DatePicker>(page, "date").Date = new DateTime(1990, 3, 4));
 
 			FillAccount(test, page, "giulia@mail.com", "secret123", " ");
-			TapButton(test, page, AppResources.Register);
+			test.TapButton(page, AppResources.Register);
 			test.Answer(AppResources.ErrorNameEmpty, AppResources.Ok);
 
 			FillAccount(test, page, "giulia@mail.com", "short", "Giulia");
-			TapButton(test, page, AppResources.Register);
+			test.TapButton(page, AppResources.Register);
 			test.Answer(string.Format(AppResources.ErrorPasswordTooShort, 8), AppResources.Ok);
 			test.WithText(page, string.Format(AppResources.ErrorPasswordTooShort, 8));
 
@@ -70,7 +70,7 @@ namespace Seldania.Tests
 			var page = test.WaitForPage<RegisterPage>();
 			test.OnMain(() => test.Named<DatePicker>(page, "date").Date = new DateTime(1990, 3, 4));
 			FillAccount(test, page, "Anna@mail.com", "secret123", "Giulia");
-			TapButton(test, page, AppResources.Register);
+			test.TapButton(page, AppResources.Register);
 
 			test.Answer(string.Format(AppResources.ErrorEmailAlreadyRegistered, "Anna@mail.com"), AppResources.Ok);
 			Assert.Single(test.Server.Store.Users);
@@ -87,10 +87,10 @@ namespace Seldania.Tests
 			test.OnMain(() => test.Named<DatePicker>(page, "date").Date = new DateTime(1990, 3, 4));
 			FillAccount(test, page, "giulia@mail.com", "secret123", "Giulia");
 
-			TapButton(test, page, AppResources.Register);
+			test.TapButton(page, AppResources.Register);
 			test.Answer(AppResources.ErrorLocationTitle, AppResources.Ok);
 			Assert.Empty(test.Server.Store.Users);
-			TapButton(test, page, AppResources.Register);
+			test.TapButton(page, AppResources.Register);
 
 			test.WaitForPage<ChatPage>();
 			var user = test.Server.Store.Users.Single();
@@ -106,7 +106,7 @@ namespace Seldania.Tests
 
 			test.Type(test.Named<Entry>(page, "txtEmail"), anna.Email);
 			test.Type(test.Named<Entry>(page, "txtPassword"), anna.Password);
-			TapButton(test, page, AppResources.Login);
+			test.TapButton(page, AppResources.Login);
 
 			test.WaitForPage<ChatPage>();
 			var token = Plugin.Settings.CrossSettings.Current.GetValueOrDefault<string>("SecureStore.Token", null);
@@ -122,7 +122,7 @@ namespace Seldania.Tests
 
 			test.Type(test.Named<Entry>(page, "txtEmail"), anna.Email);
 			test.Type(test.Named<Entry>(page, "txtPassword"), "wrong-password");
-			TapButton(test, page, AppResources.Login);
+			test.TapButton(page, AppResources.Login);
 			test.Answer(AppResources.LoginErrorCredentials, AppResources.Ok);
 
 			Assert.Null(Plugin.Settings.CrossSettings.Current.GetValueOrDefault<string>("SecureStore.Token", null));
@@ -130,7 +130,7 @@ namespace Seldania.Tests
 
 			Environment.SetEnvironmentVariable("SELDANIA_BASE_URL", "http://127.0.0.1:1");
 			test.Type(test.Named<Entry>(page, "txtPassword"), anna.Password);
-			TapButton(test, page, AppResources.Login);
+			test.TapButton(page, AppResources.Login);
 			test.Answer(AppResources.LoginErrorGeneric, AppResources.Ok);
 			Assert.IsType<LoginPage>(test.OnMain(() => Screen.Pages.Last()));
 		}
@@ -150,10 +150,6 @@ namespace Seldania.Tests
 			test.Answer(AppResources.ResetPasswordSuccessMessage, AppResources.Ok);
 		}
 
-		static void TapButton(TestApp test, Page page, string text)
-		{
-			test.Tap(test.OnMain(() => TestApp.Descendants(page).OfType<Button>().Single(b => b.Text == text)));
-		}
 
 		static LoginPage OpenLogin(TestApp test)
 		{

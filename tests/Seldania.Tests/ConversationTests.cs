@@ -16,7 +16,7 @@ namespace Seldania.Tests
 		{
 			await using var test = await TestApp.StartAsync(loggedInAs: t => t.NewPeer("Marco", Gender.Male).RegisterAsync());
 			var anna = await test.NewPeer("Anna", Gender.Female).RegisterAsync();
-			var page = await OpenChatAsync(test, anna);
+			var page = await test.OpenChatAsync(anna);
 			var entry = test.Named<ChatEntry>(page, "txtEntryAndroid");
 
 			test.Type(entry, "Hello Anna ");
@@ -32,8 +32,8 @@ namespace Seldania.Tests
 
 			await anna.SendAsync(test.Server.Store.Chats.Single().Id, "Ciao Marco");
 			Push(test);
-			test.WaitFor(() => Shown(test, page).Contains("Ciao Marco"), "the reply in the list");
-			Assert.Equal(new[] { "You are now chatting with Anna.", "Hello Anna 😍", "Ciao Marco" }, Shown(test, page));
+			test.WaitFor(() => test.ShownMessages(page).Contains("Ciao Marco"), "the reply in the list");
+			Assert.Equal(new[] { "You are now chatting with Anna.", "Hello Anna 😍", "Ciao Marco" }, test.ShownMessages(page));
 		}
 
 		[Fact]
@@ -42,22 +42,22 @@ namespace Seldania.Tests
 			Peer me = null;
 			await using var test = await TestApp.StartAsync(loggedInAs: async t => me = await t.NewPeer("Marco", Gender.Male).RegisterAsync());
 			var anna = await test.NewPeer("Anna", Gender.Female).RegisterAsync();
-			var page = await OpenChatAsync(test, anna);
+			var page = await test.OpenChatAsync(anna);
 			var chatId = test.Server.Store.Chats.Single().Id;
 			for (int i = 1; i <= 10; i++)
 				await me.SendAsync(chatId, "m" + i);
 			await anna.SendAsync(chatId, "Ciao");
 			Push(test);
-			test.WaitFor(() => Shown(test, page).Contains("Ciao"), "the messages");
+			test.WaitFor(() => test.ShownMessages(page).Contains("Ciao"), "the messages");
 
 			// The last ten of the twelve are listed again; pulling the list down brings the rest.
 			test.Restart();
 			page = test.WaitForPage<ChatPage>();
-			test.WaitFor(() => Shown(test, page).Contains("Ciao"), "the stored messages after the restart");
-			Assert.Equal(new[] { "m2", "m3", "m4", "m5", "m6", "m7", "m8", "m9", "m10", "Ciao" }, Shown(test, page));
-			test.OnMain(() => ((IListViewController)MessageList(test, page)).SendRefreshing());
-			test.WaitFor(() => Shown(test, page).Length == 12, "the older messages");
-			Assert.Equal(new[] { "You are now chatting with Anna.", "m1" }, Shown(test, page).Take(2));
+			test.WaitFor(() => test.ShownMessages(page).Contains("Ciao"), "the stored messages after the restart");
+			Assert.Equal(new[] { "m2", "m3", "m4", "m5", "m6", "m7", "m8", "m9", "m10", "Ciao" }, test.ShownMessages(page));
+			test.OnMain(() => ((IListViewController)test.Named<ListView>(test.Named<ChatView>(page, "panelChat"), "lstMessages")).SendRefreshing());
+			test.WaitFor(() => test.ShownMessages(page).Length == 12, "the older messages");
+			Assert.Equal(new[] { "You are now chatting with Anna.", "m1" }, test.ShownMessages(page).Take(2));
 		}
 
 		[Fact]
@@ -66,12 +66,12 @@ namespace Seldania.Tests
 			Peer me = null;
 			await using var test = await TestApp.StartAsync(loggedInAs: async t => me = await t.NewPeer("Marco", Gender.Male).RegisterAsync());
 			var anna = await test.NewPeer("Anna", Gender.Female).RegisterAsync();
-			var page = await OpenChatAsync(test, anna);
+			var page = await test.OpenChatAsync(anna);
 			var chatId = test.Server.Store.Chats.Single().Id;
 			for (int i = 1; i <= 9; i++)
 				await me.SendAsync(chatId, "m" + i);
 			Push(test);
-			test.WaitFor(() => Shown(test, page).Contains("m9"), "nine messages in a row");
+			test.WaitFor(() => test.ShownMessages(page).Contains("m9"), "nine messages in a row");
 			var entry = test.Named<ChatEntry>(page, "txtEntryAndroid");
 
 			// The tenth asks first; declined, it stays in the entry.
@@ -83,7 +83,7 @@ namespace Seldania.Tests
 
 			test.Tap(test.Named<View>(page, "sendIcon"));
 			test.Answer("This is the last one", "Yes");
-			test.WaitFor(() => Shown(test, page).Contains("tenth"), "the tenth message");
+			test.WaitFor(() => test.ShownMessages(page).Contains("tenth"), "the tenth message");
 
 			// The eleventh is refused before reaching the server.
 			test.Type(entry, "eleventh");
@@ -98,20 +98,12 @@ namespace Seldania.Tests
 		{
 			await using var test = await TestApp.StartAsync(o => o.ChatMinutes = 30, t => t.NewPeer("Marco", Gender.Male).RegisterAsync());
 			var anna = await test.NewPeer("Anna", Gender.Female).RegisterAsync();
-			var page = await OpenChatAsync(test, anna);
+			var page = await test.OpenChatAsync(anna);
 			var countdown = test.Named<StackLayout>(page, "_countdown");
 
 			var shown = test.WaitFor(() => countdown.IsVisible ? ((Label)countdown.Children[0]).Text : null, "the countdown");
 			Assert.Matches("^00:(29|30):[0-5][0-9]$", shown);
 			test.WaitFor(() => countdown.AnimationIsRunning("loop"), "the pulse");
-		}
-
-		static async Task<ChatPage> OpenChatAsync(TestApp test, Peer peer)
-		{
-			var page = test.WaitForPage<ChatPage>();
-			await peer.RequestChatAsync();
-			test.WaitFor(() => test.Named<ChatView>(page, "panelChat").IsVisible, "the chat panel");
-			return page;
 		}
 
 		/// <summary>
@@ -122,22 +114,5 @@ namespace Seldania.Tests
 			test.OnMain(() => ((Com.OneSignal.OneSignalImplementation)Com.OneSignal.OneSignal.Current).Deliver(new Dictionary<string, object>(), false));
 		}
 
-		static ListView MessageList(TestApp test, ChatPage page)
-		{
-			return test.Named<ListView>(test.Named<ChatView>(page, "panelChat"), "lstMessages");
-		}
-
-		/// <summary>
-		/// The text of each cell of the message list, as the list makes them from its items.
-		/// </summary>
-		static string[] Shown(TestApp test, ChatPage page)
-		{
-			return test.OnMain(() =>
-			{
-				return ((ITemplatedItemsView<Cell>)MessageList(test, page)).TemplatedItems
-					.Select(cell => string.Join(" ", TestApp.Descendants(cell).OfType<Label>().Select(l => l.FormattedText?.ToString() ?? l.Text)))
-					.ToArray();
-			});
-		}
 	}
 }

@@ -203,6 +203,33 @@ namespace Seldania.Tests
 			Tap(WithText(root, text));
 		}
 
+		public void TapButton(Page page, string text)
+		{
+			Tap(WaitFor(() => Descendants(page).OfType<Button>().FirstOrDefault(b => b.IsVisible && b.Text == text), text));
+		}
+
+		/// <summary>
+		/// The logged-in user waits on the chat page until the peer asks for a chat too.
+		/// </summary>
+		public async Task<ChatPage> OpenChatAsync(Peer peer)
+		{
+			var page = WaitForPage<ChatPage>();
+			await peer.RequestChatAsync();
+			WaitFor(() => Named<ChatView>(page, "panelChat").IsVisible, "the chat panel");
+			return page;
+		}
+
+		/// <summary>
+		/// The text of each cell of the message list, as the list makes them from its items.
+		/// </summary>
+		public string[] ShownMessages(ChatPage page)
+		{
+			var list = Named<ListView>(Named<ChatView>(page, "panelChat"), "lstMessages");
+			return OnMain(() => ((ITemplatedItemsView<Cell>)list).TemplatedItems
+				.Select(cell => string.Join(" ", Descendants(cell).OfType<Label>().Select(l => l.FormattedText?.ToString() ?? l.Text)))
+				.ToArray());
+		}
+
 		/// <summary>
 		/// Types into the native field of the Entry, as the keyboard does.
 		/// </summary>

@@ -19,7 +19,7 @@ namespace Seldania.Tests
 			Peer me = null;
 			await using var test = await TestApp.StartAsync(loggedInAs: async t => me = await t.NewPeer("Marco", Gender.Male).RegisterAsync());
 			var anna = await test.NewPeer("Anna", Gender.Female).RegisterAsync();
-			var page = await OpenChatAsync(test, anna);
+			var page = await test.OpenChatAsync(anna);
 			var chatId = test.Server.Store.Chats.Single().Id;
 
 			await anna.CallAsync("GET", "/api/v1/chat/" + chatId + "/reveal/");
@@ -27,7 +27,7 @@ namespace Seldania.Tests
 			test.Answer("Do you like Anna?", "Yes");
 			test.WaitFor(() => HeaderPhoto(test, page), "Anna's photo in the header");
 			Assert.False(test.OnMain(() => test.Named<Label>(page, "btnLike").IsVisible));
-			Assert.Contains("You like each other: photos revealed!", Shown(test, page));
+			Assert.Contains("You like each other: photos revealed!", test.ShownMessages(page));
 			Assert.NotNull((string)(await anna.CallAsync("GET", "/api/v1/user/" + me.Id + "/"))["Photo"]);
 
 			var profile = OpenProfile(test, page);
@@ -41,12 +41,12 @@ namespace Seldania.Tests
 			await using var test = await TestApp.StartAsync(loggedInAs: async t => me = await t.NewPeer("Marco", Gender.Male).RegisterAsync());
 			var anna = await test.NewPeer("Anna", Gender.Female).RegisterAsync();
 			await anna.CallAsync("PUT", "/api/v1/user/me/", new { Name = "Anna", Description = "Loves the sea" });
-			var page = await OpenChatAsync(test, anna);
+			var page = await test.OpenChatAsync(anna);
 
 			test.Tap(test.Named<Label>(page, "btnLike"));
 			test.Answer("Do you like Anna?", "Yes");
 			test.WaitFor(() => test.Server.Store.Chats.Single().RevealedA || test.Server.Store.Chats.Single().RevealedB, "the like on the server");
-			test.WaitFor(() => Shown(test, page).Contains("You like Anna."), "the like notice");
+			test.WaitFor(() => test.ShownMessages(page).Contains("You like Anna."), "the like notice");
 			Assert.Null(test.OnMain(() => HeaderPhoto(test, page)));
 			Assert.Null((string)(await anna.CallAsync("GET", "/api/v1/user/" + me.Id + "/"))["Photo"]);
 
@@ -62,7 +62,7 @@ namespace Seldania.Tests
 			Peer me = null;
 			await using var test = await TestApp.StartAsync(loggedInAs: async t => me = await t.NewPeer("Marco", Gender.Male).RegisterAsync());
 			var anna = await test.NewPeer("Anna", Gender.Female).RegisterAsync();
-			var page = await OpenChatAsync(test, anna);
+			var page = await test.OpenChatAsync(anna);
 
 			test.Tap(page, "End chat");
 			test.Answer("End the chat with Anna?", "Yes");
@@ -81,7 +81,7 @@ namespace Seldania.Tests
 			Peer me = null;
 			await using var test = await TestApp.StartAsync(loggedInAs: async t => me = await t.NewPeer("Marco", Gender.Male).RegisterAsync());
 			var anna = await test.NewPeer("Anna", Gender.Female).RegisterAsync();
-			var profile = OpenProfile(test, await OpenChatAsync(test, anna));
+			var profile = OpenProfile(test, await test.OpenChatAsync(anna));
 
 			test.Tap(profile, "Report user");
 			test.Answer("Do you want to report Anna?", "Yes");
@@ -97,7 +97,7 @@ namespace Seldania.Tests
 			Peer me = null;
 			await using var test = await TestApp.StartAsync(loggedInAs: async t => me = await t.NewPeer("Marco", Gender.Male).RegisterAsync());
 			var anna = await test.NewPeer("Anna", Gender.Female).RegisterAsync();
-			var page = await OpenChatAsync(test, anna);
+			var page = await test.OpenChatAsync(anna);
 			var profile = OpenProfile(test, page);
 
 			test.Tap(profile, "Block user");
@@ -109,14 +109,6 @@ namespace Seldania.Tests
 			await anna.RequestChatAsync();
 			Assert.Single(test.Server.Store.Chats);
 			Assert.All(test.Server.Store.Users, u => Assert.Equal(S.UserStatus.MatchRequested, u.Status));
-		}
-
-		static async Task<ChatPage> OpenChatAsync(TestApp test, Peer peer)
-		{
-			var page = test.WaitForPage<ChatPage>();
-			await peer.RequestChatAsync();
-			test.WaitFor(() => test.Named<ChatView>(page, "panelChat").IsVisible, "the chat panel");
-			return page;
 		}
 
 		/// <summary>
@@ -136,12 +128,5 @@ namespace Seldania.Tests
 			return image.IsVisible ? image.Source : null;
 		}
 
-		static string[] Shown(TestApp test, ChatPage page)
-		{
-			var list = test.Named<ListView>(test.Named<ChatView>(page, "panelChat"), "lstMessages");
-			return test.OnMain(() => ((ITemplatedItemsView<Cell>)list).TemplatedItems
-				.Select(cell => string.Join(" ", TestApp.Descendants(cell).OfType<Label>().Select(l => l.FormattedText?.ToString() ?? l.Text)))
-				.ToArray());
-		}
 	}
 }

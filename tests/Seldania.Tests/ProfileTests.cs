@@ -74,7 +74,7 @@ namespace Seldania.Tests
 			var page = OpenChangePassword(test);
 
 			FillPasswords(test, page, "password1", "newsecret1", "newsecret1");
-			TapButton(test, page, AppResources.ChangePassword);
+			test.TapButton(page, AppResources.ChangePassword);
 
 			test.WaitForPage<MyProfile>();
 			var user = test.Server.Store.Users.Single();
@@ -91,12 +91,12 @@ namespace Seldania.Tests
 			var page = OpenChangePassword(test);
 
 			FillPasswords(test, page, "password1", "newsecret1", "newsecret2");
-			TapButton(test, page, AppResources.ChangePassword);
+			test.TapButton(page, AppResources.ChangePassword);
 			test.Answer(AppResources.ErrorPasswordNotMatching, AppResources.Ok);
 			test.WithText(page, AppResources.ErrorPasswordNotMatching);
 
 			FillPasswords(test, page, "wrong-password", "newsecret1", "newsecret1");
-			TapButton(test, page, AppResources.ChangePassword);
+			test.TapButton(page, AppResources.ChangePassword);
 			test.Answer(AppResources.ErrorChangePasswordMessage, AppResources.Ok);
 
 			Assert.Equal("password1", test.Server.Store.Users.Single().Password);
@@ -121,7 +121,7 @@ namespace Seldania.Tests
 		static ChangePasswordPage OpenChangePassword(TestApp test)
 		{
 			var profile = OpenMyProfile(test);
-			TapButton(test, profile, AppResources.ChangePassword);
+			test.TapButton(profile, AppResources.ChangePassword);
 			return test.WaitForPage<ChangePasswordPage>();
 		}
 
@@ -132,9 +132,5 @@ namespace Seldania.Tests
 				test.Type(entries[i], passwords[i]);
 		}
 
-		static void TapButton(TestApp test, Page page, string text)
-		{
-			test.Tap(test.WaitFor(() => TestApp.Descendants(page).OfType<Button>().FirstOrDefault(b => b.IsVisible && b.Text == text), text));
-		}
 	}
 }
