@@ -54,7 +54,6 @@ namespace Android.Content.PM
 	public enum ScreenOrientation
 	{
 		Unspecified = -1,
-		Landscape = 0,
 		Portrait = 1
 	}
 
@@ -67,29 +66,23 @@ namespace Android.Content.PM
 
 	public enum LaunchMode
 	{
-		Multiple = 0,
-		SingleTop = 1,
-		SingleTask = 2,
-		SingleInstance = 3
+		SingleTask = 2
 	}
 
 	public enum Permission
 	{
-		Denied = -1,
 		Granted = 0
 	}
 
 	[Flags]
 	public enum PackageInfoFlags
 	{
-		Activities = 1
 	}
 
 	public class PackageInfo : Java.Lang.Object
 	{
 		public string PackageName { get; internal set; }
 		public int VersionCode { get; internal set; }
-		public string VersionName { get; internal set; }
 	}
 
 	// Answers from the installed app's manifest: AndroidManifest.xml beside the app's assembly.
@@ -114,8 +107,7 @@ namespace Android.Content.PM
 			return new PackageInfo
 			{
 				PackageName = packageName,
-				VersionCode = int.Parse(manifest.Attribute(AndroidNs + "versionCode")?.Value ?? "0"),
-				VersionName = manifest.Attribute(AndroidNs + "versionName")?.Value
+				VersionCode = int.Parse(manifest.Attribute(AndroidNs + "versionCode")?.Value ?? "0")
 			};
 		}
 	}
@@ -174,8 +166,6 @@ namespace Android.App
 
 	public enum Result
 	{
-		Canceled = 0,
-		FirstUser = 1,
 		Ok = -1
 	}
 
@@ -260,9 +250,6 @@ namespace Android.App
 		{
 		}
 
-		protected internal virtual void OnRestart()
-		{
-		}
 
 		protected internal virtual void OnResume()
 		{
@@ -348,17 +335,6 @@ namespace Android.App
 				return;
 			Pause(activity);
 			Stop(activity);
-		}
-
-		// The app comes back to the foreground: its activity restarts.
-		public static void MoveToForeground()
-		{
-			var activity = Current;
-			if (activity == null)
-				return;
-			activity.OnRestart();
-			Start(activity);
-			Resume(activity);
 		}
 
 		internal static void Kill()

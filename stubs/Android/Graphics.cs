@@ -102,8 +102,7 @@ namespace Android.Graphics
 		public enum TileMode
 		{
 			Clamp = 0,
-			Repeat = 1,
-			Mirror = 2
+			Repeat = 1
 		}
 	}
 
@@ -117,9 +116,7 @@ namespace Android.Graphics
 	public enum TypefaceStyle
 	{
 		Normal = 0,
-		Bold = 1,
-		Italic = 2,
-		BoldItalic = 3
+		Bold = 1
 	}
 
 	public class Typeface : Java.Lang.Object
@@ -211,7 +208,6 @@ namespace Android.Graphics.Drawables
 {
 	public abstract class Drawable : Java.Lang.Object
 	{
-		public ICallback Callback { get; private set; }
 
 		public interface ICallback
 		{
@@ -236,7 +232,6 @@ namespace Android.Graphics.Drawables
 
 		public void SetCallback(ICallback callback)
 		{
-			Callback = callback;
 		}
 
 		public bool SetState(int[] stateSet)
@@ -256,6 +251,7 @@ namespace Android.Graphics.Drawables
 	}
 }
 
+
 namespace Android.Graphics.Drawables.Shapes
 {
 	public abstract class Shape : Java.Lang.Object
@@ -274,6 +270,7 @@ namespace Android.Text
 {
 	using Android.Graphics;
 
+
 	public class TextPaint : Paint
 	{
 	}
@@ -282,9 +279,7 @@ namespace Android.Text
 	{
 		public enum Alignment
 		{
-			AlignNormal = 0,
-			AlignOpposite = 1,
-			AlignCenter = 2
+			AlignNormal = 0
 		}
 
 		public void Draw(Canvas canvas)
@@ -309,10 +304,8 @@ namespace Android.Text.Style
 	{
 		public TypefaceSpan(string family)
 		{
-			Family = family;
 		}
 
-		public string Family { get; }
 
 		public virtual void UpdateDrawState(TextPaint ds)
 		{

@@ -187,8 +187,6 @@ namespace Android.OS
 
 	public enum BuildVersionCodes
 	{
-		Lollipop = 21,
-		M = 23,
 		P = 28
 	}
 
@@ -197,8 +195,6 @@ namespace Android.OS
 	{
 		public static string Display { get; } = "PQ3A.190801.002";
 		public static string Hardware { get; } = "standin";
-		public static string Manufacturer { get; } = "Standin";
-		public static string Model { get; } = "Standin Phone";
 
 		public static class VERSION
 		{
@@ -226,9 +222,7 @@ namespace Android.Runtime
 {
 	public enum JniHandleOwnership
 	{
-		DoNotTransfer = 0,
-		TransferLocalRef = 1,
-		TransferGlobalRef = 2
+		DoNotTransfer = 0
 	}
 
 	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.Method | AttributeTargets.Constructor | AttributeTargets.Property | AttributeTargets.Field)]
@@ -236,10 +230,8 @@ namespace Android.Runtime
 	{
 		public RegisterAttribute(string name)
 		{
-			Name = name;
 		}
 
-		public string Name { get; }
 	}
 
 	[AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
@@ -248,6 +240,7 @@ namespace Android.Runtime
 	}
 
 	// Names the app's generated Resource class (Resource.designer.cs).
+
 	[AttributeUsage(AttributeTargets.Assembly)]
 	public sealed class ResourceDesignerAttribute : Attribute
 	{

@@ -29,7 +29,6 @@ namespace Xamarin.Forms.Platform.Android
 		// Each line the device shows or logs.
 		public static event Action<string> Printed;
 
-		public static event Action<Dialog> DialogOpened;
 
 		// The shown pages, outermost first (a container, then the pages it shows).
 		public static IReadOnlyList<Page> Pages { get; internal set; } = new Page[0];
@@ -54,7 +53,6 @@ namespace Xamarin.Forms.Platform.Android
 			lock (s_lock)
 				s_dialogs.Add(dialog);
 			Print(dialog.ToString());
-			DialogOpened?.Invoke(dialog);
 		}
 
 		internal static bool Close(Dialog dialog)
@@ -414,7 +412,6 @@ namespace Xamarin.Forms.Platform.Android
 		FormsApplication _application;
 		Platform _platform;
 		bool _created;
-		bool _restarted;
 
 		public static int TabLayoutResource { get; set; }
 		public static int ToolbarResource { get; set; }
@@ -446,21 +443,11 @@ namespace Xamarin.Forms.Platform.Android
 				_platform.SetPage(_application.MainPage);
 		}
 
-		// As on Android: the app starts when its activity first starts, sleeps when it stops and
-		// resumes when it starts again.
+		// As on Android: the app starts when its activity first starts and sleeps when it stops.
 		protected internal override void OnStart()
 		{
 			base.OnStart();
-			if (_restarted)
-				_application?.SendResume();
-			else
-				_application?.SendStart();
-		}
-
-		protected internal override void OnRestart()
-		{
-			base.OnRestart();
-			_restarted = true;
+			_application?.SendStart();
 		}
 
 		protected internal override void OnStop()
@@ -589,36 +576,6 @@ namespace Xamarin.Forms.Platform.Android
 		{
 			if (Element != null && (Element.Text ?? "") != Control.Text)
 				((IElementController)Element).SetValueFromRenderer(Entry.TextProperty, Control.Text);
-		}
-	}
-
-	public class LabelRenderer : ViewRenderer<Label, TextView>
-	{
-		protected override void OnElementChanged(ElementChangedEventArgs<Label> e)
-		{
-			base.OnElementChanged(e);
-			if (e.NewElement == null)
-				return;
-			if (Control == null)
-				SetNativeControl(new TextView(Context));
-			Control.Text = e.NewElement.Text;
-		}
-
-		protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
-		{
-			base.OnElementPropertyChanged(sender, e);
-			if (e.PropertyName == Label.TextProperty.PropertyName)
-				Control.Text = Element.Text;
-		}
-	}
-
-	public class ListViewRenderer : ViewRenderer<ListView, global::Android.Widget.ListView>
-	{
-		protected override void OnElementChanged(ElementChangedEventArgs<ListView> e)
-		{
-			base.OnElementChanged(e);
-			if (e.NewElement != null && Control == null)
-				SetNativeControl(new global::Android.Widget.ListView(Context));
 		}
 	}
 

@@ -15,11 +15,8 @@ namespace Android.Gms.Ads
 {
 	public static class MobileAds
 	{
-		public static string ApplicationCode { get; private set; }
-
 		public static void Initialize(Context context, string applicationCode)
 		{
-			ApplicationCode = applicationCode;
 		}
 	}
 
@@ -87,9 +84,7 @@ namespace Com.OneSignal.Abstractions
 {
 	public enum OSInFocusDisplayOption
 	{
-		None = 0,
-		InAppAlert = 1,
-		Notification = 2
+		None = 0
 	}
 
 	public delegate void NotificationReceived(OSNotification notification);
@@ -157,10 +152,8 @@ namespace Com.OneSignal
 		NotificationOpened _opened;
 		bool _started;
 
-		public string AppId { get; private set; }
 		public string PlayerId { get; } = Guid.NewGuid().ToString();
 		public string PushToken { get; } = Guid.NewGuid().ToString("N");
-		public bool IsRegisteredForPush { get; private set; }
 
 		public IReadOnlyDictionary<string, string> Tags
 		{
@@ -169,7 +162,6 @@ namespace Com.OneSignal
 
 		public IOneSignal StartInit(string appId)
 		{
-			AppId = appId;
 			return this;
 		}
 
@@ -219,7 +211,6 @@ namespace Com.OneSignal
 
 		public void RegisterForPushNotifications()
 		{
-			IsRegisteredForPush = true;
 		}
 
 		public void SendTag(string key, string value)
@@ -280,16 +271,15 @@ namespace HockeyApp.Android
 
 	public static class CrashManager
 	{
-		public static string AppIdentifier { get; private set; }
 		public static CrashManagerListener Listener { get; private set; }
 
 		public static void Register(Context context, string appIdentifier, CrashManagerListener listener)
 		{
-			AppIdentifier = appIdentifier;
 			Listener = listener;
 		}
 	}
 }
+
 
 namespace HockeyApp.Android.Metrics
 {
@@ -300,6 +290,7 @@ namespace HockeyApp.Android.Metrics
 
 namespace Xamarin.Facebook
 {
+
 	public static class FacebookSdk
 	{
 		public static bool IsInitialized { get; private set; }
@@ -315,14 +306,12 @@ namespace Xamarin.Facebook.AppEvents
 {
 	public class AppEventsLogger : Java.Lang.Object
 	{
-		public static Application ActivatedApp { get; private set; }
-
 		public static void ActivateApp(Application application)
 		{
 			if (!FacebookSdk.IsInitialized)
 				throw new InvalidOperationException("The SDK has not been initialized, make sure to call FacebookSdk.sdkInitialize() first.");
-			ActivatedApp = application;
 		}
+
 
 		public static AppEventsLogger NewLogger(Context context)
 		{

@@ -19,8 +19,7 @@ namespace Android.Views
 
 	public enum StatusBarVisibility
 	{
-		Visible = 0,
-		Hidden = 4
+		Visible = 0
 	}
 
 	public enum LayerType
@@ -78,8 +77,7 @@ namespace Android.Views
 
 		public int Width { get; private set; }
 		public int Height { get; private set; }
-		public int MeasuredWidth { get; private set; }
-		public int MeasuredHeight { get; private set; }
+
 		public int PaddingLeft { get; private set; }
 		public int PaddingTop { get; private set; }
 		public int PaddingRight { get; private set; }
@@ -136,10 +134,6 @@ namespace Android.Views
 			PaddingBottom = bottom;
 		}
 
-		public void SetBackground(Drawable background)
-		{
-			Background = background;
-		}
 
 		public void SetBackgroundDrawable(Drawable background)
 		{
@@ -186,8 +180,6 @@ namespace Android.Views
 
 		protected void SetMeasuredDimension(int measuredWidth, int measuredHeight)
 		{
-			MeasuredWidth = measuredWidth;
-			MeasuredHeight = measuredHeight;
 		}
 
 		protected virtual void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
@@ -246,11 +238,9 @@ namespace Android.Views
 		}
 
 		public View DecorView { get; }
-		public Color StatusBarColor { get; private set; }
 
 		public void SetStatusBarColor(Color color)
 		{
-			StatusBarColor = color;
 		}
 	}
 }
@@ -271,7 +261,6 @@ namespace Android.Widget
 
 		public event EventHandler<TextChangedEventArgs> TextChanged;
 
-		public bool IsCursorVisible { get; private set; } = true;
 
 		public string Text
 		{
@@ -290,7 +279,6 @@ namespace Android.Widget
 
 		public void SetCursorVisible(bool visible)
 		{
-			IsCursorVisible = visible;
 		}
 	}
 
@@ -324,21 +312,7 @@ namespace Android.Widget
 		}
 	}
 
-	public class ListView : ViewGroup
-	{
-		public ListView(Context context)
-			: base(context)
-		{
-		}
 
-		public int Selector { get; private set; }
-		public Color CacheColorHint { get; set; }
-
-		public void SetSelector(int resId)
-		{
-			Selector = resId;
-		}
-	}
 }
 
 namespace Android.Text
@@ -376,11 +350,6 @@ namespace Android.Util
 		public static int Info(string tag, string msg)
 		{
 			return Print("I", tag, msg);
-		}
-
-		public static int Warn(string tag, string msg)
-		{
-			return Print("W", tag, msg);
 		}
 
 		public static int Error(string tag, string msg)

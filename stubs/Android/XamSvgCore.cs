@@ -20,9 +20,7 @@ namespace XamSvg.Shared.Cross
 {
 	public enum SvgFillMode
 	{
-		Fit = 0,
-		Fill = 1,
-		FitCrop = 2
+		Fit = 0
 	}
 
 	public interface ISvgColorMapper
@@ -78,10 +76,9 @@ namespace XamSvg
 		readonly int _width;
 		readonly int _height;
 
-		internal SvgPictureDrawable(XElement svg, ISvgColorMapper colorMapper, SvgFillMode fillMode)
+		internal SvgPictureDrawable(XElement svg, SvgFillMode fillMode)
 		{
 			Svg = svg;
-			ColorMapper = colorMapper;
 			FillMode = fillMode;
 			var viewBox = ((string)svg.Attribute("viewBox"))?.Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
 			_width = Length((string)svg.Attribute("width")) ?? (viewBox?.Length == 4 ? Length(viewBox[2]) : null) ?? -1;
@@ -89,7 +86,7 @@ namespace XamSvg
 		}
 
 		public XElement Svg { get; }
-		public ISvgColorMapper ColorMapper { get; }
+
 		public bool TraceEnabled { get; set; }
 		public SvgFillMode FillMode { get; set; }
 		public int SvgId { get; set; }
@@ -122,7 +119,8 @@ namespace XamSvg
 			var markup = Markup(svg);
 			if (markup == null || cancel.IsCancellationRequested)
 				return null;
-			return new SvgPictureDrawable(XElement.Parse(markup), colorMapper, fillMode);
+			return new SvgPictureDrawable(XElement.Parse(markup), fillMode);
+
 		}
 
 		// Raw resources are not packaged on this device.
