@@ -53,7 +53,6 @@ namespace Android.Content.PM
 {
 	public enum ScreenOrientation
 	{
-		Unspecified = -1,
 		Portrait = 1
 	}
 
@@ -71,7 +70,6 @@ namespace Android.Content.PM
 
 	public enum Permission
 	{
-		Granted = 0
 	}
 
 	[Flags]
@@ -81,7 +79,6 @@ namespace Android.Content.PM
 
 	public class PackageInfo : Java.Lang.Object
 	{
-		public string PackageName { get; internal set; }
 		public int VersionCode { get; internal set; }
 	}
 
@@ -106,7 +103,6 @@ namespace Android.Content.PM
 				throw new InvalidOperationException("NameNotFoundException: " + packageName);
 			return new PackageInfo
 			{
-				PackageName = packageName,
 				VersionCode = int.Parse(manifest.Attribute(AndroidNs + "versionCode")?.Value ?? "0")
 			};
 		}
@@ -166,16 +162,11 @@ namespace Android.App
 
 	public enum Result
 	{
-		Ok = -1
 	}
 
 	public class Application : Context
 	{
 		readonly List<IActivityLifecycleCallbacks> _callbacks = new List<IActivityLifecycleCallbacks>();
-
-		public Application()
-		{
-		}
 
 		public Application(IntPtr javaReference, JniHandleOwnership transfer)
 		{

@@ -23,7 +23,6 @@ namespace Xamarin.Forms
 	public static class Forms
 	{
 		public static Context Context { get; private set; }
-		public static bool IsInitialized { get; private set; }
 
 		public static void Init(Context activity, Bundle bundle)
 		{
@@ -33,7 +32,7 @@ namespace Xamarin.Forms
 			DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
 			Registrar.Registered.Register(typeof(Entry), typeof(EntryRenderer));
 			Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
-			IsInitialized = true;
+
 		}
 
 		sealed class AndroidPlatformServices : IPlatformServices

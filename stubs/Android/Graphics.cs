@@ -101,8 +101,7 @@ namespace Android.Graphics
 	{
 		public enum TileMode
 		{
-			Clamp = 0,
-			Repeat = 1
+			Clamp = 0
 		}
 	}
 
@@ -130,12 +129,10 @@ namespace Android.Graphics
 		public Color Color { get; set; }
 		public float TextSize { get; set; }
 		public float StrokeWidth { get; set; }
-		public Shader Shader { get; private set; }
 		public Typeface Typeface { get; private set; }
 
 		public Shader SetShader(Shader shader)
 		{
-			Shader = shader;
 			return shader;
 		}
 
@@ -168,9 +165,7 @@ namespace Android.Graphics
 
 		public enum CompressFormat
 		{
-			Jpeg = 0,
-			Png = 1,
-			Webp = 2
+			Jpeg = 0
 		}
 
 		public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter)
@@ -181,8 +176,7 @@ namespace Android.Graphics
 
 		public bool Compress(CompressFormat format, int quality, Stream stream)
 		{
-			var encoded = format == CompressFormat.Jpeg ? SKEncodedImageFormat.Jpeg : format == CompressFormat.Png ? SKEncodedImageFormat.Png : SKEncodedImageFormat.Webp;
-			return Native.Encode(stream, encoded, quality);
+			return Native.Encode(stream, SKEncodedImageFormat.Jpeg, quality);
 		}
 
 		protected override void Dispose(bool disposing)
@@ -291,10 +285,8 @@ namespace Android.Text
 	{
 		public StaticLayout(string source, TextPaint paint, int width, Alignment align, float spacingmult, float spacingadd, bool includepad)
 		{
-			Text = source;
 		}
 
-		public string Text { get; }
 	}
 }
 

@@ -9,8 +9,7 @@ namespace Android.Locations
 {
 	public class Address : Java.Lang.Object
 	{
-		public double Latitude { get; set; }
-		public double Longitude { get; set; }
+
 		public string Locality { get; set; }
 	}
 
@@ -25,7 +24,8 @@ namespace Android.Locations
 			IList<Address> addresses = new List<Address>();
 			var place = Environment.GetEnvironmentVariable("SELDANIA_PLACE");
 			if (!string.IsNullOrWhiteSpace(place) && maxResults > 0)
-				addresses.Add(new Address { Latitude = latitude, Longitude = longitude, Locality = place.Trim() });
+				addresses.Add(new Address { Locality = place.Trim() });
+
 			return Task.FromResult(addresses);
 		}
 	}

@@ -131,13 +131,7 @@ namespace Com.OneSignal
 
 		public enum LOG_LEVEL
 		{
-			NONE = 0,
-			FATAL = 1,
-			ERROR = 2,
-			WARN = 3,
-			INFO = 4,
-			DEBUG = 5,
-			VERBOSE = 6
+
 		}
 	}
 

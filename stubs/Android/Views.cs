@@ -24,9 +24,8 @@ namespace Android.Views
 
 	public enum LayerType
 	{
-		None = 0,
-		Software = 1,
-		Hardware = 2
+		Software = 1
+
 	}
 
 	public enum MeasureSpecMode

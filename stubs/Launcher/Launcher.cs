@@ -63,15 +63,10 @@ namespace Seldania.Host
 			_started.Wait();
 		}
 
-		public Android.App.Application Application { get; private set; }
 
 		// The exception that ended the main loop, as an uncaught exception ends an Android app.
 		public Exception Crash { get; private set; }
 
-		public bool HasExited
-		{
-			get { return _exited.IsSet; }
-		}
 
 		void Run(Type applicationType, Type launcherActivity)
 		{
@@ -79,10 +74,11 @@ namespace Seldania.Host
 			{
 				Looper.PrepareMainLooper();
 				_looper = Looper.MainLooper;
-				Application = (Android.App.Application)Activator.CreateInstance(applicationType, IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
-				ActivityThread.Attach(Application);
-				Application.OnCreate();
-				Application.StartActivity(launcherActivity);
+				var application = (Android.App.Application)Activator.CreateInstance(applicationType, IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+				ActivityThread.Attach(application);
+				application.OnCreate();
+				application.StartActivity(launcherActivity);
+
 				_started.Set();
 				Looper.Loop();
 			}

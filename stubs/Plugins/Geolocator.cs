@@ -12,15 +12,14 @@ namespace Plugin.Geolocator.Abstractions
 {
 	public class Position
 	{
-		public DateTimeOffset Timestamp { get; set; }
+
 		public double Latitude { get; set; }
 		public double Longitude { get; set; }
 	}
 
 	public enum GeolocationError
 	{
-		PositionUnavailable,
-		Unauthorized
+		PositionUnavailable
 	}
 
 	public class GeolocationException : Exception
@@ -36,9 +35,7 @@ namespace Plugin.Geolocator.Abstractions
 
 	public interface IGeolocator
 	{
-		double DesiredAccuracy { get; set; }
-		bool IsGeolocationAvailable { get; }
-		bool IsGeolocationEnabled { get; }
+
 		Task<Position> GetPositionAsync(TimeSpan? timeout = null, CancellationToken? token = null, bool includeHeading = false);
 	}
 }
@@ -57,7 +54,6 @@ namespace Plugin.Geolocator
 
 	public class GeolocatorImplementation : IGeolocator
 	{
-		public double DesiredAccuracy { get; set; } = 100;
 
 		// The position named by SELDANIA_POSITION, or null when there is none.
 		static Position Read()
@@ -70,20 +66,10 @@ namespace Plugin.Geolocator
 				throw new FormatException("SELDANIA_POSITION must be \"lat,lon\": " + value);
 			return new Position
 			{
-				Timestamp = DateTimeOffset.Now,
+
 				Latitude = double.Parse(parts[0].Trim(), CultureInfo.InvariantCulture),
 				Longitude = double.Parse(parts[1].Trim(), CultureInfo.InvariantCulture),
 			};
-		}
-
-		public bool IsGeolocationAvailable
-		{
-			get { return Read() != null; }
-		}
-
-		public bool IsGeolocationEnabled
-		{
-			get { return Read() != null; }
 		}
 
 		public Task<Position> GetPositionAsync(TimeSpan? timeout = null, CancellationToken? token = null, bool includeHeading = false)

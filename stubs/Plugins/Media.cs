@@ -11,7 +11,6 @@ namespace Plugin.Media.Abstractions
 {
 	public enum CameraDevice
 	{
-		Rear,
 		Front
 	}
 
@@ -41,13 +40,6 @@ namespace Plugin.Media.Abstractions
 					throw new ObjectDisposedException(null);
 				return _path;
 			}
-		}
-
-		public Stream GetStream()
-		{
-			if (_streamGetter == null)
-				throw new ObjectDisposedException(null);
-			return _streamGetter();
 		}
 
 		public void Dispose()

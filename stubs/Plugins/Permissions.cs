@@ -11,20 +11,17 @@ namespace Plugin.Permissions.Abstractions
 {
 	public enum Permission
 	{
-		Unknown,
 		Camera,
 		Location,
-		Photos,
-		Storage
+		Photos
 	}
 
 	public enum PermissionStatus
 	{
 		Denied,
-		Disabled,
 		Granted,
-		Restricted,
 		Unknown
+
 	}
 
 	public interface IPermissions

@@ -16,8 +16,8 @@ namespace Plugin.Share.Abstractions
 
 	public class ShareOptions
 	{
-		public string ChooserTitle { get; set; }
 	}
+
 
 	public interface IShare
 	{
