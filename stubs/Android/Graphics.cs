@@ -12,16 +12,7 @@ namespace Android.Graphics
 	{
 		public Color(int r, int g, int b, int a)
 		{
-			R = (byte)r;
-			G = (byte)g;
-			B = (byte)b;
-			A = (byte)a;
 		}
-
-		public byte R { get; }
-		public byte G { get; }
-		public byte B { get; }
-		public byte A { get; }
 
 		public static Color Transparent
 		{
@@ -33,10 +24,6 @@ namespace Android.Graphics
 			get { return new Color(0xF5, 0xDE, 0xB3, 0xFF); }
 		}
 
-		public override string ToString()
-		{
-			return string.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", A, R, G, B);
-		}
 	}
 
 	public class Rect : Java.Lang.Object

@@ -24,12 +24,10 @@ namespace Android.OS
 
 		Looper()
 		{
-			Thread = Thread.CurrentThread;
 		}
 
 		public static Looper MainLooper { get; private set; }
 
-		public Thread Thread { get; }
 
 		public static Looper MyLooper()
 		{

@@ -2,7 +2,6 @@
 // their state (padding, focus, text and selection of an EditText), the window, and the device log
 // (printed through the screen printer).
 using System;
-using System.Collections.Generic;
 using Android.App;
 using Android.Content;
 using Android.Graphics;
@@ -268,7 +267,7 @@ namespace Android.Widget
 			{
 				_text = value ?? "";
 				OnTextSet();
-				TextChanged?.Invoke(this, new TextChangedEventArgs(_text));
+				TextChanged?.Invoke(this, new TextChangedEventArgs());
 			}
 		}
 
@@ -318,13 +317,8 @@ namespace Android.Text
 {
 	public class TextChangedEventArgs : EventArgs
 	{
-		public TextChangedEventArgs(IEnumerable<char> text)
-		{
-			Text = text;
-		}
-
-		public IEnumerable<char> Text { get; }
 	}
+
 }
 
 namespace Android.Util

@@ -4,7 +4,6 @@
 // resource ids of SvgImageView's styleable attributes. The drawable draws nothing: no screen is
 // rendered.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -25,7 +24,6 @@ namespace XamSvg.Shared.Cross
 
 	public interface ISvgColorMapper
 	{
-		string MapColor(string rgb);
 	}
 
 	public static class SvgColorMapperFactory
@@ -33,30 +31,17 @@ namespace XamSvg.Shared.Cross
 		// "RRGGBB=RRGGBB[;RRGGBB=RRGGBB]*"; anything else throws.
 		public static ISvgColorMapper FromString(string mapping)
 		{
-			var pairs = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 			foreach (var pair in mapping.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
 			{
 				var parts = pair.Split('=');
 				if (parts.Length != 2 || !parts.All(p => int.TryParse(p.Trim(), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out _)))
 					throw new FormatException("Invalid color mapping: " + pair);
-				pairs[parts[0].Trim()] = parts[1].Trim();
 			}
-			return new SvgColorMapper(pairs);
+			return new SvgColorMapper();
 		}
 
 		sealed class SvgColorMapper : ISvgColorMapper
 		{
-			readonly Dictionary<string, string> _pairs;
-
-			public SvgColorMapper(Dictionary<string, string> pairs)
-			{
-				_pairs = pairs;
-			}
-
-			public string MapColor(string rgb)
-			{
-				return _pairs.TryGetValue(rgb, out var mapped) ? mapped : rgb;
-			}
 		}
 	}
 }
@@ -78,14 +63,12 @@ namespace XamSvg
 
 		internal SvgPictureDrawable(XElement svg, SvgFillMode fillMode)
 		{
-			Svg = svg;
 			FillMode = fillMode;
 			var viewBox = ((string)svg.Attribute("viewBox"))?.Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
 			_width = Length((string)svg.Attribute("width")) ?? (viewBox?.Length == 4 ? Length(viewBox[2]) : null) ?? -1;
 			_height = Length((string)svg.Attribute("height")) ?? (viewBox?.Length == 4 ? Length(viewBox[3]) : null) ?? -1;
 		}
 
-		public XElement Svg { get; }
 
 		public bool TraceEnabled { get; set; }
 		public SvgFillMode FillMode { get; set; }
