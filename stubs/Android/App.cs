@@ -241,6 +241,9 @@ namespace Android.App
 		{
 		}
 
+		protected internal virtual void OnRestart()
+		{
+		}
 
 		protected internal virtual void OnResume()
 		{
@@ -326,6 +329,17 @@ namespace Android.App
 				return;
 			Pause(activity);
 			Stop(activity);
+		}
+
+		// The app comes back to the foreground: its activity restarts.
+		public static void MoveToForeground()
+		{
+			var activity = Current;
+			if (activity == null)
+				return;
+			activity.OnRestart();
+			Start(activity);
+			Resume(activity);
 		}
 
 		internal static void Kill()

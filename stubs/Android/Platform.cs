@@ -412,6 +412,7 @@ namespace Xamarin.Forms.Platform.Android
 		FormsApplication _application;
 		Platform _platform;
 		bool _created;
+		bool _restarted;
 
 		public static int TabLayoutResource { get; set; }
 		public static int ToolbarResource { get; set; }
@@ -443,11 +444,21 @@ namespace Xamarin.Forms.Platform.Android
 				_platform.SetPage(_application.MainPage);
 		}
 
-		// As on Android: the app starts when its activity first starts and sleeps when it stops.
+		// As on Android: the app starts when its activity first starts, sleeps when it stops and
+		// resumes when it starts again.
 		protected internal override void OnStart()
 		{
 			base.OnStart();
-			_application?.SendStart();
+			if (_restarted)
+				_application?.SendResume();
+			else
+				_application?.SendStart();
+		}
+
+		protected internal override void OnRestart()
+		{
+			base.OnRestart();
+			_restarted = true;
 		}
 
 		protected internal override void OnStop()
