@@ -33,6 +33,14 @@ namespace Java.Lang
 
 namespace Java.Util
 {
+	// A calendar date: the year counted from 1900, the month from 0.
+	public sealed class Date : Java.Lang.Object
+	{
+		public Date(int year, int month, int day)
+		{
+		}
+	}
+
 	// The device's language setting: the process's culture, en_US when it has none.
 	public sealed class Locale : Java.Lang.Object
 	{

@@ -1,5 +1,6 @@
-// Stand-in for Mono.Android's Android.Locations: the device's Geocoder. It names the place of a
-// position from the setting SELDANIA_PLACE when that is set, and else finds no address.
+// Stand-in for Mono.Android's Android.Locations: a position, and the device's Geocoder. It names
+// the place of a position from the setting SELDANIA_PLACE when that is set, and else finds no
+// address.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -7,9 +8,18 @@ using Android.Content;
 
 namespace Android.Locations
 {
+	public class Location : Java.Lang.Object
+	{
+		public Location(string provider)
+		{
+		}
+
+		public double Latitude { get; set; }
+		public double Longitude { get; set; }
+	}
+
 	public class Address : Java.Lang.Object
 	{
-
 		public string Locality { get; set; }
 	}
 

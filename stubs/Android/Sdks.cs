@@ -22,8 +22,24 @@ namespace Android.Gms.Ads
 
 	public class AdRequest : Java.Lang.Object
 	{
+		// The stand-in ad service serves no targeted ads, so the targeting is not kept.
 		public class Builder : Java.Lang.Object
 		{
+			public Builder SetGender(int gender)
+			{
+				return this;
+			}
+
+			public Builder SetBirthday(Java.Util.Date birthday)
+			{
+				return this;
+			}
+
+			public Builder SetLocation(Android.Locations.Location location)
+			{
+				return this;
+			}
+
 			public AdRequest Build()
 			{
 				return new AdRequest();
