@@ -1,6 +1,7 @@
 // The other user (issue 9): the app's user and a peer in one chat like each other, end the chat,
 // and the app's user views the peer's profile, reports and blocks them.
 extern alias server;
+using System;
 using System.Linq;
 using System.Threading.Tasks;
 using ImageCircle.Forms.Plugin.Abstractions;
@@ -52,6 +53,8 @@ namespace Seldania.Tests
 
 			var profile = OpenProfile(test, page);
 			test.WithText(profile, "Loves the sea");
+			var today = DateTime.Today;
+			test.WithText(profile, (today.Year - 1995 - (today < new DateTime(today.Year, 5, 5) ? 1 : 0)) + " years old");
 			test.Tap(profile, "You will see the photo when you both like each other.");
 			test.Answer("Photo hidden", "OK");
 		}
