@@ -94,6 +94,28 @@ namespace Seldania.Tests
 		}
 
 		[Fact]
+		public async Task ASendTheServerRefusesAsTooManyPutsTheTextBack()
+		{
+			// The app logs in with a limit of 20; the server then lowers it to 10.
+			await using var test = await TestApp.StartAsync(o => o.MaxConsecutiveMessages = 20);
+			var me = await test.NewPeer("Marco", Gender.Male).RegisterAsync();
+			MainScreenTests.LogIn(test, me);
+			var anna = await test.NewPeer("Anna", Gender.Female).RegisterAsync();
+			var page = await test.OpenChatAsync(anna);
+			var chatId = test.Server.Store.Chats.Single().Id;
+			test.Server.Options.MaxConsecutiveMessages = 10;
+			for (int i = 1; i <= 10; i++)
+				await me.SendAsync(chatId, "m" + i);
+
+			var entry = test.Named<ChatEntry>(page, "txtEntryAndroid");
+			test.Type(entry, "one more");
+			test.Complete(entry);
+			test.Answer("You have sent 20 messages in a row. Please wait for Anna to reply.", "OK");
+			Assert.Equal("one more", test.OnMain(() => entry.Text));
+			Assert.Equal(10, test.Server.Store.Messages.Length);
+		}
+
+		[Fact]
 		public async Task TheCountdownShowsTheTimeLeftAndPulsesInTheLastHour()
 		{
 			await using var test = await TestApp.StartAsync(o => o.ChatMinutes = 30, t => t.NewPeer("Marco", Gender.Male).RegisterAsync());
