@@ -27,8 +27,8 @@ namespace Seldania.Tests
 			test.Tap(test.Named<Label>(page, "btnLike"));
 			test.Answer("Do you like Anna?", "Yes");
 			test.WaitFor(() => HeaderPhoto(test, page), "Anna's photo in the header");
-			Assert.False(test.OnMain(() => test.Named<Label>(page, "btnLike").IsVisible));
-			Assert.Contains("You like each other: photos revealed!", test.ShownMessages(page));
+			test.WaitFor(() => !test.Named<Label>(page, "btnLike").IsVisible, "the like button gone");
+			test.WaitFor(() => test.ShownMessages(page).Contains("You like each other: photos revealed!"), "the reveal notice");
 			Assert.NotNull((string)(await anna.CallAsync("GET", "/api/v1/user/" + me.Id + "/"))["Photo"]);
 
 			var profile = OpenProfile(test, page);
