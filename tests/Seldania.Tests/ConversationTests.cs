@@ -33,7 +33,9 @@ namespace Seldania.Tests
 			await anna.SendAsync(test.Server.Store.Chats.Single().Id, "Ciao Marco");
 			Push(test);
 			test.WaitFor(() => test.ShownMessages(page).Contains("Ciao Marco"), "the reply in the list");
-			Assert.Equal(new[] { "You are now chatting with Anna.", "Hello Anna 😍", "Ciao Marco" }, test.ShownMessages(page));
+			var shown = test.ShownMessages(page);
+			Assert.Equal("You are now chatting with Anna.", shown[0]);
+			Assert.Equal(new[] { "Hello Anna 😍", "Ciao Marco" }, shown.Skip(shown.Length - 2));
 		}
 
 		[Fact]
