@@ -274,6 +274,9 @@ namespace Seldania
 				// _nextSync in the past means a sync is due; _executingSync keeps the 300 ms ticks
 				// from launching a second Sync while one is still awaiting the server.
 				if (!_executingSync && _nextSync < DateTime.Now) {
+					// No later tick starts a second sync while this one waits for a thread or has
+					// already cleared _executingSync; the lambda sets the real next time.
+					_nextSync = DateTime.MaxValue;
 					// StartNew with an async lambda returns a Task<Task> that is never awaited, so
 					// failures are only seen through the catch inside the lambda.
 					Task.Factory.StartNew (async () => {
