@@ -352,5 +352,29 @@ namespace Seldania
                 {
                         return await _serviceLocator.Http.GetAsync<JsonChat[]>("/api/v1/chat/");
                 }
+
+                public async Task<JsonDailyQuote> GetDailyQuote(int? id = null)
+                {
+                        var resource = id == null ? "/api/v1/quote/" : "/api/v1/quote/" + id + "/";
+                        return await _serviceLocator.Http.GetAsync<JsonDailyQuote>(resource);
+                }
+
+                /// <summary>
+                /// A page of the server, opened in a web view: the same base address as the calls.
+                /// </summary>
+                string GetPageUrl(string page, string userId, System.Globalization.CultureInfo culture)
+                {
+                        return String.Format("{0}/{1}/?user={2}&culture={3}", _serviceLocator.Http.BaseUrl, page, WebUtility.UrlEncode(userId ?? ""), culture == null ? "" : culture.Name);
+                }
+
+                public string GetArticleUrl(string userId, System.Globalization.CultureInfo culture, int? id = null)
+                {
+                        return GetPageUrl("articles", userId, culture) + (id == null ? "" : "&id=" + id);
+                }
+
+                public string GetSearchStatusUrl(string userId, System.Globalization.CultureInfo culture)
+                {
+                        return GetPageUrl("search-status", userId, culture);
+                }
         }
 }

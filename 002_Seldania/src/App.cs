@@ -61,6 +61,13 @@ namespace Seldania
 		/// </summary>
 		public static PushActionRequest PushActionRequest { get; set; }
 
+		/// <summary>
+		/// The main screen's navigation (the stack above the chat page) and its top page.
+		/// </summary>
+		public static INavigation Navigation => RootPage.Current?.MasterNavigation;
+		public static Page CurrentPage => Navigation?.NavigationStack.LastOrDefault();
+		public static bool IsRunning => Instance != null && Instance._isApplicationRunning;
+
 		private static Page _mainPage;
 
 		public static App Instance;
@@ -296,13 +303,25 @@ namespace Seldania
 				if (ServiceLocator.State.CurrentChat != null && ServiceLocator.State.CurrentChat.IsExpired) {
 					QueueSync ();
 				}
-				// An opened chat notification brings the chat page forward once the main screen
-				// shows; the other actions have no screen in this program and are dropped.
+				// An opened notification opens its screen once the main screen shows.
 				var pushActionRequest = PushActionRequest;
 				if (pushActionRequest != null && RootPage.Current != null && MainPage == RootPage.Current) {
 					PushActionRequest = null;
-					if (pushActionRequest.Action == PushAction.OpenChat)
-						RootPage.Current.ShowChat ();
+					var navigation = DependencyService.Get<INavigationService> ();
+					switch (pushActionRequest.Action) {
+					case PushAction.OpenChat:
+						navigation.NavigateToChat (pushActionRequest.Id as string);
+						break;
+					case PushAction.OpenQuote:
+						navigation.NavigateToDailyQuote (pushActionRequest.Id as int?);
+						break;
+					case PushAction.OpenArticle:
+						navigation.NavigateToArticles (pushActionRequest.Id as int?);
+						break;
+					case PushAction.GoToSubscribe:
+						navigation.NavigateToSubscribe ();
+						break;
+					}
 				}
 				if (!_executingUpdateConfiguration) {
 					if (ServiceLocator.Configuration.LastUpdateTime.Add (ServiceLocator.Configuration.FrequencyUpdateConfiguration) <= DateTime.Now) {
@@ -684,6 +703,33 @@ namespace Seldania
 						new Setter { Property = Label.VerticalTextAlignmentProperty, Value = TextAlignment.Center },
 						new Setter { Property = Label.FontSizeProperty, Value = 22 },
 						new Setter { Property = Label.FontFamilyProperty, Value = FontMaterialName },
+					}
+				}
+			);
+			// The logo's white artwork in the primary colour.
+			Resources.Add ("LogoPrimaryColorMapping", "ffffff=" + PrimaryColor.ToHexString ());
+			Resources.Add ("StylePrimaryButton", new Style (typeof (Button))
+				{
+					Setters = {
+						new Setter { Property = Button.BackgroundColorProperty, Value = PrimaryColor },
+						new Setter { Property = Button.TextColorProperty, Value = Color.White },
+					}
+				}
+			);
+			Resources.Add ("StyleFramePremium", new Style (typeof (Frame))
+				{
+					Setters = {
+						new Setter { Property = Frame.BackgroundColorProperty, Value = PrimaryColor },
+						new Setter { Property = Frame.HasShadowProperty, Value = false },
+					}
+				}
+			);
+			Resources.Add ("StyleLabelPremium", new Style (typeof (Label))
+				{
+					Setters = {
+						new Setter { Property = Label.TextColorProperty, Value = Color.White },
+						new Setter { Property = Label.FontSizeProperty, Value = FieldLegendFontSize },
+						new Setter { Property = Label.FontAttributesProperty, Value = FontAttributes.Bold },
 					}
 				}
 			);

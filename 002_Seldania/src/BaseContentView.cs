@@ -23,7 +23,7 @@ namespace Seldania
 		/// <summary>
 		/// The page the view is shown on, from its last OnAppearing.
 		/// </summary>
-		protected Page Page;
+		protected internal Page Page;
 
 		public virtual void OnAppearing(Page page, bool animated = false)
 		{

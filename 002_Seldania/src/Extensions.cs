@@ -38,6 +38,14 @@ namespace Seldania
         }
 
 
+        /// <summary>
+        /// The bar of a page that is its own binding context: it shows the page's title.
+        /// </summary>
+        public static void AddNavigationBarOnAndroid(this ContentPage page, bool transparent = false)
+        {
+            page.AddNavigationBarOnAndroid((object)page, transparent);
+        }
+
         public static void AddActivityIndicator(this ContentPage page, object bindingContext, Color color)
         {
             var oldContent = page.Content;

@@ -23,6 +23,16 @@ namespace Seldania
 			App.ServiceLocator?.Platform?.WriteConsole(String.Join(" ", values));
 		}
 
+		public static void TRACE_START(params object[] values)
+		{
+			TRACE("START " + String.Join(" ", values));
+		}
+
+		public static void TRACE_END(params object[] values)
+		{
+			TRACE("END " + String.Join(" ", values));
+		}
+
 		/// <summary>
 		/// Whole years from birthDate to today: a birthday later this year does not count yet.
 		/// </summary>

@@ -27,7 +27,7 @@ namespace Seldania
 
 		public string AccessToken { get; set; }
 
-		string BaseUrl
+		public string BaseUrl
 		{
 			get { return (Environment.GetEnvironmentVariable("SELDANIA_BASE_URL") ?? _serviceLocator.Configuration.BaseUrl).TrimEnd('/'); }
 		}

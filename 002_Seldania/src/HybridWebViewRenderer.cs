@@ -19,6 +19,7 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(Seldania.HybridWebView), typeof(Seldania.HybridWebViewRenderer))]
 namespace Seldania
 {
     public class HybridWebViewRenderer : ViewRenderer<HybridWebView, Android.Webkit.WebView>

@@ -65,6 +65,21 @@ namespace Seldania
 
                 Task<JsonChat[]> GetChats();
 
+                /// <summary>
+                /// The day's quote, or the one with that id.
+                /// </summary>
+                Task<JsonDailyQuote> GetDailyQuote(int? id = null);
+
+                /// <summary>
+                /// The address of the article page (the current article when id is null).
+                /// </summary>
+                string GetArticleUrl(string userId, System.Globalization.CultureInfo culture, int? id = null);
+
+                /// <summary>
+                /// The address of the page that tells how the user's search is going.
+                /// </summary>
+                string GetSearchStatusUrl(string userId, System.Globalization.CultureInfo culture);
+
                 string GetVersion();
         }
 }

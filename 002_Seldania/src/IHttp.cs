@@ -11,6 +11,7 @@ namespace Seldania
 	public interface IHttp : IInitializable, INotifyPropertyChanged
 	{
 		string AccessToken { set; get; }
+		string BaseUrl { get; }
 
 		Task<T> GetAsync<T>(string url, TimeSpan? timeout = null, string token = null);
 		Task<T> PutAsync<T>(string url, object input, TimeSpan? timeout = null);

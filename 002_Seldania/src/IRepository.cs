@@ -11,3 +11,10 @@ namespace Seldania
         IUserRepository Users { get; }
     }
 }
+
+namespace Seldania
+{
+    public interface IUserRepository : IEntityRepository<User, string>
+    {
+    }
+}

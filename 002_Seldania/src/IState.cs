@@ -27,6 +27,9 @@ namespace Seldania
 
 		User User { get; }
 		JsonMyUser CachedMyUser { set; get; }
+		JsonDailyQuote CurrentDailyQuote { set; get; }
+		JsonArticle CurrentArticle { set; get; }
+		void MarkCurrentArticleAsExpired();
 
 		void AskForRating();
 		bool CanPromptToUser();

@@ -475,6 +475,12 @@ namespace Seldania
 			((IInitializable)State).Init(this);
 			AdInterstitial = Xamarin.Forms.DependencyService.Get<IAdInterstitial>();
 			((IInitializable)AdInterstitial).Init(this);
+			// The other generation's screens look the running services up by their interfaces.
+			Xamarin.Forms.DependencyService.RegisterSingleton(Configuration);
+			Xamarin.Forms.DependencyService.RegisterSingleton(Logger);
+			Xamarin.Forms.DependencyService.RegisterSingleton(Api);
+			Xamarin.Forms.DependencyService.RegisterSingleton(State);
+			Xamarin.Forms.DependencyService.RegisterSingleton<IPopupService>(new PopupService());
 		}
 
 		public IConfiguration Configuration { get; private set; }

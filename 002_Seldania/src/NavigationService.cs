@@ -28,9 +28,10 @@ namespace Seldania
 {
     /// <summary>
     /// The INavigation that RootPage hands to the side menu: pushes go through the push action
-    /// (the detail stack, closing the menu); everything else goes to the wrapped navigation.
+    /// (the detail stack, closing the menu); everything else goes to the wrapped navigation. As
+    /// the INavigationService it opens each screen on that detail stack.
     /// </summary>
-    public class NavigationService : Xamarin.Forms.INavigation
+    public class NavigationService : Xamarin.Forms.INavigation, INavigationService
     {
         readonly Xamarin.Forms.INavigation _inner;
         readonly System.Action<Xamarin.Forms.Page, bool> _push;
@@ -56,5 +57,14 @@ namespace Seldania
         public Task PushModalAsync(Xamarin.Forms.Page page) { return _inner.PushModalAsync(page); }
         public Task PushModalAsync(Xamarin.Forms.Page page, bool animated) { return _inner.PushModalAsync(page, animated); }
         public void RemovePage(Xamarin.Forms.Page page) { _inner.RemovePage(page); }
+
+        public Task NavigateToChat(string chatId = null) { RootPage.Current.ShowChat(); return Task.CompletedTask; }
+        public Task NavigateToDailyQuote(int? quoteId = null) { return PushAsync(new DailyQuotePage(quoteId)); }
+        public Task NavigateToArticles(int? articleId = null) { return PushAsync(new ArticlesPage(articleId)); }
+        public Task NavigateToSubscribe(Chat chat = null, User user = null) { return PushAsync(new SubscribePage(chat, user)); }
+        public Task NavigateToMyProfile() { return PushAsync(new MyProfile()); }
+        public Task NavigateToSettings() { return PushAsync(new Settings()); }
+        public Task NavigateToSearchStatus() { return PushAsync(new SearchStatusPage()); }
+        public Task NavigateToChatList() { return Task.FromException(new System.NotSupportedException("ChatListPage is not built yet")); }
     }
 }

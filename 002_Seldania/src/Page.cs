@@ -4,6 +4,7 @@
  * switch.
  */
 using System;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
@@ -12,7 +13,24 @@ namespace Seldania
     public class BaseViewModel : ActivityModel
     {
         protected INavigation _navigation;
-        protected bool IsVisible { get; private set; }
+        public bool IsVisible { get; private set; }
+
+        public IState State => DependencyService.Get<IState>();
+        protected IApi Api => DependencyService.Get<IApi>();
+        protected ILogger Logger => DependencyService.Get<ILogger>();
+        protected IPopupService Popup => DependencyService.Get<IPopupService>();
+
+        /// <summary>
+        /// Sets the field and notifies under the caller's name, only on a real change.
+        /// </summary>
+        protected bool SetProperty<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
+        {
+            if (Equals(field, value))
+                return false;
+            field = value;
+            NotifyPropertyChanged(propertyName);
+            return true;
+        }
 
         string _title;
         public string Title

@@ -265,7 +265,8 @@ namespace Seldania
 			{
 				await Task.Yield();
 
-				result = await DependencyService.Get<IAdManager>().ShowInterstitialAsync ();
+				App.ServiceLocator.AdInterstitial.Show ();
+				result = true;
 					
 				Helper.TRACE_END ("DisplayInterstitialAd");
 			}

@@ -61,7 +61,9 @@ namespace Seldania
 			_body.BarTextColor = Color.White;
 			_pageChat = new ChatPage ();
 
-			Master = new SideMenu(new NavigationService(Navigation , CustomPushAsync));
+			var navigationService = new NavigationService(Navigation , CustomPushAsync);
+			DependencyService.RegisterSingleton<INavigationService>(navigationService);
+			Master = new SideMenu(navigationService);
 			Detail = _body;
 		}
 

@@ -96,6 +96,42 @@ namespace Seldania
             }
         }
 
+        /// <summary>
+        /// The newest daily quote and the current article, kept across restarts.
+        /// </summary>
+        public JsonDailyQuote CurrentDailyQuote
+        {
+            get { return LoadObject<JsonDailyQuote>("CurrentDailyQuote"); }
+            set
+            {
+                SaveObject("CurrentDailyQuote", value);
+                NotifyPropertyChanged("CurrentDailyQuote");
+            }
+        }
+
+        public JsonArticle CurrentArticle
+        {
+            get { return LoadObject<JsonArticle>("CurrentArticle"); }
+            set
+            {
+                SaveObject("CurrentArticle", value);
+                NotifyPropertyChanged("CurrentArticle");
+            }
+        }
+
+        /// <summary>
+        /// The article has been read: it expires now, so the next home load replaces it.
+        /// </summary>
+        public void MarkCurrentArticleAsExpired()
+        {
+            var article = CurrentArticle;
+            if (article != null)
+            {
+                article.ExpiryDate = DateTime.UtcNow;
+                CurrentArticle = article;
+            }
+        }
+
         bool _isMenuDisabled;
         public bool IsMenuDisabled
         {

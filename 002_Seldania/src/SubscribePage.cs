@@ -94,7 +94,7 @@ namespace Seldania
 					return;
 				}
 
-				else if (result == PurchaseSubscriptionResult.Ok)
+				else if (result == PurchaseSubscriptionResult.Purchased)
 				{
 					await App.Navigation.PopAsync();
 				}

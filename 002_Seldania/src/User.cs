@@ -8,6 +8,8 @@ namespace Seldania
 	{
 		public string Id { get; set; }
 
+		public string Name { get; set; }
+
 		UserStatus _status;
 		public UserStatus Status
 		{

@@ -133,6 +133,16 @@ namespace Android.Views
 		}
 
 
+		public bool LongClickable { get; set; }
+
+		// Nothing presses a view long on this device; the handlers are kept.
+		public event EventHandler<LongClickEventArgs> LongClick;
+
+		public class LongClickEventArgs : EventArgs
+		{
+			public bool Handled { get; set; }
+		}
+
 		public void SetBackgroundDrawable(Drawable background)
 		{
 			Background = background;

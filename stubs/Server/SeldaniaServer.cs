@@ -255,6 +255,42 @@ namespace Seldania.Server
 			public JsonClientState State;
 		}
 
+		static int? Id(string value)
+		{
+			int id;
+			if (value == null)
+			{
+				return null;
+			}
+			if (!int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out id))
+			{
+				throw new ApiError(400, ErrorCode.GenericError, "Invalid id");
+			}
+			return id;
+		}
+
+		/// <summary>
+		/// An HTML page outside /api/v1; an ApiError is a page with its status.
+		/// </summary>
+		void Page(string pattern, Func<Call, string> render)
+		{
+			_app.MapGet(pattern, (HttpContext http) =>
+			{
+				lock (Store.Lock)
+				{
+					try
+					{
+						Store.Tick();
+						return Results.Content(render(new Call { Http = http }), "text/html", Encoding.UTF8, 200);
+					}
+					catch (ApiError e)
+					{
+						return Results.Content("<html><body>" + WebUtility.HtmlEncode(e.Message) + "</body></html>", "text/html", Encoding.UTF8, e.Status);
+					}
+				}
+			});
+		}
+
 		void MapRoutes()
 		{
 			var store = Store;
@@ -349,6 +385,11 @@ namespace Seldania.Server
 				return null;
 			});
 			Map("GET", "/chat", true, c => store.GetChats(c.User));
+			Map("GET", "/quote", true, c => store.GetQuote(null, c.User.Culture));
+			Map("GET", "/quote/{id}", true, c => store.GetQuote(Id(c.Route("id")), null));
+
+			// The pages the app's web views show.
+			Page("/articles", c => store.ArticlePage(Id(c.Query("id")), c.Query("culture")));
 
 			// The support, privacy, terms, share, rate and upgrade addresses of the configuration.
 			_app.MapFallback((HttpContext http) =>

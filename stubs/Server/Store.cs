@@ -126,7 +126,7 @@ namespace Seldania.Server
 		}
 	}
 
-	public sealed class Store
+	public sealed partial class Store
 	{
 		/// <summary>
 		/// Ended chats stay in the sync answer this long after they close.
