@@ -75,6 +75,14 @@ namespace Seldania
             }
         }
 
+        /// <summary>
+        /// Closed, or past its end time.
+        /// </summary>
+        public bool IsEnded
+        {
+            get { return !IsOpen || IsExpired; }
+        }
+
         public string Id { get; set; }
 
         public bool IsOpen { get; set; }

@@ -29,7 +29,7 @@ namespace Seldania
 			set { SetProperty(ref _isFinalCountdown, value); }
 		}
 
-		protected virtual Chat MonitoredChat => null;
+		protected virtual Chat MonitoredChat => State.CurrentChat;
 
 		protected void RefreshLeftTime()
 		{

@@ -31,6 +31,10 @@ namespace Seldania
 		JsonArticle CurrentArticle { set; get; }
 		void MarkCurrentArticleAsExpired();
 
+		bool IsFirstRun { set; get; }
+		bool IsFirstLike { set; get; }
+		bool IsHomePageReady { set; get; }
+
 		void AskForRating();
 		bool CanPromptToUser();
 

@@ -19,6 +19,10 @@ namespace Seldania
         protected IApi Api => DependencyService.Get<IApi>();
         protected ILogger Logger => DependencyService.Get<ILogger>();
         protected IPopupService Popup => DependencyService.Get<IPopupService>();
+        protected IConfiguration Configuration => DependencyService.Get<IConfiguration>();
+        protected ILocalize Localize => DependencyService.Get<ILocalize>();
+        protected IRepository Repository => DependencyService.Get<IRepository>();
+        protected IChatMessageManager ChatMessageManager => DependencyService.Get<IChatMessageManager>();
 
         /// <summary>
         /// Sets the field and notifies under the caller's name, only on a real change.

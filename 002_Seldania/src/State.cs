@@ -132,6 +132,36 @@ namespace Seldania
             }
         }
 
+        /// <summary>
+        /// True until the user has been through the tutorial or has a photo.
+        /// </summary>
+        public bool IsFirstRun
+        {
+            get { return Load<bool>("IsFirstRun", true); }
+            set
+            {
+                Save("IsFirstRun", value);
+                NotifyPropertyChanged("IsFirstRun");
+            }
+        }
+
+        public bool IsFirstLike
+        {
+            get { return _serviceLocator.Configuration.IsFirstLike; }
+            set { _serviceLocator.Configuration.IsFirstLike = value; }
+        }
+
+        bool _isHomePageReady;
+        public bool IsHomePageReady
+        {
+            get { return _isHomePageReady; }
+            set
+            {
+                _isHomePageReady = value;
+                NotifyPropertyChanged("IsHomePageReady");
+            }
+        }
+
         bool _isMenuDisabled;
         public bool IsMenuDisabled
         {
