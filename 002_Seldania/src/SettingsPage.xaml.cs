@@ -11,13 +11,25 @@ namespace Seldania {
 
 			InitAges();
 
-            _viewModel = new SettingsViewModel();
+            _viewModel = new SettingsViewModel(Navigation);
 
 			this.AddActivityIndicator(_viewModel, App.PrimaryColor);
 
 			this.AddNavigationBarOnAndroid(false);
 
 			BindingContext = _viewModel;
+		}
+
+		protected override void OnAppearing()
+		{
+			base.OnAppearing();
+			_viewModel.LoadAsync();
+		}
+
+		protected override void OnDisappearing()
+		{
+			base.OnDisappearing();
+			_viewModel.SaveAsync();
 		}
 
         protected override bool OnBackButtonPressed()

@@ -89,5 +89,18 @@ namespace Seldania.Server
 			return "<html><head><title>" + WebUtility.HtmlEncode(article.Title) + "</title></head><body><h1>" + WebUtility.HtmlEncode(article.Title)
 				+ "</h1><h2>" + WebUtility.HtmlEncode(article.Subtitle) + "</h2><p>" + WebUtility.HtmlEncode(article.Body) + "</p></body></html>";
 		}
+
+		/// <summary>
+		/// The page that tells the user how the search goes: queued or not, and the filters, with a
+		/// link that asks the app for its settings.
+		/// </summary>
+		public string SearchStatusPage(string userId)
+		{
+			var user = ById(userId);
+			var status = user.Status == UserStatus.MatchRequested ? "Looking for a chat partner" : user.Status == UserStatus.Matching ? "In a chat" : "Not looking for a chat partner";
+			var distance = user.FilterDistanceKm > 0 ? " within " + user.FilterDistanceKm + " km" : "";
+			return "<html><body><p>" + status + "</p><p>Interested in " + user.FilterGender + ", " + user.FilterAgeMin + " to " + user.FilterAgeMax + distance
+				+ "</p><a href=\"#\" onclick=\"invokeCSharpAction('settings')\">Change your search filters</a></body></html>";
+		}
 	}
 }

@@ -390,6 +390,7 @@ namespace Seldania.Server
 
 			// The pages the app's web views show.
 			Page("/articles", c => store.ArticlePage(Id(c.Query("id")), c.Query("culture")));
+			Page("/search-status", c => store.SearchStatusPage(c.Query("user")));
 
 			// The support, privacy, terms, share, rate and upgrade addresses of the configuration.
 			_app.MapFallback((HttpContext http) =>
