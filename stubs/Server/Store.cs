@@ -226,7 +226,7 @@ namespace Seldania.Server
 		}
 
 		/// <summary>
-		/// True when the other user fits this user's gender and age filters.
+		/// True when the other user fits this user's gender, age and distance filters.
 		/// </summary>
 		bool Accepts(UserRecord user, UserRecord other)
 		{
@@ -240,6 +240,10 @@ namespace Seldania.Server
 				return false;
 			}
 			if (user.FilterAgeMax.HasValue && age > user.FilterAgeMax.Value)
+			{
+				return false;
+			}
+			if (user.FilterDistanceKm > 0 && Distance(user, other) > user.FilterDistanceKm.Value)
 			{
 				return false;
 			}
