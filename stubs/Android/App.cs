@@ -289,9 +289,11 @@ namespace Android.App
 			get { return s_stack.LastOrDefault(); }
 		}
 
-		// A new process for the app: no activity yet.
+		// A new process for the app: no activity yet, and the app's personal folder inside the
+		// device's storage (HOME), which Android always gives an app.
 		public static void Attach(Application application)
 		{
+			Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create);
 			s_stack.Clear();
 			Application = application;
 			Xamarin.Forms.Platform.Android.Platform.ResetProcess();
