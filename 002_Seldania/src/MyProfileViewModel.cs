@@ -114,6 +114,7 @@ namespace Seldania
             this.PositionLongitude = user.PositionLongitude;
             this.Photo = user.Photo;
             this.Email = user.Email;
+            NotifyPropertyChanged("EmailError");
             this.Name = user.Name;
             this.Description = user.Description;
             // Gender and BirthDate are read with .Value, so a user missing either throws here.

@@ -247,6 +247,7 @@ namespace Seldania
             {
                 _photo = value;
                 NotifyPropertyChanged("Photo");
+                NotifyPropertyChanged("IsPendingApproval");
             }
         }
 

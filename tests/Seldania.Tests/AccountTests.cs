@@ -21,6 +21,7 @@ namespace Seldania.Tests
 
 			test.Tap(page, AppResources.Iam);
 			test.Answer(AppResources.Iam, AppResources.Woman);
+			test.WithText(page, AppResources.Woman);
 			test.Tap(page, AppResources.InterestedIn);
 			test.Answer(AppResources.InterestedIn, AppResources.MenAndWomen);
 			test.OnMain(() => test.Named<DatePicker>(page, "date").Date = new DateTime(1990, 3, 4));

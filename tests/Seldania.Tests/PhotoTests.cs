@@ -92,13 +92,15 @@ namespace Seldania.Tests
 		[Fact]
 		public async Task ProfileChangesThePhotoWithTheCamera()
 		{
-			await using var test = await TestApp.StartAsync(loggedInAs: t => t.NewPeer("Marco", Gender.Male).RegisterAsync());
+			await using var test = await TestApp.StartAsync(o => o.PhotoApprovalSeconds = 3600, t => t.NewPeer("Marco", Gender.Male).RegisterAsync());
 			var chat = test.WaitForPage<ChatPage>();
 			test.WaitFor(() => test.Named<ChatStateWait>(chat, "panelWait").IsVisible, "the wait panel");
 			var before = test.Server.Store.Users.Single().Photo;
 			test.Tap(test.WithText(chat, "\uF0C9"));
 			test.Tap(test.OnMain(() => RootPage.Current.Master), AppResources.MyProfile);
 			var profile = test.WaitForPage<MyProfile>();
+			test.WaitFor(() => TestApp.Descendants(profile).OfType<Image>().FirstOrDefault(i => i.Source is StreamImageSource), "the photo on the profile");
+			test.WithText(profile, AppResources.PendingPhotoApproval);
 
 			Environment.SetEnvironmentVariable("SELDANIA_PICTURE", Picture(test, Pictures.Jpeg(200, 500)));
 			test.Tap(profile, AppResources.ChangePhoto);

@@ -14,8 +14,12 @@ namespace Seldania.Tests
 		[Fact]
 		public async Task EditedNameAndDescriptionAreSavedOnLeavingThePage()
 		{
-			await using var test = await TestApp.StartAsync(loggedInAs: t => t.NewPeer("Marco", Gender.Male).RegisterAsync());
+			Peer me = null;
+			await using var test = await TestApp.StartAsync(loggedInAs: async t => me = await t.NewPeer("Marco", Gender.Male).RegisterAsync());
+			await me.CallAsync("PUT", "/api/v1/user/me/", new { Email = "marco@mail.com" });
 			var page = OpenMyProfile(test);
+			test.WithText(page, AppResources.Man);
+			Assert.DoesNotContain(AppResources.ErrorEmailNotValid, test.OnMain(() => TestApp.Descendants(page).OfType<Label>().Select(l => l.Text).ToList()));
 			test.Type(test.Named<Entry>(page, "txtName"), "Marco Polo");
 			test.OnMain(() => test.Named<Editor>(page, "txtDescription").Text = "Travelling");
 			test.Tap(page, Back);
