@@ -141,6 +141,8 @@ namespace Seldania
 				UnregisterChatEvents();
 
 				_chat = value;
+				// The old chat's photo goes with it, so the new chat loads its own.
+				UserPhoto = null;
 
 				RegisterChatEvents();
 

@@ -33,6 +33,21 @@ namespace Seldania.Tests
 
 			var profile = OpenProfile(test, page);
 			test.WaitFor(() => TestApp.Descendants(profile).OfType<Image>().FirstOrDefault(i => i.IsVisible && i.Source is StreamImageSource), "the photo on the profile");
+
+			// While Anna's profile is shown she ends the chat and Giulia is matched; once both
+			// like, the header shows Giulia's photo.
+			var giulia = await test.NewPeer("Giulia", Gender.Female).RegisterAsync(withPhoto: false);
+			await giulia.CallAsync("POST", "/api/v1/user/myphoto/", Pictures.JpegBase64(30, 40));
+			await anna.CallAsync("GET", "/api/v1/chat/" + chatId + "/next/");
+			test.WaitFor(() => test.Server.Store.Users.Single(u => u.Id == me.Id).Status == S.UserStatus.MatchRequested, "a new chat request");
+			await giulia.RequestChatAsync();
+			var newChatId = test.Server.Store.Chats.Single(c => c.IsOpen).Id;
+			test.WaitFor(() => App.ServiceLocator.State.CurrentChat?.Id == newChatId, "the app to get the chat with Giulia");
+			test.Tap(profile, "\uE5C4");
+			test.WaitForPage<ChatPage>();
+			await giulia.CallAsync("GET", "/api/v1/chat/" + newChatId + "/reveal/");
+			test.Tap(test.WaitFor(() => test.Named<Label>(page, "btnLike") is Label like && like.IsVisible ? like : null, "the like button"));
+			test.WaitFor(() => HeaderPhoto(test, page) is StreamImageSource photo && Width(photo) == 30, "Giulia's photo in the header");
 		}
 
 		[Fact]
@@ -53,6 +68,7 @@ namespace Seldania.Tests
 
 			var profile = OpenProfile(test, page);
 			test.WithText(profile, "Loves the sea");
+			test.WithText(profile, "The photo is hidden.");
 			var today = DateTime.Today;
 			test.WithText(profile, (today.Year - 1995 - (today < new DateTime(today.Year, 5, 5) ? 1 : 0)) + " years old");
 			test.Tap(profile, "You will see the photo when you both like each other.");
@@ -129,6 +145,12 @@ namespace Seldania.Tests
 		{
 			var image = TestApp.Descendants(test.Named<Grid>(page, "navigationBar")).OfType<CircleImage>().Single();
 			return image.IsVisible ? image.Source : null;
+		}
+
+		static int Width(StreamImageSource photo)
+		{
+			using (var bitmap = SkiaSharp.SKBitmap.Decode(photo.Stream(System.Threading.CancellationToken.None).Result))
+				return bitmap.Width;
 		}
 
 	}
