@@ -359,6 +359,11 @@ namespace Seldania
                         return await _serviceLocator.Http.GetAsync<JsonDailyQuote>(resource);
                 }
 
+                public async Task<JsonHome> GetHome(System.Globalization.CultureInfo culture)
+                {
+                        return await _serviceLocator.Http.GetAsync<JsonHome>("/api/v1/home/?culture=" + (culture == null ? "" : culture.Name));
+                }
+
                 /// <summary>
                 /// A page of the server, opened in a web view: the same base address as the calls.
                 /// </summary>

@@ -71,6 +71,12 @@ namespace Seldania
                 Task<JsonDailyQuote> GetDailyQuote(int? id = null);
 
                 /// <summary>
+                /// The day's quote and the current article, in the culture's language where there
+                /// is one.
+                /// </summary>
+                Task<JsonHome> GetHome(System.Globalization.CultureInfo culture);
+
+                /// <summary>
                 /// The address of the article page (the current article when id is null).
                 /// </summary>
                 string GetArticleUrl(string userId, System.Globalization.CultureInfo culture, int? id = null);

@@ -76,6 +76,22 @@ namespace Seldania.Server
 		}
 
 		/// <summary>
+		/// The home screen's day's quote and current article, either of them null when there is
+		/// none; both hold until the day ends.
+		/// </summary>
+		public JsonHome GetHome(string culture)
+		{
+			var quote = Current(_quotes, x => x.Day, x => x.Language, culture);
+			var article = Current(_articles, x => x.Day, x => x.Language, culture);
+			var expiry = _now.Date.AddDays(1);
+			return new JsonHome
+			{
+				Quote = quote == null ? null : new JsonDailyQuote { Id = quote.Id, Language = quote.Language, Text = quote.Text, Author = quote.Author, ExpiryDate = expiry },
+				Article = article == null ? null : new JsonArticle { Id = article.Id, Title = article.Title, Subtitle = article.Subtitle, ExpiryDate = expiry }
+			};
+		}
+
+		/// <summary>
 		/// The article page that the app's web view shows: the article with that id, or the
 		/// current one; 404 when there is none.
 		/// </summary>

@@ -387,6 +387,7 @@ namespace Seldania.Server
 			Map("GET", "/chat", true, c => store.GetChats(c.User));
 			Map("GET", "/quote", true, c => store.GetQuote(null, c.User.Culture));
 			Map("GET", "/quote/{id}", true, c => store.GetQuote(Id(c.Route("id")), null));
+			Map("GET", "/home", true, c => store.GetHome(c.Query("culture")));
 
 			// The pages the app's web views show.
 			Page("/articles", c => store.ArticlePage(Id(c.Query("id")), c.Query("culture")));
