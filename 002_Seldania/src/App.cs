@@ -708,6 +708,10 @@ namespace Seldania
 			);
 			// The logo's white artwork in the primary colour.
 			Resources.Add ("LogoPrimaryColorMapping", "ffffff=" + PrimaryColor.ToHexString ());
+			// The red artwork (DC1D3D) in white and in the primary colour; the cards' arrows.
+			Resources.Add ("WhiteColorMapping", "DC1D3D=ffffff");
+			Resources.Add ("PrimaryColorMapping", "DC1D3D=" + PrimaryColor.ToHexString ());
+			Resources.Add ("ArrowColor", SecondaryActionColor);
 			Resources.Add ("StylePrimaryButton", new Style (typeof (Button))
 				{
 					Setters = {

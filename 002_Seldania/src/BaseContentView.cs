@@ -25,6 +25,16 @@ namespace Seldania
 		/// </summary>
 		protected internal Page Page;
 
+		protected AnimationHelper Animations = new AnimationHelper();
+
+		protected IState State => DependencyService.Get<IState>();
+		protected IApi Api => DependencyService.Get<IApi>();
+		protected ILogger Logger => DependencyService.Get<ILogger>();
+		protected IPopupService Popup => DependencyService.Get<IPopupService>();
+		protected IConfiguration Configuration => DependencyService.Get<IConfiguration>();
+		protected ILocalize Localize => DependencyService.Get<ILocalize>();
+		protected IRepository Repository => DependencyService.Get<IRepository>();
+
 		public virtual void OnAppearing(Page page, bool animated = false)
 		{
 			Page = page;
@@ -32,6 +42,29 @@ namespace Seldania
 
 		public virtual void OnDisappearing(bool animated = false)
 		{
+		}
+
+		/// <summary>
+		/// A banner in the container on ChatPage's terms (ads on, more than one match), once the
+		/// view has its width.
+		/// </summary>
+		protected void RefreshBanner(ContentView container)
+		{
+			if (!Configuration.EnableAds || State.NumOfMatches <= 1)
+			{
+				ClearBanner(container);
+				return;
+			}
+			var unitId = Device.OnPlatform<string>(Configuration.AdMobUnitId_iOS, Configuration.AdMobUnitId_Android, null);
+			if (container.Content == null && Width >= 10 && !string.IsNullOrEmpty(unitId))
+			{
+				container.Content = new Ad { AdUnitId = unitId, PageSize = new Size(Width, Height) };
+			}
+		}
+
+		protected void ClearBanner(ContentView container)
+		{
+			container.Content = null;
 		}
 
 

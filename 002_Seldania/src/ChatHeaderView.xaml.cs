@@ -183,7 +183,7 @@ namespace Seldania
 		{
 			if (this._viewModel.Chat != null)
 			{
-				await App.PushAsync<UserPage>(new UserPage(this._viewModel.Chat), true);
+				await App.Navigation.PushAsync(new UserPage(this._viewModel.Chat.UserId), true);
 			}
 		}
 
@@ -202,7 +202,7 @@ namespace Seldania
 				}
 				if (confirmation)
 				{
-					await this._viewModel.NextChat();
+					this._viewModel.NextChat();
 				}
 			});
 		}

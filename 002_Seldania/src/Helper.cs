@@ -15,6 +15,8 @@ namespace Seldania
 {
 	public static class Helper
 	{
+		public static readonly Random Random = new Random();
+
 		/// <summary>
 		/// Writes the values, space separated, to the device's console.
 		/// </summary>

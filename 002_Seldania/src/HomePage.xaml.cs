@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Seldania.Localization;
 
 namespace Seldania
 {
@@ -17,7 +16,8 @@ namespace Seldania
         public HomePage()
         {
             InitializeComponent();
-            SlideMenu = new SideMenu(this);
+            // The side menu's content, opening its pages on the main screen's stack.
+            SlideMenu = new SlideOverKit.SlideMenuView { Content = new SideMenu(App.Navigation).Content };
             NavigationPage.SetHasNavigationBar(this, false);
             BindingContext = _viewModel = new HomeViewModel();
         }
@@ -29,7 +29,7 @@ namespace Seldania
             _viewModel.PropertyChanged -= HandleViewModelPropertyChanged;
             _viewModel.PropertyChanged += HandleViewModelPropertyChanged;
 
-            _header.OnAppearing(this);
+            _header.OnAppearing(this, false);
             RefreshHomeState();
         }
 
@@ -39,7 +39,7 @@ namespace Seldania
 
             _viewModel.PropertyChanged -= HandleViewModelPropertyChanged;
 
-            _header.OnDisappearing();
+            _header.OnDisappearing(false);
             HidePanelsExcept(null, false);
         }
 

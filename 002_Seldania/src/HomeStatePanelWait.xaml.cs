@@ -35,14 +35,8 @@ namespace Seldania
         {
             base.OnAppearing(page, animated);
 
-            // Zero counts as not yet known, so the chat count is read from the repository; if it
-            // is still zero, the first-time message is shown.
-            if (this.State.User.NumOfMatches == 0)
-            {
-                this.State.User.NumOfMatches = this.Repository.Chats.GetAll(this.State.User.Id).Count();
-            }
-
-            this.lblMatching.Text = this.State.User.NumOfMatches == 0
+            // With no chat yet, the first-time message is shown.
+            this.lblMatching.Text = this.State.NumOfMatches == 0
                     ? AppResources.MatchingFirstTime
                     : AppResources.Matching;
 
@@ -147,7 +141,7 @@ namespace Seldania
             // Builds "gender, ages, distance" from the user's filters, or returns null when there
             // is no user. Ages 25 to 30 give "25-30", and equal bounds of 25 give "25". A distance
             // that converts to the no-limit string is shown as the any-country text instead.
-            var user = this.State.User;
+            var user = this.State.CachedMyUser;
 
             if (user == null)
             {

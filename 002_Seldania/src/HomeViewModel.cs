@@ -8,9 +8,10 @@ namespace Seldania
     public class HomeViewModel : ChatViewModel
     {
 
-        public HomeViewModel()
+        public HomeViewModel() : base(App.Navigation)
         {
             IsBackVisible = false;
+            PremiumCommand = new Command(async () => await DependencyService.Get<INavigationService>().NavigateToSubscribe(Chat));
         }
 
         public override async Task OnAppearing()
@@ -45,6 +46,30 @@ namespace Seldania
             set { SetProperty(ref _homeState, value); }
         }
 
+        // The header's menu, back and premium buttons.
+        bool _isMenuVisible;
+        public bool IsMenuVisible
+        {
+            get { return _isMenuVisible; }
+            set { SetProperty(ref _isMenuVisible, value); }
+        }
+
+        bool _isBackVisible;
+        public bool IsBackVisible
+        {
+            get { return _isBackVisible; }
+            set { SetProperty(ref _isBackVisible, value); }
+        }
+
+        bool _isPremiumVisible;
+        public bool IsPremiumVisible
+        {
+            get { return _isPremiumVisible; }
+            set { SetProperty(ref _isPremiumVisible, value); }
+        }
+
+        public Command PremiumCommand { get; private set; }
+
         private void Refresh()
         {
             if (Chat?.IsEnded ?? false)
@@ -77,7 +102,7 @@ namespace Seldania
             {
                 HomeState = HomeState.Off;
             }
-            else if (State.User.Status == UserStatus.Activated && Chat != null)
+            else if (State.User.Status == UserStatus.Matching && Chat != null)
             {
                 HomeState = HomeState.Chat;
             }
@@ -89,7 +114,7 @@ namespace Seldania
             {
                 HomeState = HomeState.ExpiredApp;
             }
-            else if (Chat == null || State.User.Status == UserStatus.Closed || State.User.Status == UserStatus.VerifiedEmail)
+            else if (Chat == null || State.User.Status == UserStatus.MatchRequested || State.User.Status == UserStatus.Idle)
             {
                 if (State.User.PhotoStatus == UserPhotoStatus.Missing)
                 {
