@@ -6,6 +6,9 @@ namespace Seldania
 		Expired,
 		EndedByMe,
 		EndedByUser,
-		DeletedUser
+		DeletedUser,
+		// The client's own: a chat whose EndReason is Undefined ended through a block.
+		BlockedByMe,
+		BlockedByUser
 	}
 }

@@ -353,6 +353,12 @@ namespace Seldania
                         return await _serviceLocator.Http.GetAsync<JsonChat[]>("/api/v1/chat/");
                 }
 
+                public async Task<JsonUserPhoto[]> GetUserPhotos(System.Collections.Generic.IEnumerable<string> userIds)
+                {
+                        var ids = userIds == null ? new string[0] : userIds.ToArray();
+                        return await _serviceLocator.Http.PostAsync<JsonUserPhoto[]>("/api/v1/user/photos/", ids) ?? new JsonUserPhoto[0];
+                }
+
                 public async Task<JsonDailyQuote> GetDailyQuote(int? id = null)
                 {
                         var resource = id == null ? "/api/v1/quote/" : "/api/v1/quote/" + id + "/";

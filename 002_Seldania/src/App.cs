@@ -708,6 +708,7 @@ namespace Seldania
 			);
 			// The logo's white artwork in the primary colour.
 			Resources.Add ("LogoPrimaryColorMapping", "ffffff=" + PrimaryColor.ToHexString ());
+			Resources.Add ("ArrowColor", SecondaryActionColor);
 			Resources.Add ("StylePrimaryButton", new Style (typeof (Button))
 				{
 					Setters = {

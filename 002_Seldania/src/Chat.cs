@@ -4,9 +4,12 @@
  * AddMessages drops messages already held, then stamps and persists the rest through Storage
  * before listing them and raising MessagesAdded. LoadMessages refills the list from stored history
  * without saving again. Both methods move the message markers only upward and raise change
- * notifications so bound views refresh.
+ * notifications so bound views refresh. As a chat of the repository (a row of SQLite, keyed by
+ * Id), it also carries its owner, its last activity and its unread count, which OnChatMessage and
+ * MarkAllMessagesRead keep.
  */
 using Newtonsoft.Json;
+using SQLite;
 using System;
 using System.Collections.Generic;
 
@@ -20,6 +23,24 @@ namespace Seldania
         {
             Id = id;
             Messages = new List<ChatMessage>();
+        }
+
+        /// <summary>
+        /// For SQLite, which makes the chats it reads with it, and then sets each column.
+        /// </summary>
+        public Chat() : this((string)null)
+        {
+        }
+
+        /// <summary>
+        /// A chat of the repository: one of the owner's chats as the server lists it. Until a
+        /// message comes, its last activity is its start.
+        /// </summary>
+        public Chat(string ownerUserId, JsonChat json) : this(json.Id)
+        {
+            OwnerUserId = ownerUserId;
+            Update(json);
+            LastMessageDateUtc = StartTimeUtc;
         }
 
         #endregion
@@ -46,9 +67,53 @@ namespace Seldania
             IsNextEnabled = json.IsNextEnabled;
             IsLikeEnabled = json.IsLikeEnabled;
 
+            EndReason = json.EndReason;
+            BlockedByMe = json.BlockedByMe;
+            BlockedByUser = json.BlockedByUser;
+            IsUserDeleted = json.IsUserDeleted;
+            UserPremiumEndDate = json.UserPremiumEndDate;
+
             if (LeftSeconds == 0)
             {
                 Close();
+            }
+        }
+
+        /// <summary>
+        /// Takes the state of another copy of this chat (the repository's copy takes a newer
+        /// one); the message markers and the last activity only move forward.
+        /// </summary>
+        public void Update(Chat chat)
+        {
+            if (chat == null || ReferenceEquals(chat, this))
+            {
+                return;
+            }
+
+            OwnerUserId = chat.OwnerUserId ?? OwnerUserId;
+            IsOpen = chat.IsOpen;
+            UserId = chat.UserId;
+            UserName = chat.UserName;
+            StartTimeUtc = chat.StartTimeUtc;
+            EndTimeUtc = chat.EndTimeUtc;
+            IsMeRevealed = chat.IsMeRevealed;
+            IsUserRevealed = chat.IsUserRevealed;
+            LeftSeconds = chat.LeftSeconds;
+            ConsecutiveSentMessageCount = chat.ConsecutiveSentMessageCount;
+            IsNextEnabled = chat.IsNextEnabled;
+            IsLikeEnabled = chat.IsLikeEnabled;
+            EndReason = chat.EndReason;
+            BlockedByMe = chat.BlockedByMe;
+            BlockedByUser = chat.BlockedByUser;
+            IsUserDeleted = chat.IsUserDeleted;
+            UserPremiumEndDate = chat.UserPremiumEndDate;
+            UnreadMessageCount = chat.UnreadMessageCount;
+            LegacyMessagesImported = LegacyMessagesImported || chat.LegacyMessagesImported;
+            LastDeliveredMessageId = Math.Max(LastDeliveredMessageId, chat.LastDeliveredMessageId);
+            LastReadMessageId = Math.Max(LastReadMessageId, chat.LastReadMessageId);
+            if (chat.LastMessageDateUtc > LastMessageDateUtc)
+            {
+                LastMessageDateUtc = chat.LastMessageDateUtc;
             }
         }
 
@@ -83,7 +148,14 @@ namespace Seldania
             get { return !IsOpen || IsExpired; }
         }
 
+        [PrimaryKey]
         public string Id { get; set; }
+
+        /// <summary>
+        /// The user whose chat this is: the repository keeps the chats of every user who signed
+        /// in on the device.
+        /// </summary>
+        public string OwnerUserId { get; set; }
 
         public bool IsOpen { get; set; }
 
@@ -180,7 +252,7 @@ namespace Seldania
         public long LastDeliveredMessageId
         {
             get;
-            private set;
+            set;
         }
 
         public long LastReadMessageId
@@ -189,11 +261,78 @@ namespace Seldania
             private set;
         }
 
+        [Ignore]
         public List<ChatMessage> Messages
         {
             get;
             private set;
         }
+
+        /// <summary>
+        /// How the chat ended, as the server tells it (Undefined while it has not).
+        /// </summary>
+        public JsonChatEndReason EndReason { get; set; }
+
+        public bool BlockedByMe { get; set; }
+
+        public bool BlockedByUser { get; set; }
+
+        public bool IsUserDeleted { get; set; }
+
+        /// <summary>
+        /// Until when the other user is premium (null: not premium).
+        /// </summary>
+        public DateTime? UserPremiumEndDate { get; set; }
+
+        public bool IsPremium
+        {
+            get { return UserPremiumEndDate.HasValue && UserPremiumEndDate.Value > DateTime.UtcNow; }
+        }
+
+        DateTime _lastMessageDateUtc;
+        /// <summary>
+        /// When the newest message of the chat came (the chat list is sorted by it).
+        /// </summary>
+        public DateTime LastMessageDateUtc
+        {
+            get { return _lastMessageDateUtc; }
+            set
+            {
+                if (_lastMessageDateUtc != value)
+                {
+                    _lastMessageDateUtc = value;
+                    NotifyPropertyChanged("LastMessageDateUtc");
+                }
+            }
+        }
+
+        int _unreadMessageCount;
+        /// <summary>
+        /// The messages from the other user that came since the chat was last read
+        /// (OnChatMessage counts them, MarkAllMessagesRead clears them).
+        /// </summary>
+        public int UnreadMessageCount
+        {
+            get { return _unreadMessageCount; }
+            set
+            {
+                if (_unreadMessageCount != value)
+                {
+                    _unreadMessageCount = value;
+                    NotifyPropertyChanged("UnreadMessageCount");
+                }
+            }
+        }
+
+        /// <summary>
+        /// The repository's copy differs from the stored one.
+        /// </summary>
+        public bool IsDirty { get; set; }
+
+        /// <summary>
+        /// The messages this device stored for the chat before SQLite (IStorage) were copied over.
+        /// </summary>
+        public bool LegacyMessagesImported { get; set; }
 
         /// <summary>
         /// Under the Json.NET ShouldSerialize convention, this keeps the message list out of the
@@ -307,6 +446,43 @@ namespace Seldania
                 LastReadMessageId = message.Id;
                 NotifyPropertyChanged("UnreadMessageCount");
             }
+        }
+
+        /// <summary>
+        /// A message of the chat came, already stored: the chat's last activity moves to it, and
+        /// one from the other user is unread.
+        /// </summary>
+        public void OnChatMessage(ChatMessage message)
+        {
+            if (message == null)
+            {
+                return;
+            }
+
+            var time = message.ReceivedTimeUtc != default(DateTime) ? message.ReceivedTimeUtc : message.SentTimeUtc;
+            if (time > LastMessageDateUtc)
+            {
+                LastMessageDateUtc = time;
+            }
+
+            if (message.Type == ChatMessageType.Incoming)
+            {
+                UnreadMessageCount++;
+            }
+
+            IsDirty = true;
+        }
+
+        /// <summary>
+        /// The user has read the chat: the read marker moves to the last delivered message.
+        /// </summary>
+        public void MarkAllMessagesRead()
+        {
+            if (LastDeliveredMessageId > LastReadMessageId)
+            {
+                LastReadMessageId = LastDeliveredMessageId;
+            }
+            UnreadMessageCount = 0;
         }
 
 		public override string ToString()

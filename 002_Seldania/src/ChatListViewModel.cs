@@ -15,19 +15,20 @@ namespace Seldania
 
 		public ChatListViewModel()
 		{
-			ChatSummaries = new ObservableRangeCollection<ChatSummary>();
+			ChatSummaries = new ObservableCollectionEx<ChatSummary>();
 			IsBusy = true;
 		}
 
-		public ObservableRangeCollection<ChatSummary> ChatSummaries { get; private set; }
+		public ObservableCollectionEx<ChatSummary> ChatSummaries { get; private set; }
 
 		Task RefreshAsync()
 		{
 			Helper.TRACE_START("ChatListViewModel.RefreshAsync");
 
-			return Task.Factory.StartNew(() =>
+			return Task.Run(async () =>
 			{
-				UpdateAndSortChats();
+				// The list is bound to the screen, so it changes on the main thread.
+				await Device.InvokeOnMainThreadAsync(UpdateAndSortChats);
 				IsBusy = false;
 				LoadChats();
 				LoadUserPhotos();
@@ -42,7 +43,7 @@ namespace Seldania
 			if (ChatSummaries.Count == 0)
 			{
 				lock (ChatSummaries)
-					ChatSummaries.ReplaceRange(chats.Select(x => new ChatSummary(x)));
+					ChatSummaries.Reset(chats.Select(x => new ChatSummary(x)));
 
 				return;
 			}
@@ -81,7 +82,7 @@ namespace Seldania
 						break;
 
 					lock (ChatSummaries)
-						ChatSummaries.ReplaceRange(chats.Select(x => new ChatSummary(x)));
+						ChatSummaries.Reset(chats.Select(x => new ChatSummary(x)));
 
 					return;
 				}
@@ -137,6 +138,10 @@ namespace Seldania
 		public override async Task OnAppearing()
 		{
 			await base.OnAppearing();
+			// Each time the list is shown, the chats and the missing photos come from the server
+			// once more (nothing else brings them into the repository).
+			_lastLoadedChatsUserId = null;
+			_loadedUserPhotos = false;
 			State.PropertyChanged -= HandleStatePropertyChanged;
 			State.PropertyChanged += HandleStatePropertyChanged;
 			ChatMessageManager.Subscribe(this, OnChatMessages);
@@ -147,7 +152,7 @@ namespace Seldania
 
 		void OnChatMessages(IEnumerable<ChatMessage> messages)
 		{
-			MoveChatToTop(messages);
+			Device.BeginInvokeOnMainThread(() => MoveChatToTop(messages));
 		}
 
 		public override async Task OnDisappearing()
@@ -218,7 +223,7 @@ namespace Seldania
 					summary.UserPhoto = Repository.Photos.Get(summary.Chat.UserId, UserPhotoSize.Small);
 			}
 
-			if (_loadedUserPhotos)
+			if (_loadedUserPhotos || !summaries.Any())
 				return;
 
 			_loadedUserPhotos = true;

@@ -4,6 +4,8 @@
  * by.
  */
 using System;
+using Newtonsoft.Json;
+using SQLite;
 using Xamarin.Forms;
 
 namespace Seldania
@@ -18,7 +20,56 @@ namespace Seldania
 
         public String Text { get; set; }
 
+        /// <summary>
+        /// SQLite stores no array: it keeps the first two arguments as Arg1 and Arg2.
+        /// </summary>
+        [Ignore]
         public String[] Args { get; set; }
+
+        /// <summary>
+        /// Args[0] and Args[1] (null when missing); setting one grows Args as needed. Json.NET
+        /// keeps Args alone.
+        /// </summary>
+        [JsonIgnore]
+        public String Arg1
+        {
+            get { return GetArg(0); }
+            set { SetArg(0, value); }
+        }
+
+        [JsonIgnore]
+        public String Arg2
+        {
+            get { return GetArg(1); }
+            set { SetArg(1, value); }
+        }
+
+        String GetArg(int index)
+        {
+            return Args != null && Args.Length > index ? Args[index] : null;
+        }
+
+        void SetArg(int index, String value)
+        {
+            var args = Args ?? new String[0];
+            if (args.Length <= index)
+            {
+                if (value == null)
+                {
+                    return;
+                }
+                Array.Resize(ref args, index + 1);
+            }
+            args[index] = value;
+            Args = args;
+        }
+
+        /// <summary>
+        /// When this device received the message (kept in SQLite; the message files of IStorage
+        /// keep their form).
+        /// </summary>
+        [JsonIgnore]
+        public DateTime ReceivedTimeUtc { get; set; }
 
         public bool IsIncoming
         {

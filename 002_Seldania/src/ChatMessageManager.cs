@@ -57,7 +57,7 @@ namespace Seldania
 			{
 				try
 				{
-					var oldMessages = Storage.LoadChatMessages(chat.Id, State.User.Id);	
+					var oldMessages = Storage.LoadChatMessages(chat, State.User);	
 					foreach(var legacyMessage in oldMessages)
 					{
 						var message = new ChatMessage() { Id = legacyMessage.Id,
@@ -103,18 +103,18 @@ namespace Seldania
 			}
 
 			var endReason = chat.EndReason;
-			if (endReason == JsonChatEndReason.None)
+			if (endReason == JsonChatEndReason.Undefined)
 			{
 				if (chat.BlockedByMe)
 					endReason = JsonChatEndReason.BlockedByMe;
 				else if (chat.BlockedByUser)
 					endReason = JsonChatEndReason.BlockedByUser;
 				else if (chat.IsUserDeleted)
-					endReason = JsonChatEndReason.NotFound;
+					endReason = JsonChatEndReason.DeletedUser;
 			}
 
 			//Note: ChatEnd are temporary messages if the user is still active
-			if (endReason != JsonChatEndReason.None)
+			if (endReason != JsonChatEndReason.Undefined)
 			{
 				var endChatMessage = new ChatMessage {Type = ChatMessageType.End, 
 														ChatId = chatId, 

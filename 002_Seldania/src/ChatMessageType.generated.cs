@@ -8,8 +8,9 @@
 namespace Seldania
 {
 /// <summary>
-/// Each member has a fixed int value from 0 to 5. Outcoming and Incoming are the two message
-/// directions, followed by Start and the three like kinds.
+/// Each member has a fixed int value from 0 to 7. Outcoming and Incoming are the two message
+/// directions, followed by Start and the three like kinds; End (the chat's end, shown and not
+/// stored) and Dummy (a message that is never stored) are the client's own.
 /// </summary>
 public enum ChatMessageType : int
 {
@@ -18,6 +19,8 @@ public enum ChatMessageType : int
 	Start = 2,
 	Like = 3,
 	Liked = 4,
-	DoubleLike = 5
+	DoubleLike = 5,
+	End = 6,
+	Dummy = 7
 }
 }

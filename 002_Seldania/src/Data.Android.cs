@@ -6,8 +6,13 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using SQLite;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Seldania.Data))]
 namespace Seldania
 {
+	/// <summary>
+	/// The device's store of chats, messages, users and photos, in the SQLite database that the
+	/// head's ISQLite opens. Init opens it (again, at each start of the app) and makes the tables.
+	/// </summary>
 	public class Data : IData
 	{
 		SQLiteConnection _connection;
@@ -19,12 +24,13 @@ namespace Seldania
 		public Data()
 		{
 			Bag = new DataBag();
-			_connection = Xamarin.Forms.DependencyService.Get<ISQLite>().GetConnection();
 		}
 
 		public Task Init()
 		{
 			Helper.TRACE("Data.Init");
+			_connection?.Close();
+			_connection = Xamarin.Forms.DependencyService.Get<ISQLite>().GetConnection();
 			_connection.CreateTable<Chat>();
 			_connection.CreateTable<ChatMessage>();
 			_connection.CreateTable<UserPhoto>();

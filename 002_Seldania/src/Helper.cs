@@ -45,6 +45,16 @@ namespace Seldania
 		}
 
 		/// <summary>
+		/// The culture's long date pattern without the weekday and the separators next to it:
+		/// "dddd, MMMM d, yyyy" gives "MMMM d, yyyy", "dddd, d. MMMM yyyy" gives "d. MMMM yyyy".
+		/// </summary>
+		public static string GetLongDatePatternWithoutWeekday(System.Globalization.CultureInfo culture)
+		{
+			var pattern = (culture ?? System.Globalization.CultureInfo.CurrentCulture).DateTimeFormat.LongDatePattern;
+			return System.Text.RegularExpressions.Regex.Replace(pattern, @"[\s,]*d{3,}[\s,]*", " ").Trim();
+		}
+
+		/// <summary>
 		/// Asks the user for the permission when it is not granted yet, and returns the result.
 		/// </summary>
 		public static async Task<PermissionStatus> GetPermissionStatus(Permission permission)

@@ -66,6 +66,12 @@ namespace Seldania
                 Task<JsonChat[]> GetChats();
 
                 /// <summary>
+                /// The photos of these users, of those the caller has chatted with; a photo is
+                /// null while it is hidden.
+                /// </summary>
+                Task<JsonUserPhoto[]> GetUserPhotos(System.Collections.Generic.IEnumerable<string> userIds);
+
+                /// <summary>
                 /// The day's quote, or the one with that id.
                 /// </summary>
                 Task<JsonDailyQuote> GetDailyQuote(int? id = null);

@@ -31,6 +31,13 @@ namespace Seldania
 		JsonArticle CurrentArticle { set; get; }
 		void MarkCurrentArticleAsExpired();
 
+		/// <summary>
+		/// The unread messages of the user's chats in the repository; OnUnreadMessageCountChanged
+		/// tells that it changed.
+		/// </summary>
+		int UnreadMessageCount { get; }
+		void OnUnreadMessageCountChanged();
+
 		bool IsFirstRun { set; get; }
 		bool IsFirstLike { set; get; }
 		bool IsHomePageReady { set; get; }

@@ -1,6 +1,7 @@
 /*
  * Turns a user's photo as the server sends it (base64 of the picture) into an ImageSource; an
- * empty photo gives null.
+ * empty photo gives null. A photo the device keeps as a file (the repository holds the path of
+ * the user's uploaded photo) is that file.
  */
 using System;
 using System.Globalization;
@@ -16,6 +17,8 @@ namespace Seldania
 			var photo = value as string;
 			if (String.IsNullOrWhiteSpace(photo))
 				return null;
+			if (File.Exists(photo))
+				return ImageSource.FromFile(photo);
 			var bytes = System.Convert.FromBase64String(photo);
 			return ImageSource.FromStream(() => new MemoryStream(bytes));
 		}

@@ -481,6 +481,13 @@ namespace Seldania
 			Xamarin.Forms.DependencyService.RegisterSingleton(Api);
 			Xamarin.Forms.DependencyService.RegisterSingleton(State);
 			Xamarin.Forms.DependencyService.RegisterSingleton<IPopupService>(new PopupService());
+			// The other generation's store: SQLite (the head's IData, which opens the database of
+			// this start's storage in Init), the repository over it, and the chat messages.
+			Xamarin.Forms.DependencyService.Get<IData>().Init().GetAwaiter().GetResult();
+			var repository = new Repository();
+			Xamarin.Forms.DependencyService.RegisterSingleton<IRepository>(repository);
+			repository.Init().GetAwaiter().GetResult();
+			Xamarin.Forms.DependencyService.RegisterSingleton<IChatMessageManager>(new ChatMessageManager());
 		}
 
 		public IConfiguration Configuration { get; private set; }

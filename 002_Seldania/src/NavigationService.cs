@@ -65,6 +65,6 @@ namespace Seldania
         public Task NavigateToMyProfile() { return PushAsync(new MyProfile()); }
         public Task NavigateToSettings() { return PushAsync(new Settings()); }
         public Task NavigateToSearchStatus() { return PushAsync(new SearchStatusPage()); }
-        public Task NavigateToChatList() { return Task.FromException(new System.NotSupportedException("ChatListPage is not built yet")); }
+        public Task NavigateToChatList() { return PushAsync(new ChatListPage()); }
     }
 }

@@ -10,6 +10,8 @@ namespace Seldania
     {
         private Dictionary<string, List<Chat>> _chatsByOwnerUserId;
         private Dictionary<string, Chat> _chats;
+        // The chats change on a worker (InsertOrReplaceAllAsync) while the screens read them.
+        private readonly object _chatsLock = new object();
 
         protected ILogger Logger => DependencyService.Get<ILogger>(DependencyFetchTarget.GlobalInstance);
         protected IApi Api => DependencyService.Get<IApi>(DependencyFetchTarget.GlobalInstance);
@@ -74,44 +76,53 @@ namespace Seldania
 
         void AddChat(Chat chat)
         {
-            List<Chat> chatsByOwnerUserId;
-            if (!_chatsByOwnerUserId.TryGetValue(chat.OwnerUserId, out chatsByOwnerUserId))
+            lock (_chatsLock)
             {
-                chatsByOwnerUserId = new List<Chat>();
-                _chatsByOwnerUserId[chat.OwnerUserId] = chatsByOwnerUserId;
+                List<Chat> chatsByOwnerUserId;
+                if (!_chatsByOwnerUserId.TryGetValue(chat.OwnerUserId, out chatsByOwnerUserId))
+                {
+                    chatsByOwnerUserId = new List<Chat>();
+                    _chatsByOwnerUserId[chat.OwnerUserId] = chatsByOwnerUserId;
+                }
+
+                chatsByOwnerUserId.Add(chat);
+                chatsByOwnerUserId.Sort(COMPARER_CHAT);
+
+                _chats[chat.Id] = chat;
             }
-
-            chatsByOwnerUserId.Add(chat);
-            chatsByOwnerUserId.Sort(COMPARER_CHAT);
-
-            _chats[chat.Id] = chat;
         }
 
         void UpdateChat(Chat chat)
         {
-            List<Chat> chatsByOwnerUserId;
-            if (_chatsByOwnerUserId.TryGetValue(chat.OwnerUserId, out chatsByOwnerUserId))
+            lock (_chatsLock)
             {
-                chatsByOwnerUserId.Sort(COMPARER_CHAT);
+                List<Chat> chatsByOwnerUserId;
+                if (_chatsByOwnerUserId.TryGetValue(chat.OwnerUserId, out chatsByOwnerUserId))
+                {
+                    chatsByOwnerUserId.Sort(COMPARER_CHAT);
+                }
             }
         }
 
         void RemoveChat(string chatId)
         {
-            Chat chat;
-            if (!_chats.TryGetValue(chatId, out chat))
+            lock (_chatsLock)
             {
-                return;
-            }
+                Chat chat;
+                if (!_chats.TryGetValue(chatId, out chat))
+                {
+                    return;
+                }
 
-            List<Chat> chatsByOwnerUserId;
-            if (_chatsByOwnerUserId.TryGetValue(chat.OwnerUserId, out chatsByOwnerUserId))
-            {
-                chatsByOwnerUserId.Remove(chat);
-                chatsByOwnerUserId.Sort(COMPARER_CHAT);
-            }
+                List<Chat> chatsByOwnerUserId;
+                if (_chatsByOwnerUserId.TryGetValue(chat.OwnerUserId, out chatsByOwnerUserId))
+                {
+                    chatsByOwnerUserId.Remove(chat);
+                    chatsByOwnerUserId.Sort(COMPARER_CHAT);
+                }
 
-            _chats.Remove(chatId);
+                _chats.Remove(chatId);
+            }
         }
 
         private Chat GetChat(string chatId)
@@ -122,7 +133,8 @@ namespace Seldania
             }
 
             Chat chat;
-            _chats.TryGetValue(chatId, out chat);
+            lock (_chatsLock)
+                _chats.TryGetValue(chatId, out chat);
 
             return chat;
         }
@@ -134,15 +146,18 @@ namespace Seldania
                 return new List<Chat>();
             }
 
-            List<Chat> chats;
-            _chatsByOwnerUserId.TryGetValue(userId, out chats);
-
-            if (chats == null)
+            lock (_chatsLock)
             {
-                return new List<Chat>();
-            }
+                List<Chat> chats;
+                _chatsByOwnerUserId.TryGetValue(userId, out chats);
 
-            return chats.ToList();
+                if (chats == null)
+                {
+                    return new List<Chat>();
+                }
+
+                return chats.ToList();
+            }
         }
 
         Chat IEntityRepository<Chat, string>.Get(string chatId)
@@ -171,7 +186,8 @@ namespace Seldania
 
         bool IEntityRepository<Chat, string>.Contains(string id)
         {
-            return _chats.ContainsKey(id);
+            lock (_chatsLock)
+                return _chats.ContainsKey(id);
         }
 
         void IEntityRepository<Chat, string>.InsertOrReplace(Chat chat)

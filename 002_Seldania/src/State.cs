@@ -133,6 +133,27 @@ namespace Seldania
         }
 
         /// <summary>
+        /// Summed over the signed-in user's chats in the repository (none before it is there).
+        /// </summary>
+        public int UnreadMessageCount
+        {
+            get
+            {
+                var repository = DependencyService.Get<IRepository>();
+                if (User == null || repository == null)
+                {
+                    return 0;
+                }
+                return repository.Chats.GetAll(User.Id).Sum(x => x.UnreadMessageCount);
+            }
+        }
+
+        public void OnUnreadMessageCountChanged()
+        {
+            NotifyPropertyChanged("UnreadMessageCount");
+        }
+
+        /// <summary>
         /// True until the user has been through the tutorial or has a photo.
         /// </summary>
         public bool IsFirstRun

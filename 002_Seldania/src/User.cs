@@ -1,11 +1,15 @@
 /*
  * The signed-in user as the server's state reports it: its id, account status and photo status.
- * State keeps it, persists it and listens to its changes.
+ * State keeps it, persists it and listens to its changes; the repository keeps users in SQLite,
+ * keyed by Id.
  */
+using SQLite;
+
 namespace Seldania
 {
 	public class User : ObservableObject
 	{
+		[PrimaryKey]
 		public string Id { get; set; }
 
 		public string Name { get; set; }

@@ -353,6 +353,7 @@ namespace Seldania.Server
 				return null;
 			});
 			Map("GET", "/user/{id}", true, c => store.GetUser(c.User, c.Route("id")));
+			Map("POST", "/user/photos", true, c => store.GetUserPhotos(c.User, c.Json<string[]>()));
 			Map("POST", "/message", true, c =>
 			{
 				var input = c.Json<MessageInput>() ?? new MessageInput();

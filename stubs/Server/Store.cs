@@ -553,7 +553,7 @@ namespace Seldania.Server
 			var user = ById(userId);
 			var chats = _chats.Where(x => x.Has(me) && x.Has(user) && me != user).OrderBy(x => x.StartTimeUtc).ToList();
 			var last = chats.LastOrDefault();
-			var revealed = me == user || chats.Any(x => x.RevealedA && x.RevealedB);
+			var revealed = IsPhotoShown(me, user, chats);
 			return new JsonUser
 			{
 				Id = user.Id,
@@ -569,6 +569,39 @@ namespace Seldania.Server
 				LocationLongitude = user.PositionLongitude,
 				ChatId = last == null ? null : last.Id
 			};
+		}
+
+		/// <summary>
+		/// A user's photo shows to the user and, once both liked each other in a chat, to the
+		/// other user of that chat.
+		/// </summary>
+		static bool IsPhotoShown(UserRecord me, UserRecord user, IEnumerable<ChatRecord> chatsOfBoth)
+		{
+			return me == user || chatsOfBoth.Any(x => x.RevealedA && x.RevealedB);
+		}
+
+		/// <summary>
+		/// The photos of the users the caller has chatted with, one for each such id (unknown
+		/// ids and other users are left out), under the rule of GetUser: null while hidden.
+		/// </summary>
+		public JsonUserPhoto[] GetUserPhotos(UserRecord me, IEnumerable<string> userIds)
+		{
+			var result = new List<JsonUserPhoto>();
+			foreach (var id in (userIds ?? new string[0]).Where(x => x != null).Distinct())
+			{
+				UserRecord user;
+				if (!_users.TryGetValue(id, out user))
+				{
+					continue;
+				}
+				var chats = _chats.Where(x => x.Has(me) && x.Has(user) && me != user).ToList();
+				if (chats.Count == 0)
+				{
+					continue;
+				}
+				result.Add(new JsonUserPhoto { UserId = user.Id, Photo = IsPhotoShown(me, user, chats) ? user.Photo : null });
+			}
+			return result.ToArray();
 		}
 
 		static double Distance(UserRecord a, UserRecord b)
