@@ -173,6 +173,14 @@ namespace Seldania.Tests
 			return WaitFor(() => Descendants(root).OfType<View>().FirstOrDefault(v => v.IsVisible && (v is Button b && b.Text == text || v is Label l && l.Text == text)), "\"" + text + "\"");
 		}
 
+		/// <summary>
+		/// The device's web view that shows the page's HybridWebView.
+		/// </summary>
+		public Android.Webkit.WebView WebView(Page page)
+		{
+			return WaitFor(() => Platform.GetRenderer(Descendants(page).OfType<HybridWebView>().Single()) is HybridWebViewRenderer r ? r.Control : null, "the web view");
+		}
+
 		public void Tap(View view)
 		{
 			OnMain(() =>

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Com.OneSignal;
 using Xamarin.Forms;
-using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace Seldania.Tests
@@ -74,7 +73,7 @@ namespace Seldania.Tests
 
 			Open("article", article.Id);
 			var page = test.WaitForPage<ArticlesPage>();
-			var web = test.WaitFor(() => Platform.GetRenderer(TestApp.Descendants(page).OfType<HybridWebView>().Single()) is HybridWebViewRenderer r ? r.Control : null, "the web view");
+			var web = test.WebView(page);
 			test.WaitFor(() => web.Html?.Contains("A walk in the park.") == true, "the article page");
 			test.WaitFor(() => TestApp.Descendants(page).OfType<ActivityIndicator>().All(a => !((View)a.Parent).IsVisible), "the spinner to go");
 

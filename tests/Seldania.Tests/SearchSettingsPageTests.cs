@@ -2,7 +2,6 @@ extern alias server;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using Xamarin.Forms.Platform.Android;
 using Xunit;
 using ServerFilterGender = server::Seldania.FilterGender;
 
@@ -20,7 +19,7 @@ namespace Seldania.Tests
 			test.WaitForPage<ChatPage>();
 			test.OnMain(() => DependencyService.Get<INavigationService>().NavigateToSearchStatus());
 			var page = test.WaitForPage<SearchStatusPage>();
-			var web = test.WaitFor(() => Platform.GetRenderer(TestApp.Descendants(page).OfType<HybridWebView>().Single()) is HybridWebViewRenderer r ? r.Control : null, "the web view");
+			var web = test.WebView(page);
 			test.WaitFor(() => web.Html?.Contains("Interested in Both, 18 to 60") == true, "the search status");
 
 			Assert.True(test.OnMain(() => web.ClickLink("Change your search filters")));
