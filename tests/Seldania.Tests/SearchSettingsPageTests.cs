@@ -37,6 +37,7 @@ namespace Seldania.Tests
 
 			test.Tap(page, AppResources.InterestedIn);
 			test.Answer(AppResources.InterestedIn, AppResources.Women);
+			test.WithText(page, AppResources.Women);
 			test.Tap(page, "\uE5C4");
 			test.WaitForPage<ChatPage>();
 			test.WaitFor(() => test.Server.Store.Users.Single().FilterGender == ServerFilterGender.Female, "the filter on the server");
