@@ -76,7 +76,7 @@ namespace Seldania.Tests
 
 			Environment.SetEnvironmentVariable("SELDANIA_BASE_URL", deadUrl);
 			test.WithText(page, "No internet connection");
-			Assert.Contains("App.Sync", test.Printed(100));
+			test.WaitFor(() => test.Printed(100).Contains("App.Sync"), "the logged sync failure");
 			Environment.SetEnvironmentVariable("SELDANIA_BASE_URL", url);
 			test.WaitFor(() => !Shows(page, "No internet connection"), "the offline notice to go");
 
