@@ -47,6 +47,11 @@ namespace Seldania.Tests
 			{
 				var peer = await loggedInAs(test);
 				Plugin.Settings.CrossSettings.Current.AddOrUpdateValue("SecureStore.Token", peer.Token);
+				// The waits of the configuration that the peer's earlier login stored, so the
+				// first syncs do not wait the built-in minutes for the refresh to land.
+				var configuration = await peer.CallAsync("GET", "/api/v1/configuration/");
+				foreach (var wait in new[] { "RandomMinWaitLong", "RandomMaxWaitLong" })
+					Plugin.Settings.CrossSettings.Current.AddOrUpdateValue(wait, (int)configuration[wait]);
 			}
 			Screen.Printed += test.Print;
 			test.App = Launcher.Start();
