@@ -14,15 +14,11 @@ namespace Seldania
 		const string FILE_NAME = "Seldania.db3";
 
 		/// <summary>
-		/// Read at each call, as the storage folder is; the folder is made when it is missing.
+		/// Read at each call, as StorageProvider reads the storage folder.
 		/// </summary>
 		static string DatabasePath
 		{
-			get
-			{
-				var directory = Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create);
-				return Path.Combine(directory, FILE_NAME);
-			}
+			get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), FILE_NAME); }
 		}
 
 		public SQLiteConnection GetConnection()
