@@ -20,10 +20,13 @@ namespace Seldania
             SlideMenu = new SlideOverKit.SlideMenuView { Content = new SideMenu(App.Navigation).Content };
             NavigationPage.SetHasNavigationBar(this, false);
             BindingContext = _viewModel = new HomeViewModel();
+            statePanelChat.ViewModel = _viewModel;
         }
 
         protected override void OnAppearing()
         {
+            // Started before the view model, as on ChatPage, so the chat panel gets the chat's messages.
+            statePanelChat.OnAppearing();
             base.OnAppearing();
 
             _viewModel.PropertyChanged -= HandleViewModelPropertyChanged;
@@ -36,6 +39,7 @@ namespace Seldania
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
+            statePanelChat.OnDisappearing();
 
             _viewModel.PropertyChanged -= HandleViewModelPropertyChanged;
 

@@ -20,6 +20,8 @@ namespace Seldania
 
             State.PropertyChanged -= HandleStatePropertyChanged;
             State.PropertyChanged += HandleStatePropertyChanged;
+            State.UserStatusChanged -= HandleUserStatusChanged;
+            State.UserStatusChanged += HandleUserStatusChanged;
 
             Refresh();
         }
@@ -29,6 +31,13 @@ namespace Seldania
             await base.OnDisappearing();
 
             State.PropertyChanged -= HandleStatePropertyChanged;
+            State.UserStatusChanged -= HandleUserStatusChanged;
+        }
+
+        // A sync changes the user's status and photo status in place, without a new "User".
+        void HandleUserStatusChanged(object sender, EventArgs args)
+        {
+            Refresh();
         }
 
         void HandleStatePropertyChanged(object sender, PropertyChangedEventArgs args)

@@ -133,7 +133,7 @@ namespace Seldania.Tests
 		/// <summary>
 		/// The push the server sends on a new message: the app syncs.
 		/// </summary>
-		static void Push(TestApp test)
+		internal static void Push(TestApp test)
 		{
 			test.OnMain(() => ((Com.OneSignal.OneSignalImplementation)Com.OneSignal.OneSignal.Current).Deliver(new Dictionary<string, object>(), false));
 		}

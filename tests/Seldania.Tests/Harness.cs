@@ -235,9 +235,9 @@ namespace Seldania.Tests
 		/// <summary>
 		/// The text of each cell of the message list, as the list makes them from its items.
 		/// </summary>
-		public string[] ShownMessages(ChatPage page)
+		public string[] ShownMessages(Page page, string panel = "panelChat")
 		{
-			var list = Named<ListView>(Named<ChatView>(page, "panelChat"), "lstMessages");
+			var list = Named<ListView>(Named<ChatView>(page, panel), "lstMessages");
 			return OnMain(() => ((ITemplatedItemsView<Cell>)list).TemplatedItems
 				.Select(cell => string.Join(" ", Descendants(cell).OfType<Label>().Select(l => l.FormattedText?.ToString() ?? l.Text)))
 				.ToArray());

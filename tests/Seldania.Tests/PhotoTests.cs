@@ -119,7 +119,7 @@ namespace Seldania.Tests
 			return panel;
 		}
 
-		static string Picture(TestApp test, byte[] content)
+		internal static string Picture(TestApp test, byte[] content)
 		{
 			Directory.CreateDirectory(test.Folder);
 			var file = Path.Combine(test.Folder, Guid.NewGuid().ToString("N") + ".jpg");
