@@ -98,5 +98,27 @@ namespace Seldania
 			var bytes = App.ServiceLocator.ImageProcessor.ResizeImage(file, Globals.MAX_SIZE_PHOTO_UPLOAD) ?? System.IO.File.ReadAllBytes(file.Path);
 			await App.ServiceLocator.Api.UpdateMyUserPhoto(Convert.ToBase64String(bytes));
 		}
+
+		/// <summary>
+		/// Uploads the picture that takePhoto gives (UploadFile resizes it) and returns its path;
+		/// null when none was given or the upload failed, which is told to the user on the page.
+		/// </summary>
+		public static async Task<string> ResizeAndUploadFile(Page page, Func<Task<MediaFile>> takePhoto)
+		{
+			try
+			{
+				var file = await takePhoto();
+				if (file == null)
+					return null;
+				await UploadFile(file);
+				return file.Path;
+			}
+			catch (Exception ex)
+			{
+				App.ServiceLocator.Logger.LogException(ex, "Helper.ResizeAndUploadFile");
+				await DependencyService.Get<IPopupService>().DisplayAlertAsync(page, AppResources.Error, AppResources.ErrorUploadPhoto, AppResources.Ok);
+				return null;
+			}
+		}
 	}
 }

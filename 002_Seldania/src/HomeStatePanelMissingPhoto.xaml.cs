@@ -6,7 +6,6 @@
  * afterwards. The title is chosen every time the panel appears.
  */
 using System;
-using System.Threading.Tasks;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
 using Plugin.Permissions.Abstractions;
@@ -62,30 +61,6 @@ namespace Seldania
       Animations.StopPulse(this._lock);
     }
 
-    /// <summary>
-    /// Uploads the picture that takePhoto gives (Helper.UploadFile resizes it) and returns its
-    /// path; null when none was given or the upload failed, which is told to the user.
-    /// </summary>
-    async Task<string> UploadPhoto(Func<Task<MediaFile>> takePhoto)
-    {
-      try
-      {
-        var file = await takePhoto();
-        if (file == null)
-        {
-          return null;
-        }
-        await Helper.UploadFile(file);
-        return file.Path;
-      }
-      catch (Exception ex)
-      {
-        this.Logger.LogException(ex, "HomeStatePanelMissingPhoto.UploadPhoto");
-        await Popup.DisplayAlertAsync(this, AppResources.Error, AppResources.ErrorUploadPhoto, AppResources.Ok);
-        return null;
-      }
-    }
-
     protected async void HandleCameraClicked(object sender, EventArgs args)
     {
       // Camera availability is checked before the permission lookup, so a device without a camera
@@ -109,7 +84,7 @@ namespace Seldania
         this._viewModel.IsBusy = true;
         // The capture call is passed as a factory, so the camera opens only inside the atomic
         // section.
-        var path = await this.UploadPhoto(() => CrossMedia.Current.TakePhotoAsync(
+        var path = await Helper.ResizeAndUploadFile(this.Page, () => CrossMedia.Current.TakePhotoAsync(
             new StoreCameraMediaOptions { Directory = "temp", Name = "photo.jpg", DefaultCamera = CameraDevice.Front }));
 
         if (path != null)
@@ -140,7 +115,7 @@ namespace Seldania
       {
         this._viewModel.IsBusy = true;
         // Mirrors the camera flow, but with no device-availability pre-check.
-        var path = await this.UploadPhoto(() => CrossMedia.Current.PickPhotoAsync());
+        var path = await Helper.ResizeAndUploadFile(this.Page, () => CrossMedia.Current.PickPhotoAsync());
         if (path != null)
         {
           this.Repository.Photos.InsertOrReplace(this.State.User.Id, UserPhotoSize.Normal, path);
