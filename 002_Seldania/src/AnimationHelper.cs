@@ -143,11 +143,11 @@ namespace Seldania {
             _isAnimationRunning[element] = false;
         }
 
-        Boolean _isPulseAnimationRunning;
+        Dictionary<VisualElement, bool> _isPulseAnimationRunning = new Dictionary<VisualElement, bool>();
 
         public void StartPulse(VisualElement element, double scaleEnd = 1.5, uint length = 2500) {
             String animationName = "loop"; // unique name for pulse
-            _isPulseAnimationRunning = true;
+            _isPulseAnimationRunning[element] = true;
             if (element.AnimationIsRunning(animationName)) {
                 element.AbortAnimation(animationName);
             }
@@ -182,7 +182,7 @@ namespace Seldania {
                             }
                         }
                     },
-                    repeat: () => { return _isPulseAnimationRunning; });
+                    repeat: () => { return _isPulseAnimationRunning.ContainsKey(element) && _isPulseAnimationRunning[element]; });
             }
             catch {
                 element.Scale = 1;
@@ -190,7 +190,7 @@ namespace Seldania {
         }
 
         public void StopPulse(VisualElement element) {
-            _isPulseAnimationRunning = false;
+            _isPulseAnimationRunning[element] = false;
         }
     }
 }

@@ -19,7 +19,9 @@ namespace Seldania
             }
             else
             {
-                transaction.SetCustomAnimations(Resource.Animation.popup_show, 0, 0, Resource.Animation.popup_hide);
+                // A pop runs as a fresh transaction: the revealed page enters with no animation
+                // and the leaving page exits with popup_hide.
+                transaction.SetCustomAnimations(0, Resource.Animation.popup_hide, 0, 0);
             }
         }
     }

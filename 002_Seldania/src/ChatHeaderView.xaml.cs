@@ -209,7 +209,7 @@ namespace Seldania
 
 		private void RefreshCountdownAnimation()
 		{
-            if (this._viewModel.IsFinalCountdown)
+            if (this._viewModel != null && this._viewModel.IsFinalCountdown)
             {
 				// Pulses the countdown to 1.2x with a 1000 ms period.
 				Animations.StartPulse(this._countdown, 1.2, 1000);

@@ -226,10 +226,10 @@ namespace Seldania
 			if (_loadedUserPhotos || !summaries.Any())
 				return;
 
-			_loadedUserPhotos = true;
-
 			if (State.IsOffline || State.IsServerDown)
 				return;
+
+			_loadedUserPhotos = true;
 
 			var missingUserIds = summaries.Where(x => string.IsNullOrEmpty(x.UserPhoto))
 									   .Select(x => x.Chat.UserId)

@@ -79,12 +79,13 @@ namespace Seldania
 						chat.LastDeliveredMessageId = Math.Max(chat.LastDeliveredMessageId, legacyMessage.Id); 
 					}
 
+					// A failed import is tried again the next time.
+					chat.LegacyMessagesImported = true;
 				}
 				catch (Exception e)
 				{
 					Logger.LogException (e);
 				}
-				chat.LegacyMessagesImported = true;
 			}
 
 

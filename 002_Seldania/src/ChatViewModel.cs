@@ -413,6 +413,8 @@ namespace Seldania
 		{
 			await base.OnAppearing();
 
+			// OnDisappearing detached the chat; the same chat coming back does not attach it again.
+			RegisterChatEvents();
 			State.IsOfflineChanged += HandleIsOfflineChanged;
 			State.CurrentChatChanged += HandleCurrentChatChanged;
 			State.UserStatusChanged += HandleUserStatusChanged;

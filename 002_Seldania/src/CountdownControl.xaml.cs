@@ -10,9 +10,14 @@ namespace Seldania
 
 		public CountdownViewModel()
 		{
+			// The timer holds the view model weakly and stops once it is collected.
+			var self = new WeakReference<CountdownViewModel>(this);
 			Device.StartTimer(TimeSpan.FromSeconds(1), () =>
 			{
-				RefreshLeftTime();
+				CountdownViewModel viewModel;
+				if (!self.TryGetTarget(out viewModel))
+					return false;
+				viewModel.RefreshLeftTime();
 				return true;
 			});
 		}

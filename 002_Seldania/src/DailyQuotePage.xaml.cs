@@ -30,28 +30,28 @@ namespace Seldania
 
 		async void HandleCloseTapped(object sender, EventArgs e)
 		{
-			try {
-				if (ThreadHelper.TryAcquireLock("DailyQuotePage.Close")) {
+			if (ThreadHelper.TryAcquireLock("DailyQuotePage.Close")) {
+				try {
 					await App.Navigation.PopAsync();
 				}
-			}
-			finally {
-				ThreadHelper.ReleaseLock("DailyQuotePage.Close");
+				finally {
+					ThreadHelper.ReleaseLock("DailyQuotePage.Close");
+				}
 			}
 		}
 
 		async void HandleShareTapped(object sender, EventArgs e)
 		{
-			try {
-				// The pop and share run only when TryAcquireLock returns true, and the share
-				// starts once the page is off the stack.
-				if (ThreadHelper.TryAcquireLock("DailyQuotePage.Share")) {
+			// The pop and share run only when TryAcquireLock returns true, and the share starts
+			// once the page is off the stack; only that tap releases the lock.
+			if (ThreadHelper.TryAcquireLock("DailyQuotePage.Share")) {
+				try {
 					await App.Navigation.PopAsync();
 					await _viewModel.ShareQuote();
 				}
-			}
-			finally {
-				ThreadHelper.ReleaseLock("DailyQuotePage.Share");
+				finally {
+					ThreadHelper.ReleaseLock("DailyQuotePage.Share");
+				}
 			}
 		}
 

@@ -58,7 +58,7 @@ namespace Seldania
                 await Popup.DisplayAlertAsync(this, AppResources.Error, AppResources.MessageErrorLoading, AppResources.Ok);
                 await App.Navigation.PopAsync();
             }
-            else if (Quote.Id > State.CurrentDailyQuote?.Id)
+            else if (State.CurrentDailyQuote == null || Quote.Id > State.CurrentDailyQuote.Id)
             {
                 State.CurrentDailyQuote = Quote;
             }

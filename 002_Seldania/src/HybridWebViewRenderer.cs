@@ -2,8 +2,8 @@
  * Hosts a HybridWebView in a native Android WebView. It enables JavaScript and DOM storage, blocks
  * the long-press menu, exposes a jsBridge object whose invokeAction calls reach the element's
  * InvokeAction, and loads the element's Source. The nested web client watches page loads and
- * errors. When the URL involved equals Source, it reports success, failure or timeout through
- * NotifyNavigated. Favicon requests get an empty image response. The bridge holds the renderer
+ * errors, and loads no other page than Source. When the URL involved equals Source, it reports
+ * success, failure or timeout through NotifyNavigated. Favicon requests get an empty image response. The bridge holds the renderer
  * only weakly, so the Java-side object does not keep the renderer alive.
  */
 using Android.App;
@@ -170,8 +170,7 @@ namespace Seldania
                 Helper.TRACE("OnPageFinished", url);
 
 
-                // Success is reported only for Source; pages reached by following links finish
-                // without a notification.
+                // Success is reported only for Source; links to other pages are not loaded.
                 if (IsSourceUrl(url))
                     _renderer.Element.NotifyNavigated(WebNavigationEvent.NewPage, url, WebNavigationResult.Success);
 
@@ -181,17 +180,14 @@ namespace Seldania
             {
                 var url = request.Url.ToString();
 
-                IsSourceUrl(url);
-
-                return base.ShouldOverrideUrlLoading(view, request);
+                // A foreign page is not loaded here, so it never reaches the jsBridge.
+                return !IsSourceUrl(url) || base.ShouldOverrideUrlLoading(view, request);
             }
 
             [Obsolete]
             public override bool ShouldOverrideUrlLoading(Android.Webkit.WebView view, string url)
             {
-                IsSourceUrl(url);
-
-                return base.ShouldOverrideUrlLoading(view, url);
+                return !IsSourceUrl(url) || base.ShouldOverrideUrlLoading(view, url);
             }
 
             public override void OnLoadResource(Android.Webkit.WebView view, string url)

@@ -89,11 +89,17 @@ namespace Seldania
 		public void AddRange(IEnumerable<T> values)
 		{
 			BeginEdit();
-			foreach (var item in values)
+			try
 			{
-				Add(item);
+				foreach (var item in values)
+				{
+					Add(item);
+				}
 			}
-			EndEdit();
+			finally
+			{
+				EndEdit();
+			}
 		}
 
 		/// <summary>
@@ -396,10 +402,10 @@ namespace Seldania
 			}
 			set
 			{
-				// Replacement removes the first element equal to the old value and then inserts
-				// the new one through InsertItem at the given index.
+				// Replacement removes the element at the given index and then inserts the new one
+				// through InsertItem there.
 				BeginEdit();
-				Remove(this[index]);
+				RemoveAt(index);
 				InsertItem(index, value);
 				EndEdit();
 			}

@@ -82,7 +82,7 @@ namespace Seldania
                 if (!_validateOnChange)
                     return null;
 
-                if (string.IsNullOrWhiteSpace(Email) || !Regex.Match(Email, @"^([\w\.\-]+)(\+([\w\.\-]+))?@([\w\-]+)((\.(\w){2,3})+)$").Success)
+                if (string.IsNullOrWhiteSpace(Email) || !Regex.Match(Email, @"^([\w\.\-]+)(\+([\w\.\-]+))?@([\w\-]+)((\.(\w){2,})+)$").Success)
                     return AppResources.ErrorEmailNotValid;
 
                 return null;
@@ -419,7 +419,7 @@ namespace Seldania
                         try
                         {
                             var status = t.Result;
-                            // Runs on the thread of the continuation, not always the UI thread.
+                            // Runs on the UI thread, as does the reset below.
                             this.IsLocationWarningVisible = (status != PermissionStatus.Granted);
                         }
                         catch(Exception e)
@@ -427,7 +427,7 @@ namespace Seldania
                             this.IsLocationWarningVisible = false;
                             App.ServiceLocator.Logger.LogException(e, "MyUserViewModel.FilterDistanceKm");
                         }
-                    });
+                    }, TaskScheduler.FromCurrentSynchronizationContext());
 
                     // If no position was obtained, the distance filter is reset to DISTANCE_NULL.
                     // That value skips this block, so the reset does not start a second lookup.
@@ -435,7 +435,7 @@ namespace Seldania
                     {
                         if(!this.IsLocationAvailable)
                             this.FilterDistanceKm = FilterDistanceConverter.DISTANCE_NULL;
-                    });
+                    }, TaskScheduler.FromCurrentSynchronizationContext());
                 }
                 else
                 {
@@ -575,8 +575,8 @@ namespace Seldania
 
             try
             {
-                // An exception here leaves position null, which leads to the error branch below
-                // instead of an exception for the caller.
+                // An exception here, from the position or its name, leaves position null, which
+                // leads to the error branch below instead of an exception for the caller.
                 position = await Helper.GetPosition();
                 PositionName = await Helper.GetPositionName(position);
 
@@ -587,6 +587,7 @@ namespace Seldania
 			catch (Exception e) 
 			{
 				App.ServiceLocator.Logger.LogException(e, "MyUserViewModel.RefreshPosition.2");
+				position = null;
 			}
             finally
             {

@@ -54,6 +54,9 @@ namespace Seldania
 			{
 				foreach (var property in item.GetType().GetRuntimeProperties())
 				{
+					// An indexer has no value without its index.
+					if (property.GetIndexParameters().Length > 0)
+						continue;
 					var nameProperty = property.Name;
 					var valueProperty = property.GetValue(item, null);
 					sb.AppendFormat("{0}={1},", nameProperty, ConvertObjectToString(valueProperty));

@@ -142,7 +142,7 @@ namespace Seldania
                 {
                     try
                     {
-                        string chatId = Convert.ToString(GetAdditionalData(notification, "c"));
+                        string chatId = GetAdditionalData(notification, "c")?.ToString();
                         if (chatId != null)
                         {
                             App.PushActionRequest = new PushActionRequest(PushAction.OpenChat, chatId);

@@ -181,9 +181,9 @@ namespace Seldania
                     };
                     var response = await App.Instance.MainPage.DisplayActionSheet(AppResources.ReportUser, AppResources.Cancel, null, reportReasons);
                     // An early return still runs the finally block, but it also skips the result
-                    // alerts, so cancelling shows nothing. A null response, for example from
-                    // dismissing the sheet on some platforms, is not caught here.
-                    if (response == AppResources.Cancel)
+                    // alerts, so cancelling shows nothing. A null response comes from dismissing
+                    // the sheet.
+                    if (response == null || response == AppResources.Cancel)
                         return;
 
                     IsBusy = true;

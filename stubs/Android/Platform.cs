@@ -113,6 +113,19 @@ namespace Xamarin.Forms.Platform.Android
 			});
 		}
 
+		// Taps outside it, or Back: an action sheet answers null, an alert its cancel button.
+		public void Dismiss()
+		{
+			new Handler(Looper.MainLooper).Post(() =>
+			{
+				if (Screen.Close(this))
+				{
+					Screen.Print("dismissed");
+					_answer(null);
+				}
+			});
+		}
+
 		public override string ToString()
 		{
 			return Kind + ": \"" + Title + "\"" + (Message == null ? "" : " \"" + Message + "\"") + " [" + string.Join("] [", Buttons) + "]";

@@ -29,12 +29,13 @@ namespace Seldania.Tests
 			test.OnMain(() => test.Named<Picker>(page, "pickerAgeMax").SelectedIndex = 22);
 			test.Tap(page, AppResources.Distance);
 			test.Answer(AppResources.Distance, "100 km");
-			FillAccount(test, page, "giulia@mail.com", "secret123", "Giulia");
+			// A top-level domain of four letters or more is a valid address.
+			FillAccount(test, page, "giulia@studio.design", "secret123", "Giulia");
 			test.TapButton(page, AppResources.Register);
 
 			test.WaitForPage<ChatPage>();
 			var user = test.Server.Store.Users.Single();
-			Assert.Equal(("giulia@mail.com", "Giulia", 1, 2), (user.Email, user.Name, (int)user.Gender, (int)user.FilterGender));
+			Assert.Equal(("giulia@studio.design", "Giulia", 1, 2), (user.Email, user.Name, (int)user.Gender, (int)user.FilterGender));
 			Assert.Equal((new DateTime(1990, 3, 4), 25, 40, 100d), (user.BirthDate, user.FilterAgeMin.Value, user.FilterAgeMax.Value, user.FilterDistanceKm.Value));
 			Assert.Equal((45.46, 9.19), (user.PositionLatitude.Value, user.PositionLongitude.Value));
 			Assert.NotNull(Plugin.Settings.CrossSettings.Current.GetValueOrDefault<string>("SecureStore.Token", null));

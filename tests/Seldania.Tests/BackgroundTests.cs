@@ -121,6 +121,10 @@ namespace Seldania.Tests
 			test.WaitForPage<Settings>();
 			Assert.False(test.OnMain(() => RootPage.Current.IsPresented));
 
+			// One without a chat leaves the page as it is.
+			Assert.True(Push.Deliver(new Dictionary<string, object>(), opened: true));
+			await Task.Delay(1000);
+			test.WaitForPage<Settings>(0);
 			Assert.True(Push.Deliver(new Dictionary<string, object> { { "c", chatId } }, opened: true));
 			Assert.Same(page, test.WaitForPage<ChatPage>());
 			Assert.Equal(chatId, test.OnMain(() => ViewModel(page).Chat.Id));

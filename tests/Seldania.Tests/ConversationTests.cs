@@ -36,6 +36,14 @@ namespace Seldania.Tests
 			var shown = test.ShownMessages(page);
 			Assert.Equal("You are now chatting with Anna.", shown[0]);
 			Assert.Equal(new[] { "Hello Anna 😍", "Ciao Marco" }, shown.Skip(shown.Length - 2));
+
+			// Back from Anna's profile, the page still hears the same chat.
+			OtherUserTests.OpenProfile(test, page);
+			test.OnMain(() => App.Navigation.PopAsync());
+			test.WaitForPage<ChatPage>();
+			await anna.SendAsync(test.Server.Store.Chats.Single().Id, "Come stai?");
+			Push(test);
+			test.WaitFor(() => test.ShownMessages(page).Contains("Come stai?"), "the message after the profile");
 		}
 
 		[Fact]

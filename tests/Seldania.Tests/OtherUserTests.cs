@@ -102,6 +102,10 @@ namespace Seldania.Tests
 			var anna = await test.NewPeer("Anna", Gender.Female).RegisterAsync();
 			var profile = OpenProfile(test, await test.OpenChatAsync(anna));
 
+			// Dismissing the reasons reports nothing.
+			test.Tap(profile, "Report user");
+			test.Answer("Do you want to report Anna?", "Yes");
+			test.WaitForDialog("Spam").Dismiss();
 			test.Tap(profile, "Report user");
 			test.Answer("Do you want to report Anna?", "Yes");
 			test.Answer("Spam", "Spam");
@@ -133,7 +137,7 @@ namespace Seldania.Tests
 		/// <summary>
 		/// Taps the other user's name in the chat header; their profile opens and loads.
 		/// </summary>
-		static UserPage OpenProfile(TestApp test, ChatPage page)
+		internal static UserPage OpenProfile(TestApp test, ChatPage page)
 		{
 			test.Tap(test.Named<Grid>(page, "navigationBar"), "Anna");
 			var profile = test.WaitForPage<UserPage>();
