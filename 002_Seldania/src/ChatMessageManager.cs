@@ -79,7 +79,7 @@ namespace Seldania
 						chat.LastDeliveredMessageId = Math.Max(chat.LastDeliveredMessageId, legacyMessage.Id); 
 					}
 
-					// A failed import is tried again the next time.
+					// Only a finished import is marked; a failed one is tried again the next time.
 					chat.LegacyMessagesImported = true;
 				}
 				catch (Exception e)
