@@ -30,29 +30,17 @@ namespace Seldania
 
 		async void HandleCloseTapped(object sender, EventArgs e)
 		{
-			if (ThreadHelper.TryAcquireLock("DailyQuotePage.Close")) {
-				try {
-					await App.Navigation.PopAsync();
-				}
-				finally {
-					ThreadHelper.ReleaseLock("DailyQuotePage.Close");
-				}
-			}
+			await ThreadHelper.RunAtomic("DailyQuotePage.Close", () => App.Navigation.PopAsync());
 		}
 
 		async void HandleShareTapped(object sender, EventArgs e)
 		{
-			// The pop and share run only when TryAcquireLock returns true, and the share starts
-			// once the page is off the stack; only that tap releases the lock.
-			if (ThreadHelper.TryAcquireLock("DailyQuotePage.Share")) {
-				try {
-					await App.Navigation.PopAsync();
-					await _viewModel.ShareQuote();
-				}
-				finally {
-					ThreadHelper.ReleaseLock("DailyQuotePage.Share");
-				}
-			}
+			// A tap while another runs does nothing, and the share starts once the page is off the
+			// stack.
+			await ThreadHelper.RunAtomic("DailyQuotePage.Share", async () => {
+				await App.Navigation.PopAsync();
+				await _viewModel.ShareQuote();
+			});
 		}
 
 	    protected override bool OnBackButtonPressed()

@@ -3,8 +3,9 @@
  * the long-press menu, exposes a jsBridge object whose invokeAction calls reach the element's
  * InvokeAction, and loads the element's Source. The nested web client watches page loads and
  * errors, and loads no other page than Source. When the URL involved equals Source, it reports
- * success, failure or timeout through NotifyNavigated. Favicon requests get an empty image response. The bridge holds the renderer
- * only weakly, so the Java-side object does not keep the renderer alive.
+ * success, failure or timeout through NotifyNavigated. Favicon requests get an empty image
+ * response. The bridge holds the renderer only weakly, so the Java-side object does not keep the
+ * renderer alive.
  */
 using Android.App;
 using Android.Content;

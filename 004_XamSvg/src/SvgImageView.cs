@@ -331,21 +331,9 @@ namespace XamSvg
 
         private void UpdateSvg()
         {
-            // When a source is set, the full load runs. Otherwise a running load is cancelled and
-            // both drawables are dropped, the selected one first, and disposed; the ImageDrawable
-            // setter posts the redraw.
-            if (svg != null || svgRawResourceId != 0)
-                FinishInit(Context);
-            else
-            {
-                cancelSource.Cancel();
-                var selected = ImageSelectedDrawable;
-                var image = imageDrawable;
-                ImageSelectedDrawable = null;
-                ImageDrawable = null;
-                selected?.Dispose();
-                image?.Dispose();
-            }
+            // When a source is set, the full load runs. Otherwise FinishInit cancels a running load,
+            // detaches and disposes both drawables and leaves the view empty.
+            FinishInit(Context);
         }
 
         public Drawable ImageDrawable

@@ -103,25 +103,23 @@ namespace Xamarin.Forms.Platform.Android
 		{
 			if (!Buttons.Contains(button))
 				throw new ArgumentException("The dialog has no button \"" + button + "\": " + this);
-			new Handler(Looper.MainLooper).Post(() =>
-			{
-				if (Screen.Close(this))
-				{
-					Screen.Print("answer: " + button);
-					_answer(button);
-				}
-			});
+			Close("answer: " + button, button);
 		}
 
 		// Taps outside it, or Back: an action sheet answers null, an alert its cancel button.
 		public void Dismiss()
 		{
+			Close("dismissed", null);
+		}
+
+		void Close(string printed, string answer)
+		{
 			new Handler(Looper.MainLooper).Post(() =>
 			{
 				if (Screen.Close(this))
 				{
-					Screen.Print("dismissed");
-					_answer(null);
+					Screen.Print(printed);
+					_answer(answer);
 				}
 			});
 		}
