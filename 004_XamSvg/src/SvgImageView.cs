@@ -89,7 +89,7 @@ namespace XamSvg
         private SvgFillMode fillMode;
 
         /// <summary>
-        ///     Drawable we use to draw the val.
+        ///     Drawable we use to draw the image.
         /// </summary>
         private Drawable imageDrawable;
 
@@ -199,15 +199,15 @@ namespace XamSvg
         public bool IsLoadAsync { get; set; }
 
         /// <summary>
-        ///     Gets the intrinsic width of the currently drawable val. This returns the width the view should
-        ///     have to draw all of the val in its original form.
+        ///     Gets the intrinsic width of the currently drawable image. This returns the width the view should
+        ///     have to draw all of the image in its original form.
         /// </summary>
         [Browsable(true)]
         public int DrawableWidth { get; private set; }
 
         /// <summary>
-        ///     Gets the intrinsic height of the currently drawable val. This returns the height the view should
-        ///     have to draw all of the val in its original form.
+        ///     Gets the intrinsic height of the currently drawable image. This returns the height the view should
+        ///     have to draw all of the image in its original form.
         /// </summary>
         [Browsable(true)]
         public int DrawableHeight { get; private set; }
@@ -234,7 +234,6 @@ namespace XamSvg
             set
             {
                 site = value;
-                var designMode = value?.DesignMode;
                 logger.Trace(() => $"ISite set. DesignMode:{value?.DesignMode}");
             }
         }
@@ -251,9 +250,9 @@ namespace XamSvg
                 // Pushes the flag into both current drawables when they are SvgPictureDrawable
                 // instances. Drawables built later receive it in FinishInitInternal.
                 traceEnabled = value;
-                if (imageDrawable != null && imageDrawable is SvgPictureDrawable)
+                if (imageDrawable is SvgPictureDrawable)
                     (imageDrawable as SvgPictureDrawable).TraceEnabled = value;
-                if (ImageSelectedDrawable != null && ImageSelectedDrawable is SvgPictureDrawable)
+                if (ImageSelectedDrawable is SvgPictureDrawable)
                     (ImageSelectedDrawable as SvgPictureDrawable).TraceEnabled = value;
             }
         }
@@ -270,16 +269,16 @@ namespace XamSvg
                 // Changes the existing drawables in place and redraws without reloading. Unlike
                 // the color mappings, it does not go through UpdateSvg.
                 fillMode = value;
-                if (imageDrawable != null && imageDrawable is SvgPictureDrawable)
+                if (imageDrawable is SvgPictureDrawable)
                     (imageDrawable as SvgPictureDrawable).FillMode = value;
-                if (ImageSelectedDrawable != null && ImageSelectedDrawable is SvgPictureDrawable)
+                if (ImageSelectedDrawable is SvgPictureDrawable)
                     (ImageSelectedDrawable as SvgPictureDrawable).FillMode = value;
                 Invalidate();
             }
         }
 
         /// <summary>
-        ///     Colors contained in the val will be replaced by
+        ///     Colors contained in the image will be replaced by
         ///     colors contained in this string [(old)AARRGGBB=(new)AARRGGBB][;AARRGGBB=AARRGGBB]*
         /// </summary>
         [Browsable(true)]
@@ -296,7 +295,7 @@ namespace XamSvg
         }
 
         /// <summary>
-        ///     Colors contained in the val will be replaced by
+        ///     Colors contained in the image will be replaced by
         ///     colors contained in this string [(old)AARRGGBB=(new)AARRGGBB][;AARRGGBB=AARRGGBB]*
         ///     when this view is selected and selection is enabled
         /// </summary>
@@ -358,7 +357,7 @@ namespace XamSvg
                         // height differs; otherwise the view only redraws. For example, replacing
                         // a 24x24 image with a 48x48 one relayouts, while replacing it with
                         // another 24x24 one only redraws.
-                        if ((value != null && oldWidth != DrawableWidth || oldHeight != DrawableHeight))
+                        if (value != null && oldWidth != DrawableWidth || oldHeight != DrawableHeight)
                             RequestLayout();
                         else
                             Invalidate();
@@ -465,16 +464,16 @@ namespace XamSvg
                 // Runs on a worker thread when the load is async, so the setters below can be
                 // reached off the UI thread. The ImageDrawable setter hands its layout work to
                 // MainThreadHandler.
-                var tuple = FinishInitInternal(context, cancel);
+                var drawables = FinishInitInternal(context, cancel);
                 if (!cancel.IsCancellationRequested)
-                    if (tuple != null)
+                    if (drawables != null)
                     {
                         // The selected drawable is assigned first because the ImageDrawable setter
                         // calls ConfigureBounds, which sizes ImageSelectedDrawable too. In the
                         // reverse order, the selected image would keep empty bounds until the next
                         // size change.
-                        ImageSelectedDrawable = tuple.Item2;
-                        ImageDrawable = tuple.Item1;
+                        ImageSelectedDrawable = drawables.Item2;
+                        ImageDrawable = drawables.Item1;
                     }
                     else
                     {
@@ -663,12 +662,12 @@ namespace XamSvg
         }
 
         /// <summary>
-        ///     When a val is attached, we try to scale it to match the dimensions
-        ///     of the SvgImageView, while maintaining the intrinsic val aspect ratio.
-        ///     Still, if the SvgImageView has 1:1 aspect ratio and val is super wide,
+        ///     When a image is attached, we try to scale it to match the dimensions
+        ///     of the SvgImageView, while maintaining the intrinsic image aspect ratio.
+        ///     Still, if the SvgImageView has 1:1 aspect ratio and image is super wide,
         ///     image must be clipped in order to maintain the ratio.
-        ///     This method aligns SvgImageView aspect ratio to that of a val, so that once
-        ///     this method finished the SvgImageView size matches perfectly with the actual val.
+        ///     This method aligns SvgImageView aspect ratio to that of a image, so that once
+        ///     this method finished the SvgImageView size matches perfectly with the actual image.
         /// </summary>
         protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
         {
@@ -689,13 +688,13 @@ namespace XamSvg
 
             if (imageDrawable == null)
             {
-                // If no val, can't do anything. Use intrinsic size to apply minimum and maximum criterias.
+                // If no image, can't do anything. Use intrinsic size to apply minimum and maximum criterias.
                 DrawableWidth = DrawableHeight = -1;
                 w = h = 0;
             }
             else
             {
-                // Get val intrinsic dimensions
+                // Get image intrinsic dimensions
                 w = DrawableWidth;
                 h = DrawableHeight;
                 // An intrinsic size of 0 or -1 becomes 1 so the ratio below never divides by zero.
@@ -727,7 +726,7 @@ namespace XamSvg
 
             if (resizeWidth || resizeHeight)
             {
-                // See what our actual dimensions are. If we have no val, we have no padding, and we'll
+                // See what our actual dimensions are. If we have no image, we have no padding, and we'll
                 // use the requested min/max dimensions
                 widthSize = ResolveAdjustedSize(w + pleft + pright, int.MaxValue, widthMeasureSpec);
                 // Starts from the intrinsic size plus padding, clamped by each spec.
@@ -889,20 +888,20 @@ namespace XamSvg
             // later drawing on the canvas.
             if (TraceEnabled)
             {
-                var s = $"{svgId}";
-                var p = new TextPaint
+                var idText = $"{svgId}";
+                var paint = new TextPaint
                 {
                     Color = Color.Wheat,
                     TextSize = 24f,
                     StrokeWidth = 4f,
                 };
-                var sl = new StaticLayout(s, p, canvas.Width, Layout.Alignment.AlignNormal,
+                var textLayout = new StaticLayout(idText, paint, canvas.Width, Layout.Alignment.AlignNormal,
                     1f, 0f, false);
                 canvas.Save();
-                Rect cb = new Rect();
-                canvas.GetClipBounds(cb);
-                canvas.Translate(cb.Left + 10, cb.Top + 20);
-                sl.Draw(canvas);
+                Rect clipBounds = new Rect();
+                canvas.GetClipBounds(clipBounds);
+                canvas.Translate(clipBounds.Left + 10, clipBounds.Top + 20);
+                textLayout.Draw(canvas);
                 canvas.Restore();
             }
         }
