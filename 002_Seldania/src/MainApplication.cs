@@ -35,7 +35,7 @@ namespace Seldania
         public MainApplication(IntPtr handle, JniHandleOwnership transer)
           : base(handle, transer)
         {
-            IsEmulator = _isEmulator(false);
+            IsEmulator = DetectEmulator(false);
         }
 
         public override void OnCreate()
@@ -108,20 +108,20 @@ namespace Seldania
         /// skipped. Example: if Build.Hardware contains "ranchu" and nothing else matches, rating
         /// is 1 and the result is true.
         /// </summary>
-        bool _isEmulator(bool licensedPlayers = false)
+        bool DetectEmulator(bool licensedPlayers = false)
         {
             int rating = 0;
 
             try
             {
-                TelephonyManager tMgr = (TelephonyManager)GetSystemService(Context.TelephonyService);
-                string NetworkOperator = "";
+                TelephonyManager telephonyManager = (TelephonyManager)GetSystemService(Context.TelephonyService);
+                string networkOperator = "";
                 // If reading the operator throws, that counts as one sign. The string is left
                 // empty so the Contains check below still works.
                 try
                 {
-                    NetworkOperator = tMgr.NetworkOperator;
-                    if (licensedPlayers && tMgr.NetworkOperatorName == "T-Mobile")
+                    networkOperator = telephonyManager.NetworkOperator;
+                    if (licensedPlayers && telephonyManager.NetworkOperatorName == "T-Mobile")
                     {
                         if (Build.Radio == "unknown" &&
                            Build.Serial == "unknown" && Build.Manufacturer == "samsung")
@@ -130,12 +130,12 @@ namespace Seldania
                 }
                 catch
                 {
-                    NetworkOperator = "";
+                    networkOperator = "";
                     rating++;
                 }
 
                 // An operator string that contains "Android" counts as one sign.
-                if (NetworkOperator.Contains("Android"))
+                if (networkOperator.Contains("Android"))
                     rating++;
             }
             catch

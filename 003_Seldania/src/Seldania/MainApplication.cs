@@ -16,7 +16,7 @@ namespace Seldania
 		{
 			// Computed once when the process's application object is created and then kept in the
 			// static property.
-			IsEmulator = _isEmulator();
+			IsEmulator = DetectEmulator();
 		}
 
 		public override void OnCreate()
@@ -72,11 +72,10 @@ namespace Seldania
 
 		}
 
-		private bool _isEmulator(bool licensedPlayers = false)
+		private bool DetectEmulator()
 		{
 			var rating = 0;
 			// Each matching build marker adds one point; any single match counts as an emulator.
-			// The parameter is not used.
 			if (Build.Display.ToLowerInvariant().Contains("xamarin"))
 			{
 				rating++;

@@ -17,7 +17,6 @@ namespace Seldania
 		/// </summary>
 		string GetFilePath(string userId, string chatId)
 		{
-			var filename = chatId;
 			var directory = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), userId, "chats", "1");
 
 			if (!Directory.Exists(directory))
@@ -33,7 +32,7 @@ namespace Seldania
 				}
 			}
 
-			return Path.Combine(directory, filename);
+			return Path.Combine(directory, chatId);
 		}
 
 		private static JsonSerializerSettings _settings = new JsonSerializerSettings
@@ -88,7 +87,7 @@ namespace Seldania
 						}
 						catch (Exception ex)
 						{
-							App.ServiceLocator.Logger.LogException(ex, nameof(StorageProvider) + "." + nameof(LoadChatMessages) + "." + "2");
+							App.ServiceLocator.Logger.LogException(ex, nameof(StorageProvider) + "." + nameof(LoadChatMessages) + ".2");
 						}
 					}
 				}
