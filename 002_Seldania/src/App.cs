@@ -231,9 +231,8 @@ namespace Seldania
 			}
 			// A null chat counts as closed, so a matching user with no chat is polled every two
 			// seconds.
-			var hasCurrentChatClosedOrExpired = ServiceLocator.State.CurrentChat == null || 
-				ServiceLocator.State.CurrentChat != null && 
-				(!ServiceLocator.State.CurrentChat.IsOpen || ServiceLocator.State.CurrentChat.IsExpired);
+			var hasCurrentChatClosedOrExpired = ServiceLocator.State.CurrentChat == null ||
+				!ServiceLocator.State.CurrentChat.IsOpen || ServiceLocator.State.CurrentChat.IsExpired;
 			if (ServiceLocator.State.User != null &&
 				ServiceLocator.State.User.Status == UserStatus.Matching &&
 				hasCurrentChatClosedOrExpired) {

@@ -74,7 +74,7 @@ namespace Seldania
 		/// </summary>
 		protected void Enter(VisualElement element, double pageWidth)
 		{
-			if (element.IsVisible == false)
+			if (!element.IsVisible)
 			{
 				Task.Delay(500).ContinueWith((task) =>
 				{
@@ -110,7 +110,7 @@ namespace Seldania
 
 		protected void ExitRight(VisualElement element, double pageWidth)
 		{
-			if (element.IsVisible == true)
+			if (element.IsVisible)
 			{
 				element.Animate("exitright", x => element.TranslationX = x, element.TranslationX, pageWidth, 16, 500, Easing.SpringOut, null, () =>
 				{
@@ -122,7 +122,7 @@ namespace Seldania
 
 		protected void EnterLeft(VisualElement element, double pageWidth)
 		{
-			if (element.IsVisible == false)
+			if (!element.IsVisible)
 			{
 				// The element is moved off-screen before it is shown, so it first appears outside
 				// the view and then slides in over 350 ms.
@@ -134,7 +134,7 @@ namespace Seldania
 
 		protected void EnterRight(VisualElement element, double pageWidth)
 		{
-			if (element.IsVisible == false)
+			if (!element.IsVisible)
 			{
 				element.TranslationX = pageWidth;
 				element.IsVisible = true;
@@ -146,12 +146,12 @@ namespace Seldania
 
 		protected void StartPulse(VisualElement element, double scaleEnd = 1.5)
 		{
-			const string test = "loop";
+			const string animationName = "loop";
 
 			_isPulseAnimationRunning = true;
 
-			if (element.AnimationIsRunning(test))
-				element.AbortAnimation(test);
+			if (element.AnimationIsRunning(animationName))
+				element.AbortAnimation(animationName);
 
 			var storyboard = new Animation();
 
@@ -162,11 +162,11 @@ namespace Seldania
 			storyboard.Add(0, 0.30, new Animation(x => element.Scale = x, scaleStart, scaleEnd, Easing.SpringIn));
 			storyboard.Add(0.30, 1.0, new Animation(x => element.Scale = x, scaleEnd, scaleStart, Easing.CubicOut));
 
-			const uint MS = 2500;
+			const uint length = 2500;
 
 			// The finished callback uses reflection to reset each child's private finished field
 			// to false, trying both field names. If neither field exists, nothing is reset.
-			element.Animate(test, storyboard, 16, MS, null, (percent, completed) =>
+			element.Animate(animationName, storyboard, 16, length, null, (percent, completed) =>
 					{
 						foreach (Animation child in storyboard)
 						{
@@ -185,12 +185,12 @@ namespace Seldania
 
 		protected void StartRotate(VisualElement element, double anchorX, double anchorY, double rotationDuration, double pauseDuration)
 		{
-			const string test = "rotate";
+			const string animationName = "rotate";
 
 			_isAnimationRunning[element] = true;
 
-			if (element.AnimationIsRunning(test))
-				element.AbortAnimation(test);
+			if (element.AnimationIsRunning(animationName))
+				element.AbortAnimation(animationName);
 
 			var storyboard = new Animation();
 
@@ -207,7 +207,7 @@ namespace Seldania
 			element.AnchorX = anchorX;
 			element.AnchorY = anchorY;
 
-			element.Animate(test, storyboard, 16, (uint)(rotationDuration + pauseDuration), null, (percent, completed) =>
+			element.Animate(animationName, storyboard, 16, (uint)(rotationDuration + pauseDuration), null, (percent, completed) =>
 					{
 						foreach (Animation child in storyboard)
 						{
@@ -216,7 +216,7 @@ namespace Seldania
 								f.SetValue(child, false);
 						}
 					},
-					() => _isAnimationRunning.ContainsKey(element) == true && _isAnimationRunning[element] == true);
+					() => _isAnimationRunning.ContainsKey(element) && _isAnimationRunning[element]);
 		}
 
 		/// <summary>

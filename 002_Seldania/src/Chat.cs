@@ -28,7 +28,7 @@ namespace Seldania
         /// <summary>
         /// For SQLite, which makes the chats it reads with it, and then sets each column.
         /// </summary>
-        public Chat() : this((string)null)
+        public Chat() : this(null)
         {
         }
 
@@ -441,7 +441,7 @@ namespace Seldania
 
             // The marker only moves forward: with LastReadMessageId at 7, a message with id 5
             // changes nothing, while one with id 9 sets it to 9 and notifies.
-            if (!object.Equals(message.Id, LastReadMessageId) && message.Id > LastReadMessageId)
+            if (message.Id > LastReadMessageId)
             {
                 LastReadMessageId = message.Id;
                 NotifyPropertyChanged("UnreadMessageCount");

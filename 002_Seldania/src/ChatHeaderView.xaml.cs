@@ -118,7 +118,7 @@ namespace Seldania
             (this.Page as MenuContainerPage)?.ShowMenu();
 		}
 
-		protected async void HandleBackClickedClicked(object sender, EventArgs args)
+		protected async void HandleBackClicked(object sender, EventArgs args)
 		{
 			MessagingCenter.Send<object>(this, nameof(this.Unfocus));
             

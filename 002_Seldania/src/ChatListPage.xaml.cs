@@ -12,8 +12,8 @@ namespace Seldania
 		{
             InitializeComponent();
 
-            ChatListViewModel viewModel = new ChatListViewModel { Title = Title };
-            BindingContext = _viewModel = viewModel;
+            _viewModel = new ChatListViewModel { Title = Title };
+            BindingContext = _viewModel;
             this.AddActivityIndicator(_viewModel, App.PrimaryColor);
             this.AddNavigationBarOnAndroid(false);
         }
@@ -25,12 +25,12 @@ namespace Seldania
 
         protected async void HandleChatTapped(object sender, EventArgs e)
         {
-            ChatSummary cs = lstChats.SelectedItem as ChatSummary;
+            ChatSummary chatSummary = lstChats.SelectedItem as ChatSummary;
             lstChats.SelectedItem = null;
-            Helper.TRACE("ChatListPage.Tapped", new object[] { cs });
-            if (cs != null)
+            Helper.TRACE("ChatListPage.Tapped", chatSummary);
+            if (chatSummary != null)
             {
-                await DependencyService.Get<INavigationService>().NavigateToChat(cs?.Chat?.Id);
+                await DependencyService.Get<INavigationService>().NavigateToChat(chatSummary.Chat?.Id);
             }
         }
     }

@@ -78,7 +78,7 @@ namespace Seldania
 						continue;
 					}
 
-					if (chats.Count() - narrowIndex == ChatSummaries.Count - narrowIndex)
+					if (chats.Count() == ChatSummaries.Count)
 						break;
 
 					lock (ChatSummaries)

@@ -63,13 +63,12 @@ namespace Seldania
             tutorial5 = CreateTutorialStep("Tutorial5", 15, HandleTutorial5SizeChanged);
             steps.Children.Add(tutorial5);
 
-            var bodyLayout = new StackLayout {
+            body = new StackLayout {
                 IsVisible = false,
                 VerticalOptions = LayoutOptions.Center,
                 Padding = new Thickness(0),
                 Spacing = 15
             };
-            body = bodyLayout;
 
             lblTitle = new Label {
                 HorizontalTextAlignment = TextAlignment.Center,
@@ -77,7 +76,7 @@ namespace Seldania
                 FontSize = Resource<double>("FieldValueFontSize"),
                 TextColor = Resource<Color>("BodyColor")
             };
-            bodyLayout.Children.Add(lblTitle);
+            body.Children.Add(lblTitle);
 
             var photo = new Grid { Padding = new Thickness(0) };
             var photoTap = new TapGestureRecognizer();
@@ -114,9 +113,9 @@ namespace Seldania
                 FontSize = Resource<double>("FieldValueFontSize")
             });
             photo.Children.Add(selectPhoto);
-            bodyLayout.Children.Add(photo);
+            body.Children.Add(photo);
 
-            bodyLayout.Children.Add(new Label {
+            body.Children.Add(new Label {
                 HorizontalTextAlignment = TextAlignment.Center,
                 Text = Translate("PhotoGuidelines"),
                 TextColor = Resource<Color>("BodyColor"),
@@ -144,8 +143,8 @@ namespace Seldania
                 FontSize = Resource<double>("FieldValueFontSize"),
                 TextColor = Resource<Color>("BodyColor")
             });
-            bodyLayout.Children.Add(privacy);
-            steps.Children.Add(bodyLayout);
+            body.Children.Add(privacy);
+            steps.Children.Add(body);
 
             Content = new ScrollView { Content = steps };
         }

@@ -282,11 +282,11 @@ namespace Seldania
                 // The server's status code picks the message: 406 means the photo was judged
                 // explicit and 412 that no face was found. Any other API failure gets the generic
                 // upload error.
-                if ((int)e.HttpStatusCode == 406)
+                if (e.HttpStatusCode == System.Net.HttpStatusCode.NotAcceptable)
                 {
                     App.UIDispatcher.DisplayAlert(AppResources.Error, AppResources.MessageErrorPhotoExplicit, AppResources.Ok);
                 }
-                else if ((int)e.HttpStatusCode == 412)
+                else if (e.HttpStatusCode == System.Net.HttpStatusCode.PreconditionFailed)
                 {
                     App.UIDispatcher.DisplayAlert(AppResources.Error, AppResources.MessageErrorPhotoNoFace, AppResources.Ok);
                 }
@@ -349,11 +349,11 @@ namespace Seldania
             }
             catch (ApiException e)
             {
-                if ((int)e.HttpStatusCode == 412)
+                if (e.HttpStatusCode == System.Net.HttpStatusCode.PreconditionFailed)
                 {
                     App.UIDispatcher.DisplayAlert(AppResources.Error, AppResources.MessageErrorPhotoNoFace, AppResources.Ok);
                 }
-                else if ((int)e.HttpStatusCode == 406)
+                else if (e.HttpStatusCode == System.Net.HttpStatusCode.NotAcceptable)
                 {
                     App.UIDispatcher.DisplayAlert(AppResources.Error, AppResources.MessageErrorPhotoExplicit, AppResources.Ok);
                 }

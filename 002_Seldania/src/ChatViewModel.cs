@@ -68,7 +68,7 @@ namespace Seldania
 			}
 		}
 
-		public IEnumerable<ChatMessage> GetTailIMessages()
+		public IEnumerable<ChatMessage> GetTailMessages()
 		{
 			if (Chat == null || Chat.Messages.Count == 0)
 			{
@@ -85,7 +85,7 @@ namespace Seldania
 
 		/// <summary>
 		/// Pages backward from _tailStartIndex, PAGE_SIZE at a time, in original order. From 15 it
-		/// returns messages 5 to 14, then 0 to 4, then nothing. GetTailIMessages must run first to
+		/// returns messages 5 to 14, then 0 to 4, then nothing. GetTailMessages must run first to
 		/// set the start.
 		/// </summary>
 		public IEnumerable<ChatMessage> GetMessages(ChatMessage until)
@@ -232,7 +232,6 @@ namespace Seldania
 
 				if (user != null)
 				{
-					// Runs when the request failed as well, otherwise no later load could start.
 					UserPhoto = new ImageSourceConverter().Convert(user.Photo, null, null, null) as ImageSource;
 				}
 
@@ -456,7 +455,7 @@ namespace Seldania
 
 			if (Chat != null)
 			{
-				var messages = GetTailIMessages();
+				var messages = GetTailMessages();
 				// Marks the newest shown message as read. It passes null when the chat is empty.
 				Chat.ReadMessage(messages.LastOrDefault());
 

@@ -39,8 +39,7 @@ namespace Seldania
                 var androidUrl = string.Format(url[1], App.ServiceLocator.Configuration.AndroidPackageName);
                 // Device.OnPlatform returns the iOS string on iOS, the Android string on Android,
                 // and an empty string on any other platform.
-                var result = Device.OnPlatform(iOSUrl, androidUrl, "");
-                return result;
+                return Device.OnPlatform(iOSUrl, androidUrl, "");
             }
             private set
             {
@@ -384,10 +383,10 @@ namespace Seldania
         {
             get
             {
-                var defaultUpdateFrequency = 30;
+                var minUpdateFrequency = 30;
                 // Stored in whole minutes, with a default of 1440 (one day) and a 30-minute floor:
                 // a stored 10 reads back as 30 minutes, and a stored 90 reads back as 90.
-                var updateFrequency = Math.Max(defaultUpdateFrequency, Load<int>("UpdateFrequency", 24 * 60));
+                var updateFrequency = Math.Max(minUpdateFrequency, Load<int>("UpdateFrequency", 24 * 60));
                 return new TimeSpan(0, updateFrequency, 0);
             }
             private set

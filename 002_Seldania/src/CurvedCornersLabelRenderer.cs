@@ -35,11 +35,11 @@ namespace Seldania
             Control.SetPadding(dp2px(Context, view.Padding.Left), dp2px(Context, view.Padding.Top), dp2px(Context, view.Padding.Right), dp2px(Context, view.Padding.Bottom));
         }
 
-        public static int dp2px(Context context, double dpi)
+        public static int dp2px(Context context, double dp)
         {
             var metrics = context.Resources.DisplayMetrics;
             // At density 2.0, 7.3 dp becomes 14.6 and rounds to 15 pixels.
-            return (int)Math.Round(dpi * metrics.Density);
+            return (int)Math.Round(dp * metrics.Density);
         }
 
         public static float DpToPixels(Context context, float valueInDp)

@@ -33,8 +33,6 @@ namespace Seldania
 
         private static void ApplyCustomTypeFace(TextPaint paint, Typeface typeFace)
         {
-            Typeface old = paint.Typeface;
-            var style = old != null ? old.Style : TypefaceStyle.Normal;
             // The paint's typeface is replaced outright, so bold or italic set by an earlier span
             // is not layered on top.
             paint.SetTypeface(typeFace);

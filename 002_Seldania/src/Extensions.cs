@@ -43,7 +43,7 @@ namespace Seldania
         /// </summary>
         public static void AddNavigationBarOnAndroid(this ContentPage page, bool transparent = false)
         {
-            page.AddNavigationBarOnAndroid((object)page, transparent);
+            page.AddNavigationBarOnAndroid(page, transparent);
         }
 
         public static void AddActivityIndicator(this ContentPage page, object bindingContext, Color color)
@@ -85,9 +85,9 @@ namespace Seldania
         /// <summary>
         /// Same layout as the ContentPage overload, for a ContentView.
         /// </summary>
-        public static void AddActivityIndicator(this ContentView page, object bindingContext, Color color)
+        public static void AddActivityIndicator(this ContentView view, object bindingContext, Color color)
         {
-            var oldContent = page.Content;
+            var oldContent = view.Content;
 
             var activityIndicator = new ContentView
             {
@@ -96,7 +96,7 @@ namespace Seldania
                 Content = new ActivityIndicator { Color = color, IsRunning = true }
             };
 
-            page.Content = null;
+            view.Content = null;
 
             var grid = new Grid { RowSpacing = 0, ColumnSpacing = 0, Padding = 0, Margin = 0 };
 
@@ -114,7 +114,7 @@ namespace Seldania
                 grid.Children.Add(oldContent, 0, 0);
             }
 
-            page.Content = grid;
+            view.Content = grid;
         }
 
 

@@ -91,7 +91,7 @@ namespace Seldania
 
         void HandlePositionSelected(object sender, int position)
         {
-            if(Equals(position, Slides.Count - 1))
+            if(position == Slides.Count - 1)
             {
                 State.IsFirstRun = false;
             }

@@ -42,13 +42,13 @@ namespace Seldania
 
             Animations.StartPulse(this.waitIndicator, 1.15, 2500);
 
-            var startPi = 0.4990240728692258;
-            var endPi = 0.5283018867924528;
+            var anchorX = 0.4990240728692258;
+            var anchorY = 0.5283018867924528;
 
-            // Both logo parts rotate over the same range with different timing arguments, so they
+            // Both logo parts rotate about the same pivot with different timing arguments, so they
             // move out of step.
-            Animations.StartRotate(this.logoPartLH, startPi, endPi, 2000, 3000);
-            Animations.StartRotate(this.logoPartLV, startPi, endPi, 1000, 4000);
+            Animations.StartRotate(this.logoPartLH, anchorX, anchorY, 2000, 3000);
+            Animations.StartRotate(this.logoPartLV, anchorX, anchorY, 1000, 4000);
 
             Animations.Enter(this._body, page.Width, animated, 500);
 
@@ -149,25 +149,25 @@ namespace Seldania
             }
 
             var sb = new StringBuilder();
-            var c = new FilterDistanceConverter();
-            var d = c.Convert(user.FilterDistanceKm, null, null, null);
+            var distanceConverter = new FilterDistanceConverter();
+            var distanceText = distanceConverter.Convert(user.FilterDistanceKm, null, null, null);
 
-            if (Object.Equals(d, c.GetNoLimitString()))
+            if (Object.Equals(distanceText, distanceConverter.GetNoLimitString()))
             {
-                d = AppResources.AnyCountry;
+                distanceText = AppResources.AnyCountry;
             }
 
-            string a = $"{user.FilterAgeMin}";
+            string ageText = $"{user.FilterAgeMin}";
 
             if (user.FilterAgeMin != user.FilterAgeMax)
             {
-                a = $"{user.FilterAgeMin}-{user.FilterAgeMax}";
+                ageText = $"{user.FilterAgeMin}-{user.FilterAgeMax}";
             }
 
             sb.AppendFormat("{0}, {1}, {2}",
                             new FilterGenderConverter().Convert(user.FilterGender, null, null, null),
-                            a,
-                            d);
+                            ageText,
+                            distanceText);
 
             return sb.ToString();
         }
@@ -175,16 +175,16 @@ namespace Seldania
         void RefreshFaces()
         {
             // Next(1, 7) yields 1 to 6 inclusive, so each side picks one of six face images.
-            var left = Helper.Random.Next(1, 7);
-            var right = Helper.Random.Next(1, 7);
+            var maleFaceNumber = Helper.Random.Next(1, 7);
+            var femaleFaceNumber = Helper.Random.Next(1, 7);
             // The coin flip decides which card gets the male face and which gets the female face.
-            var isEven = Helper.Random.NextDouble() < 0.5;
+            var maleFaceOnLeft = Helper.Random.NextDouble() < 0.5;
 
-            var f1 = "res:Images.face-male-right-" + left;
-            var f2 = "res:Images.face-female-right-" + right;
+            var maleFace = "res:Images.face-male-right-" + maleFaceNumber;
+            var femaleFace = "res:Images.face-female-right-" + femaleFaceNumber;
 
-            this.svgFaceLeft.Svg = isEven ? f1 : f2;
-            this.svgFaceRight.Svg = isEven ? f2 : f1;
+            this.svgFaceLeft.Svg = maleFaceOnLeft ? maleFace : femaleFace;
+            this.svgFaceRight.Svg = maleFaceOnLeft ? femaleFace : maleFace;
 
             // The fallback picture shows only when both cards are hidden by their NullToFalse
             // bindings.

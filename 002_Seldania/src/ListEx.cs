@@ -397,8 +397,7 @@ namespace Seldania
 		{
 			get
 			{
-				var result = _list[index];
-				return result;
+				return _list[index];
 			}
 			set
 			{

@@ -13,19 +13,19 @@ namespace Seldania
         {
             try
             {
-                var stackTrace = new StringBuilder();
+                var message = new StringBuilder();
 
                 if (action != null)
                 {
                     // The action string is used as a format string, so a brace in it without
                     // matching args throws and nothing is logged.
-                    stackTrace.AppendFormat(action, args);
-                    stackTrace.AppendLine();
+                    message.AppendFormat(action, args);
+                    message.AppendLine();
                 }
 
-                stackTrace?.AppendLine(exception.ToString());
+                message.AppendLine(exception.ToString());
 
-                _serviceLocator.Platform.WriteConsole(stackTrace.ToString());
+                _serviceLocator.Platform.WriteConsole(message.ToString());
             }
             catch (Exception)
             {

@@ -44,10 +44,10 @@ namespace Seldania
                 return;
             }
 
-            var arr = new[] { AppResources.Man, AppResources.Woman };
-            App.UIDispatcher.DisplayActionSheet(AppResources.Iam, arr, AppResources.Cancel, x =>
+            var genders = new[] { AppResources.Man, AppResources.Woman };
+            App.UIDispatcher.DisplayActionSheet(AppResources.Iam, genders, AppResources.Cancel, x =>
             {
-                _viewModel.Gender = (Gender)Array.IndexOf(arr, x);
+                _viewModel.Gender = (Gender)Array.IndexOf(genders, x);
             });
         }
 

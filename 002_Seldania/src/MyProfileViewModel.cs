@@ -290,9 +290,9 @@ namespace Seldania
                         this.Photo = prevPhoto;
                         // 406 and 412 get their own messages for explicit content and no face
                         // found; other status codes get the generic upload error.
-                        if ((int)ex.HttpStatusCode == 406)
+                        if (ex.HttpStatusCode == System.Net.HttpStatusCode.NotAcceptable)
                             App.UIDispatcher.DisplayAlert(AppResources.Error, AppResources.MessageErrorPhotoExplicit, AppResources.Ok);
-                        else if ((int)ex.HttpStatusCode == 412)
+                        else if (ex.HttpStatusCode == System.Net.HttpStatusCode.PreconditionFailed)
                             App.UIDispatcher.DisplayAlert(AppResources.Error, AppResources.MessageErrorPhotoNoFace, AppResources.Ok);
                         else
                             App.UIDispatcher.DisplayAlert(AppResources.Error, AppResources.ErrorUploadPhoto, AppResources.Ok);
@@ -353,9 +353,9 @@ namespace Seldania
                 catch (ApiException ex)
                 {
                     this.Photo = prevPhoto;
-                    if ((int)ex.HttpStatusCode == 406)
+                    if (ex.HttpStatusCode == System.Net.HttpStatusCode.NotAcceptable)
                         App.UIDispatcher.DisplayAlert(AppResources.Error, AppResources.MessageErrorPhotoExplicit, AppResources.Ok);
-                    else if ((int)ex.HttpStatusCode == 412)
+                    else if (ex.HttpStatusCode == System.Net.HttpStatusCode.PreconditionFailed)
                         App.UIDispatcher.DisplayAlert(AppResources.Error, AppResources.MessageErrorPhotoNoFace, AppResources.Ok);
                     else
                         App.UIDispatcher.DisplayAlert(AppResources.Error, AppResources.ErrorUploadPhoto, AppResources.Ok);

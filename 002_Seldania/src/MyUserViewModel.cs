@@ -49,7 +49,7 @@ namespace Seldania
 
         private double? _filterDistanceKm;
 
-        private bool _IsSearchEnabled;
+        private bool _isSearchEnabled;
 
         private bool _isLocationWarningVisible;
 
@@ -104,8 +104,8 @@ namespace Seldania
 
                     // Names longer than 40 characters are cut to 40 before the change is raised,
                     // so bindings get the shortened value back.
-                    if (_name != null && _name.Length > 40)
-                        _name = _name.Substring(0, 40);
+                    if (_name != null && _name.Length > Globals.MAX_LENGTH_NAME)
+                        _name = _name.Substring(0, Globals.MAX_LENGTH_NAME);
 
                     NotifyPropertyChanged("Name");
                 }
@@ -229,8 +229,8 @@ namespace Seldania
 
                 // Only the length is checked: a password is valid at 8 characters or more, with no
                 // rule on which characters it contains.
-                if (Password.Length < 8)
-                    return String.Format(AppResources.ErrorPasswordTooShort, 8);
+                if (Password.Length < Globals.MIN_LENGTH_PASSWORD)
+                    return String.Format(AppResources.ErrorPasswordTooShort, Globals.MIN_LENGTH_PASSWORD);
 
                 return null;
             }
@@ -448,14 +448,14 @@ namespace Seldania
         {
             get
             {
-                return _IsSearchEnabled;
+                return _isSearchEnabled;
             }
 
             set
             {
-                if (!Object.Equals(value, this._IsSearchEnabled))
+                if (!Object.Equals(value, this._isSearchEnabled))
                 {
-                    this._IsSearchEnabled = value;
+                    this._isSearchEnabled = value;
                     NotifyPropertyChanged("IsSearchEnabled");
                 }
             }

@@ -150,7 +150,7 @@ namespace Seldania
                     }
                     catch (Exception ex)
                     {
-                        LogException(ex, "OneSignalService.ParseQuoteId");
+                        LogException(ex, "OneSignalService.ParseChatId");
                     }
 
                     try
@@ -244,8 +244,6 @@ namespace Seldania
         public void ClearNotifications()
         {
             Helper.TRACE("OneSignalService.ClearNotifications");
-
-            IsEmulator();
         }
 
         public void RequestNotificationPermission()

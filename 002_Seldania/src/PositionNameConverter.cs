@@ -12,37 +12,37 @@ namespace Seldania
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var s = value as string;
+            var name = value as string;
 
-            if (string.IsNullOrWhiteSpace(s))
+            if (string.IsNullOrWhiteSpace(name))
                 return AppResources.UnknownPosition;
         
-            var p = s.Split('\t');
+            var fields = name.Split('\t');
             // Strings with fewer than three fields, such as names saved earlier as plain text, are
             // shown as they are.
-            if (p.Length < 3)
+            if (fields.Length < 3)
             {
-                return s;
+                return name;
             }
 
-            var city = p[0];
-            var region = p[1];
-            var country = p[2];
-            var district = p.Length > 3 ? p[3] : null;
+            var city = fields[0];
+            var region = fields[1];
+            var country = fields[2];
+            var district = fields.Length > 3 ? fields[3] : null;
 
-            s = city;
+            name = city;
             // The region is shown only for US places. Example: "Lyon\tARA\tFR\tCentre" gives
             // "Lyon, Centre".
             if (string.Equals(country, "US", StringComparison.OrdinalIgnoreCase) && !string.IsNullOrEmpty(region))
             {
-                s += ", " + region;
+                name += ", " + region;
             }
             if (!string.IsNullOrEmpty(district))
             {
-                s += ", " + district;
+                name += ", " + district;
             }
 
-            return s;
+            return name;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

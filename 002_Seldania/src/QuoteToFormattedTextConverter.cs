@@ -32,7 +32,7 @@ namespace Seldania
 
 				result.Spans.Add(new Span()
 				{
-					Text = quote.Author ?? "",
+					Text = quote.Author,
 					FontSize = App.FieldLegendFontSize,
 					ForegroundColor = Color.Gray
 				});

@@ -43,7 +43,7 @@ namespace Seldania
         {
             // Both pickers get the same 83 items, 18 through 100, so an item's index is the age
             // minus 18.
-            for (int age = 18; age <= 100; age++)
+            for (int age = AgeConverter.MIN_AGE; age <= AgeConverter.MAX_AGE; age++)
             {
                 this.pickerAgeMin.Items.Add(age.ToString());
                 this.pickerAgeMax.Items.Add(age.ToString());
@@ -65,7 +65,7 @@ namespace Seldania
             {
                 // The option's position in the array becomes the Gender value, so the order of
                 // these names must match the Gender enum.
-                this._viewModel.Gender = (Gender)(byte)Array.IndexOf(genders, result);
+                this._viewModel.Gender = (Gender)Array.IndexOf(genders, result);
             }, null);
         }
 
@@ -83,7 +83,7 @@ namespace Seldania
 				var index = Array.IndexOf(genders, result);
 				// The position becomes the FilterGender value, so Men, Women, MenAndWomen must
 				// keep the enum's order.
-				this._viewModel.FilterGender = (FilterGender)(byte)index;
+				this._viewModel.FilterGender = (FilterGender)index;
             }, null);
         }
 

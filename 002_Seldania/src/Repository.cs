@@ -222,7 +222,7 @@ namespace Seldania
                 return Task.FromResult(0);
             }
 
-            Helper.TRACE("Repository.Chats.InsertOrReplaceAllAsync", chats?.Count());
+            Helper.TRACE("Repository.Chats.InsertOrReplaceAllAsync", chats.Count());
 
             return Task.Factory.StartNew(() =>
             {
@@ -274,30 +274,30 @@ namespace Seldania
                 return Task.FromResult(0);
             }
 
-            Helper.TRACE("Repository.Chats.InsertOrReplaceAllAsync", chats?.Count());
+            Helper.TRACE("Repository.Chats.InsertOrReplaceAllAsync", chats.Count());
 
             return Task.Factory.StartNew(() =>
             {
                 var chatsChanged = false;
                 var chatsToUpdate = new List<Chat>();
 
-                foreach (var jsonChat in chats)
+                foreach (var incomingChat in chats)
                 {
-                    if (jsonChat == null)
+                    if (incomingChat == null)
                     {
                         continue;
                     }
 
-                    var chat = GetChat(jsonChat.Id);
+                    var chat = GetChat(incomingChat.Id);
                     if (chat != null)
                     {
-                        chat.Update(jsonChat);
+                        chat.Update(incomingChat);
 
                         chatsToUpdate.Add(chat);
                     }
                     else
                     {
-                        chat = jsonChat;
+                        chat = incomingChat;
 
                         AddChat(chat);
 

@@ -23,7 +23,6 @@ namespace Seldania
             browser.RegisterAction(OnJavascriptAction);
 
             this.BindingContext = _activity;
-            _activity.IsBusy = true;
         }
 
         private void OnJavascriptAction(string input)

@@ -51,10 +51,10 @@ namespace Seldania
 		{
 			// Both pickers list the same range, MIN_AGE through MAX_AGE inclusive, one entry per
 			// year.
-			for (int x = AgeConverter.MIN_AGE; x <= AgeConverter.MAX_AGE; x++)
+			for (int age = AgeConverter.MIN_AGE; age <= AgeConverter.MAX_AGE; age++)
 			{
-                pickerAgeMin.Items.Add(x.ToString());
-                pickerAgeMax.Items.Add(x.ToString());
+                pickerAgeMin.Items.Add(age.ToString());
+                pickerAgeMax.Items.Add(age.ToString());
 			}
 		}
 
@@ -73,7 +73,7 @@ namespace Seldania
 			Switch switcher = sender as Switch;
 			// Only switching off asks for confirmation; answering No sets the flag back to true so
 			// the switch reverts.
-			if (switcher.IsToggled == false)
+			if (!switcher.IsToggled)
 			{
 				App.UIDispatcher.DisplayQuestion(AppResources.WarningSearchDisabledTitle, AppResources.WarningSearchDisabledMessage, AppResources.Yes, AppResources.No,
 				    delegate
@@ -96,7 +96,7 @@ namespace Seldania
                 // The chosen label's position in items is cast to FilterGender, so the order Men,
                 // Women, MenAndWomen must match the enum's underlying values; a label not found
                 // gives -1, which becomes 255 as a byte.
-                _viewModel.FilterGender = (FilterGender)(byte)index;
+                _viewModel.FilterGender = (FilterGender)index;
 		    }, null, null);
 		}
 

@@ -39,7 +39,7 @@ namespace Seldania {
 
 		void InitAges() 
 		{
-			for (int i = 18; i <= 100; i++)
+			for (int i = AgeConverter.MIN_AGE; i <= AgeConverter.MAX_AGE; i++)
 			{
 				pickerAgeMin.Items.Add(i.ToString());
 				pickerAgeMax.Items.Add(i.ToString());
@@ -58,7 +58,7 @@ namespace Seldania {
 
         protected void HandleIsEnableSearchToggled(object sender, ToggledEventArgs e)
         {
-            if ((sender as Xamarin.Forms.Switch).IsToggled == false)
+            if (!(sender as Xamarin.Forms.Switch).IsToggled)
             {
                 Popup.DisplayQuestion(this, AppResources.WarningSearchDisabledTitle, AppResources.WarningSearchDisabledMessage, AppResources.Yes, AppResources.No, () =>
                 {

@@ -363,9 +363,9 @@ namespace Seldania
                         {
                             Device.OpenUri(new Uri(App.ServiceLocator.Configuration.RateAppUrl));
                         }
-                        catch (Exception x)
+                        catch (Exception ex)
                         {
-                            App.ServiceLocator.Logger.LogException(x, "Rating");
+                            App.ServiceLocator.Logger.LogException(ex, "Rating");
                             // On Android a failed rating link falls back to the upgrade link.
                             if (Device.OS == TargetPlatform.Android)
                             {
@@ -624,10 +624,10 @@ namespace Seldania
         {
             // Open chats absent from the server list are closed, and all close when the list is
             // null or empty.
-            var openChats = Chats.Where(x2 => x2.IsOpen);
+            var openChats = Chats.Where(x => x.IsOpen);
             foreach (var chat in openChats)
             {
-                if (state.Chats == null || state.Chats.Length == 0 || state.Chats.Count(x2 => x2.Id == chat.Id) == 0)
+                if (state.Chats == null || state.Chats.Length == 0 || state.Chats.Count(x => x.Id == chat.Id) == 0)
                 {
                     chat.Close();
                 }
@@ -635,11 +635,11 @@ namespace Seldania
 
             if (state.Chats != null)
             {
-                foreach (var s in state.Chats)
+                foreach (var jsonChat in state.Chats)
                 {
-                    var chatId = s.Id;
+                    var chatId = jsonChat.Id;
                     // SingleOrDefault throws if two local chats share an Id.
-                    var existing = Chats.SingleOrDefault(x2 => x2.Id == chatId);
+                    var existing = Chats.SingleOrDefault(x => x.Id == chatId);
                     bool isNew = existing == null;
                     if (isNew)
                     {
@@ -648,7 +648,7 @@ namespace Seldania
                         existing.LoadMessages(messages);
                         Chats.Add(existing);
                     }
-                    UpdateChat(existing, s, isNew);
+                    UpdateChat(existing, jsonChat, isNew);
                 }
             }
 
@@ -695,8 +695,8 @@ namespace Seldania
 
                 try {
                     chat.AddMessages(messages, saveLastDeliveredMessageId);
-                } catch (Exception x) {
-                    App.ServiceLocator.Logger.LogException(x, "State.UpdateChatMessages");
+                } catch (Exception ex) {
+                    App.ServiceLocator.Logger.LogException(ex, "State.UpdateChatMessages");
                 }
             }
 
@@ -714,9 +714,9 @@ namespace Seldania
                     }
                 }
             }
-            catch (Exception x)
+            catch (Exception ex)
             {
-                App.ServiceLocator.Logger.LogException(x, "State.UpdateChatMessages.2");
+                App.ServiceLocator.Logger.LogException(ex, "State.UpdateChatMessages.2");
             }
 
         }

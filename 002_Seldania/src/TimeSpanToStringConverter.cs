@@ -16,14 +16,12 @@ namespace Seldania
 			}
 
 			TimeSpan span = (TimeSpan)value;
-			// Any span under one hour counts as run out, not only negative ones, so a remaining
-			// 00:45:10 shows 00:00:00.
+			// A zero or negative span counts as run out and shows 00:00:00.
 			if (span.TotalHours <= 0)
 				span = TimeSpan.Zero;
 
 			// The hh field drops whole days, so 1 day 2 hours shows 02:00:00.
-			string str = span.ToString ("hh\\:mm\\:ss");
-			return str;
+			return span.ToString ("hh\\:mm\\:ss");
 		}
 
 		public object ConvertBack (object value, Type targetType, object parameter, CultureInfo culture)

@@ -141,13 +141,13 @@ namespace Seldania
 				length: 1000,
 				easing: null,
 				finished: (f, a) => {
-					foreach (var obj in storyboard) {
+					foreach (var child in storyboard) {
 						var fieldInfo =
-							obj.GetType ().GetTypeInfo ().GetDeclaredField ("_finishedTriggered") ??
-							obj.GetType ().GetTypeInfo ().GetDeclaredField ("finishedTriggered");
+							child.GetType ().GetTypeInfo ().GetDeclaredField ("_finishedTriggered") ??
+							child.GetType ().GetTypeInfo ().GetDeclaredField ("finishedTriggered");
 
 						if (fieldInfo != null) {
-							fieldInfo.SetValue (obj, false);
+							fieldInfo.SetValue (child, false);
 						}
 					}
 				},
@@ -200,18 +200,18 @@ namespace Seldania
 					// After each pass, resets the finished flag on every child animation by
 					// reflection so the phases run again on the next repeat. Both field names are
 					// tried, and if neither exists the reset is silently skipped.
-					foreach (var obj in storyboard) {
+					foreach (var child in storyboard) {
 						var fieldInfo =
-							obj.GetType ().GetTypeInfo ().GetDeclaredField ("_finishedTriggered") ??
-							obj.GetType ().GetTypeInfo ().GetDeclaredField ("finishedTriggered");
+							child.GetType ().GetTypeInfo ().GetDeclaredField ("_finishedTriggered") ??
+							child.GetType ().GetTypeInfo ().GetDeclaredField ("finishedTriggered");
 
 						if (fieldInfo != null) {
-							fieldInfo.SetValue (obj, false);
+							fieldInfo.SetValue (child, false);
 						}
 					}
 				},
 				// keep rotating only if conditions are met
-				repeat: () => _isAnimationRunning.ContainsKey(element) && _isAnimationRunning[element] == true
+				repeat: () => _isAnimationRunning.ContainsKey(element) && _isAnimationRunning[element]
 				);
 		}
 

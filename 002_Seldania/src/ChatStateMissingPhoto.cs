@@ -1,7 +1,0 @@
-using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
-
-namespace Seldania {
-	public partial class ChatStateMissingPhoto  : BaseContentView {
-	}
-}
