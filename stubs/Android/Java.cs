@@ -8,7 +8,7 @@ using Android.Runtime;
 
 namespace Java.Lang
 {
-	// Only Object lives here: 004 imports Java.Lang beside System, so more names would clash.
+	// Only Object lives here: SvgImageView imports Java.Lang beside System, so more names would clash.
 	public class Object : IDisposable
 	{
 		public Object()

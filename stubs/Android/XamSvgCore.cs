@@ -1,4 +1,4 @@
-// Stand-in for the XamSvg package's Android core that 004's SvgImageView calls: the factory that
+// Stand-in for the XamSvg package's Android core that SvgImageView calls: the factory that
 // turns an SVG (a "res:" resource of Config.ResourceAssembly, a "string:" literal or raw markup)
 // into a drawable sized from its width/height or viewBox, the color mapper, and the Android
 // resource ids of SvgImageView's styleable attributes. The drawable draws nothing: no screen is
