@@ -662,11 +662,11 @@ namespace XamSvg
         }
 
         /// <summary>
-        ///     When a image is attached, we try to scale it to match the dimensions
+        ///     When an image is attached, we try to scale it to match the dimensions
         ///     of the SvgImageView, while maintaining the intrinsic image aspect ratio.
         ///     Still, if the SvgImageView has 1:1 aspect ratio and image is super wide,
         ///     image must be clipped in order to maintain the ratio.
-        ///     This method aligns SvgImageView aspect ratio to that of a image, so that once
+        ///     This method aligns SvgImageView aspect ratio to that of an image, so that once
         ///     this method finished the SvgImageView size matches perfectly with the actual image.
         /// </summary>
         protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
